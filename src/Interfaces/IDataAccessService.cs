@@ -1,0 +1,15 @@
+using Veltebex.AddIn.Models;
+using Microsoft.Office.Interop.MSProject;
+using Microsoft.Xrm.Sdk;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+namespace Veltebex.AddIn.Interfaces
+{
+    public interface IDataAccessService
+    {
+        Task<(List<ListViewItem>, Dictionary<string, Entity>)> GetGlobalResourcesAsync(ListView list);
+        (List<ListViewItem>, Dictionary<string, BookableResourceLocal>) GetLocalResources(ListView list, Project ActiveProject);
+    }
+}

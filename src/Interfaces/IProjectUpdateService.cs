@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace Veltebex.AddIn.Interfaces
+{
+    public interface IProjectUpdateService
+    {
+        Task UpdateLastSyncDate();
+        void UpdateProjectDetails();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Veltebex.AddIn.Interfaces
+{
+    public interface IProjectUploadService
+    {
+        void UploadProjectFile();
+    }
+}

@@ -1,0 +1,250 @@
+using Veltebex.AddIn.Components.Forms;
+using Veltebex.AddIn.Interfaces;
+using Veltebex.AddIn.Services;
+using Microsoft.Crm.Sdk.Messages;
+using Microsoft.Identity.Client;
+using Microsoft.Office.Interop.MSProject;
+using Microsoft.PowerPlatform.Dataverse.Client;
+using Microsoft.Xrm.Sdk;
+using Microsoft.Xrm.Sdk.Query;
+using System;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Text;
+
+namespace Veltebex.AddIn
+{
+    public class ProjectController : IProjectController
+    {
+        private readonly VeltebexRibbon veltebexRibbon;
+        private readonly IDataverseService dataverseService;
+
+        #region Local Variables
+
+        public Project Project
+        {
+            get => DataCache.Instance.Project;
+            set => DataCache.Instance.Project = value;
+        }
+        public string ConnectedConnectionId
+        {
+            get => DataCache.Instance.ConnectedConnectionId; set => DataCache.Instance.ConnectedConnectionId = value;
+        }
+        public string ConnectedProjectId
+        {
+            get => DataCache.Instance.ConnectedProjectId; set => DataCache.Instance.ConnectedProjectId = value;
+        }
+        public string ConnectedProjectName
+        {
+            get => DataCache.Instance.ConnectedProjectName; set => DataCache.Instance.ConnectedProjectName = value;
+        }
+        public string ConnectedProjectDescription
+        {
+            get => DataCache.Instance.ConnectedProjectDescription; set => DataCache.Instance.ConnectedProjectDescription = value;
+        }
+        public string ConnectedProjectLastSyncDate
+        {
+            get => DataCache.Instance.ConnectedProjectLastSyncDate; set => DataCache.Instance.ConnectedProjectLastSyncDate = value;
+        }
+        public string ConnectedEnvironmentSolutionVersion
+        {
+            get => DataCache.Instance.ConnectedEnvironmentSolutionVersion; set => DataCache.Instance.ConnectedEnvironmentSolutionVersion = value;
+        }
+        public string ConnectedEnvironmentName
+        {
+            get => DataCache.Instance.ConnectedEnvironmentName; set => DataCache.Instance.ConnectedEnvironmentName = value;
+        }
+        public string ConnectedEnvironmentId;
+
+        public string ProjectId
+        {
+            get => DataCache.Instance.ProjectId;
+            set => DataCache.Instance.ProjectId = value;
+        }
+
+        private bool _isConnected;
+
+        public string LocalProjectName { get => DataCache.Instance.Project.Name; }
+
+        public bool IsConnected
+        {
+            get => _isConnected;
+            set
+            {
+                _isConnected = value;
+                Update();
+            }
+        }
+
+        private bool _isBusy;
+
+        public bool IsBusy
+        {
+            get => _isBusy;
+            set
+            {
+                _isBusy = value;
+                Update();
+            }
+        }
+
+        private Guid _connectedUser;
+        private string currentUser;
+        #endregion Local Variables
+
+        public IOrganizationService OrgService
+        {
+            get => dataverseService.OrgService;
+            set => dataverseService.OrgService = value;
+        }
+
+        public ServiceClient ServiceClient
+        {
+            get => dataverseService.ServiceClient;
+            set => dataverseService.ServiceClient = value;
+        }
+
+        public Guid UserId
+        {
+            get => _connectedUser;
+        }
+        public string CurrentUser
+        {
+            get => currentUser;
+            set
+            {
+                currentUser = value;
+                Update();
+            }
+        }
+        public IDataverseService DataverseService
+        {
+            get => dataverseService;
+        }
+
+        public ProjectController(Project projectToControl, VeltebexRibbon veltebexRibbon, IDataverseService dataverseService)
+        {
+            // Initialize the cache with the project object
+            DataCache.Instance.Project = projectToControl;
+            this.veltebexRibbon = veltebexRibbon;
+            this.dataverseService = dataverseService;
+        }
+
+        public void Update()
+        {
+            veltebexRibbon.btnConnect.Enabled = !IsBusy;
+            if (IsConnected)
+            {
+                veltebexRibbon.btnConnect.Label = "Disconnect from Veltebex";
+                veltebexRibbon.btnConnect.OfficeImageId = "GanttTaskUnlink";
+                veltebexRibbon.btnConnect.SuperTip = "Unlink this project from Veltebex.";
+                veltebexRibbon.btnOpenLinkedInformation.SuperTip = "Find out more about the linked project.";
+                veltebexRibbon.btnOpenInVeltebex.SuperTip = "Open your project in Veltebex.";
+            }
+            else
+            {
+                veltebexRibbon.btnConnect.Label = "Connect to Veltebex";
+                veltebexRibbon.btnConnect.OfficeImageId = "GanttTaskLink";
+                veltebexRibbon.btnConnect.SuperTip = "Link this MS Project Plan to an Veltebex Project.\r\nTo use this command, you must be configured within Veltebex.";
+                veltebexRibbon.btnOpenLinkedInformation.SuperTip = "Find out more about the linked project.\r\nTo use this command, your project must be linked to Veltebex.";
+                veltebexRibbon.btnOpenInVeltebex.SuperTip = "Open your project in Veltebex.\r\nTo use this command, your project must be linked to Veltebex.";
+            }
+
+            veltebexRibbon.btnOpenLinkedInformation.Enabled = true;
+
+            veltebexRibbon.btnResourceRequests.Enabled = IsConnected && !IsBusy;
+            veltebexRibbon.btnFinance.Enabled = IsConnected && !IsBusy;
+            veltebexRibbon.btnOpenInVeltebex.Enabled = IsConnected && !IsBusy;
+            veltebexRibbon.btnBuildTeam.Enabled = IsConnected && !IsBusy;
+        }
+
+        internal void BtnConnect_Click()
+        {
+            try
+            {
+                ConnectionService connectService = new ConnectionService(new EnvironmentService());
+                connectService.LinkUnlink();
+                return;
+            }
+            catch (AggregateException ex)
+            {
+                StringBuilder messages = new StringBuilder();
+                foreach (var innerException in ex.Flatten().InnerExceptions)
+                {
+                    messages.AppendLine(innerException.Message);
+                }
+                ExceptionHandlerService.HandleException(new VeltebexCustomException("ProjectController_ProjectProcessingError"), GetType().Name, System.Reflection.MethodBase.GetCurrentMethod().Name);
+            }
+        }
+
+        internal void BtnPublish_Click()
+        {
+            if (!IsConnected || _isBusy) return;
+            _isBusy = true;
+            LaunchProcessingForm();
+            _isBusy = false;
+        }
+
+        public void LaunchProcessingForm()
+        {
+            using (ProcessingForm displayForm = new ProcessingForm(new PublishService(DataverseService, ProjectId)))
+            {
+                displayForm.ShowDialog();
+            }
+        }
+
+        public static int GenerateProjectId(Microsoft.Office.Interop.MSProject.Project project)
+        {
+            String strProjectHash = String.Empty;
+            strProjectHash += (string)project.Project;
+            strProjectHash += (string)project.Title;
+            strProjectHash += project.Name;
+            strProjectHash += project.FullName;
+            strProjectHash += project.Path;
+            strProjectHash += project.ServerPath;
+            strProjectHash += project.ServerURL;
+
+            return strProjectHash.GetHashCode();
+        }
+
+        internal void BtnUpdate_Click()
+        {
+            if (!IsConnected || _isBusy) return;
+            _isBusy = true;
+            ResourceMappingService resourceMappingService = new ResourceMappingService(DataverseService);
+            ILocalTimesheetService localTimesheetService = new LocalTimesheetService(resourceMappingService);
+            IRemoteTimesheetService remoteTimesheetService = new RemoteTimesheetService(resourceMappingService);
+            TimesheetActualsImportForm displayForm = new TimesheetActualsImportForm(new TimesheetService(resourceMappingService, localTimesheetService, remoteTimesheetService));
+            displayForm.ShowDialog();
+            _isBusy = false;
+        }
+
+        public void UpdateProjectInfoDocuProps(ProjectController projectController)
+        {
+            if (projectController.ProjectId == null) return;
+            Entity sensei_project = projectController.DataverseService.GetProjectInfo(projectController.ProjectId);
+            Entity solution = projectController.DataverseService.GetOrganizationInfo();
+            if (sensei_project != null && solution != null)
+            {
+                projectController.ConnectedProjectName = sensei_project.GetAttributeValue<AliasedValue>("Project.sensei_name") != null ? (string)sensei_project.GetAttributeValue<AliasedValue>("Project.sensei_name").Value : projectController.ConnectedProjectName;
+                projectController.ConnectedProjectDescription = sensei_project.GetAttributeValue<AliasedValue>("Project.sensei_description") != null ? (string)sensei_project.GetAttributeValue<AliasedValue>("Project.sensei_description").Value : String.Empty;
+                DateTime lastSyncDate = sensei_project.GetAttributeValue<AliasedValue>("Project.sensei_lastsyncdate")?.Value != null ? (DateTime)sensei_project.GetAttributeValue<AliasedValue>("Project.sensei_lastsyncdate").Value : DateTime.MinValue;
+                projectController.ConnectedProjectLastSyncDate = lastSyncDate.Equals(DateTime.MinValue) ? "Never" : TimeZoneInfo.ConvertTimeFromUtc(lastSyncDate, TimeZoneInfo.Local).ToString("dd/MM/yyyy h:mm tt");
+                projectController.ConnectedEnvironmentSolutionVersion = solution.GetAttributeValue<AliasedValue>("Solution.version") != null ? (string)solution.GetAttributeValue<AliasedValue>("Solution.version").Value : String.Empty;
+                projectController.ConnectedEnvironmentName = solution.GetAttributeValue<string>("name") ?? String.Empty;
+            }
+
+            EntityReference me = projectController.DataverseService.WhoAmI();
+            Entity systemUser = projectController.DataverseService.GetSystemUserInfo(me.Id);
+
+            if (systemUser != null)
+            {
+                projectController.CurrentUser = systemUser.GetAttributeValue<string>("domainname");
+            }
+        }
+
+    }
+
+
+}
