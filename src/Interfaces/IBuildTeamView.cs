@@ -1,4 +1,3 @@
-using Veltebex.AddIn.Controllers;
 using Veltebex.AddIn.Models;
 using System;
 using System.Windows.Forms;

@@ -9,7 +9,7 @@ namespace Veltebex.AddIn.Interfaces
 {
     public interface IDataAccessService
     {
-        Task<(List<ListViewItem>, Dictionary<string, Entity>)> GetGlobalResourcesAsync(ListView list);
-        (List<ListViewItem>, Dictionary<string, BookableResourceLocal>) GetLocalResources(ListView list, Project ActiveProject);
+        Task<(List<ListViewItem> items, Dictionary<string, Entity> resourceMap)> GetGlobalResourcesAsync(ListView list);
+        (List<ListViewItem> items, Dictionary<string, BookableResourceLocal> localResources) GetLocalResources(ListView list, Project ActiveProject);
     }
 }

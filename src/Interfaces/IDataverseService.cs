@@ -6,6 +6,7 @@ using Microsoft.Xrm.Sdk.Metadata;
 using Microsoft.Xrm.Sdk.Query;
 using Newtonsoft.Json.Linq;
 using System;
+using Veltebex.AddIn.Models;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;

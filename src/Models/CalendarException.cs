@@ -5,7 +5,6 @@ using Microsoft.Xrm.Sdk.Query;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using static Microsoft.Office.Interop.MSProject.PjResource;
 
 namespace Veltebex.AddIn.Models
 {

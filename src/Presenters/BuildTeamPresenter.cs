@@ -3,6 +3,7 @@ using Veltebex.AddIn.Models;
 using Veltebex.AddIn.Services;
 using Veltebex.AddIn.Utils;
 using Microsoft.Office.Interop.MSProject;
+using Exception = System.Exception;
 using Microsoft.Xrm.Sdk;
 using System;
 using System.Collections.Generic;
@@ -408,7 +409,7 @@ namespace Veltebex.AddIn.Presenters
                         var updatedLocalItem = new BookableResourceLocal(localResource.UniqueId, globalResource.BookableResourceName, globalResource.Type, roleText, globalResource.State, globalResource.UniqueId, string.Empty, BuildTeamAction.Add) { Action = BuildTeamAction.Replace };
                         selectedLocalItem.Tag = updatedLocalItem;
                         selectedLocalItem.ImageIndex = updatedLocalItem.Type == BookableResource.BookableResourceTypes.Generic
-                            ? _view.List_GlobalResources.SmallImageList.Images.IndexOfKey(BookableResource.BookableResourceTypes.Generic.ToLower())
+                            ? _view.List_GlobalResources.SmallImageList.Images.IndexOfKey(BookableResource.BookableResourceTypes.Generic.ToString().ToLower())
                             : -1;
 
                         globalResource.Enabled = false;

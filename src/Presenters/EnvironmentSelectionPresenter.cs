@@ -139,7 +139,7 @@ namespace Veltebex.AddIn.Presenters
             {
                 foreach (var exception in aex.InnerExceptions)
                 {
-                    ExceptionHandlerService.HandleException(exception, ClassName: "EnvironmentSelectionPresenter", MethodName: "OnClick_NextButton", showMessageBox: false, hideNotify: true);
+                    ExceptionHandlerService.HandleException(exception, component: "EnvironmentSelectionPresenter", method: "OnClick_NextButton", displayMessage: false);
                 }
 
                 var firstInnerException = aex.InnerExceptions.FirstOrDefault();
@@ -151,21 +151,21 @@ namespace Veltebex.AddIn.Presenters
                         switch (fex.Detail.ErrorCode)
                         {
                             case -2147209463: //Missing Role Exception
-                                ExceptionHandlerService.HandleException(new VeltebexCustomException("ConnectionService_NoRoles", fex), ClassName: "EnvironmentSelectionPresenter", MethodName: "OnClick_NextButton");
+                                ExceptionHandlerService.HandleException(new VeltebexCustomException("ConnectionService_NoRoles", fex), component: "EnvironmentSelectionPresenter", method: "OnClick_NextButton");
                                 break;
 
                             case -2147167669: // No Dynamics License Exception
-                                ExceptionHandlerService.HandleException(new VeltebexCustomException("ConnectionService_NoLicense", fex), ClassName: "EnvironmentSelectionPresenter", MethodName: "OnClick_NextButton");
+                                ExceptionHandlerService.HandleException(new VeltebexCustomException("ConnectionService_NoLicense", fex), component: "EnvironmentSelectionPresenter", method: "OnClick_NextButton");
                                 break;
 
                             default: // Fallback for unknown error codes
-                                ExceptionHandlerService.HandleException(fex, ClassName: "EnvironmentSelectionPresenter", MethodName: "OnClick_NextButton");
+                                ExceptionHandlerService.HandleException(fex, component: "EnvironmentSelectionPresenter", method: "OnClick_NextButton");
                                 break;
                         }
                     }
                     else
                     {
-                        ExceptionHandlerService.HandleException(firstInnerException, ClassName: "EnvironmentSelectionPresenter", MethodName: "OnClick_NextButton");
+                        ExceptionHandlerService.HandleException(firstInnerException, component: "EnvironmentSelectionPresenter", method: "OnClick_NextButton");
                     }
                 }
             }
@@ -174,15 +174,15 @@ namespace Veltebex.AddIn.Presenters
                 switch (fex.Detail.ErrorCode)
                 {
                     case -2147209463: //Missing Role Exception
-                        ExceptionHandlerService.HandleException(new VeltebexCustomException("ConnectionService_NoRoles", fex), ClassName: "EnvironmentSelectionPresenter", MethodName: "OnClick_NextButton");
+                        ExceptionHandlerService.HandleException(new VeltebexCustomException("ConnectionService_NoRoles", fex), component: "EnvironmentSelectionPresenter", method: "OnClick_NextButton");
                         break;
 
                     case -2147167669: // No Dynamics License Exception
-                        ExceptionHandlerService.HandleException(new VeltebexCustomException("ConnectionService_NoLicense", fex), ClassName: "EnvironmentSelectionPresenter", MethodName: "OnClick_NextButton");
+                        ExceptionHandlerService.HandleException(new VeltebexCustomException("ConnectionService_NoLicense", fex), component: "EnvironmentSelectionPresenter", method: "OnClick_NextButton");
                         break;
 
                     default: // Fallback for unknown error codes
-                        ExceptionHandlerService.HandleException(fex, ClassName: "EnvironmentSelectionPresenter", MethodName: "OnClick_NextButton");
+                        ExceptionHandlerService.HandleException(fex, component: "EnvironmentSelectionPresenter", method: "OnClick_NextButton");
                         break;
                 }
             }

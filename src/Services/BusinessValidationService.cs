@@ -2,6 +2,7 @@ using Veltebex.AddIn.Interfaces;
 using Veltebex.AddIn.Models;
 using Veltebex.AddIn.Utils;
 using Microsoft.Office.Interop.MSProject;
+using Exception = System.Exception;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Messages;
 using Microsoft.Xrm.Sdk.Metadata;
@@ -217,10 +218,10 @@ namespace Veltebex.AddIn.Services
 					switch (mapping.Entity)
 					{
 						case "sensei_task":
-							return project.Tasks.Item[1].GetField((PjField)customField).GetType().Name;
+							return project.Tasks[1].GetField((PjField)customField).GetType().Name;
 
 						case "sensei_resourceassignment":
-							return project.Resources.Item[1].GetField((PjField)customField).GetType().Name;
+							return project.Resources[1].GetField((PjField)customField).GetType().Name;
 					}
 				}
 				return string.Empty;

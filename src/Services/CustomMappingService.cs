@@ -1,5 +1,3 @@
-using Veltebex.AddIn.Context;
-using Veltebex.AddIn.Dictionaries;
 using Veltebex.AddIn.Interfaces;
 using Veltebex.AddIn.Models;
 using Veltebex.AddIn.Utils;

@@ -49,7 +49,7 @@ namespace Veltebex.AddIn.Services
             var local = new BookableResourceLocal(
                 resource.UniqueID.ToString(),
                 resource.Name,
-                resource.EnterpriseGeneric ? BookableResource.BookableResourceTypes.Group : BookableResource.BookableResourceTypes.Client,
+                resource.EnterpriseGeneric ? BookableResource.BookableResourceTypes.Generic : BookableResource.BookableResourceTypes.Named,
                 resource.Text1 == string.Empty || resource.Text1 == null ? "None Applicable" : resource.Text1,
                  (resource.Text30 == string.Empty || resource.Text30 == null) ? !resource.EnterpriseInactive : true,
                 resource.Text30,

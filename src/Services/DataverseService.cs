@@ -1086,7 +1086,7 @@ namespace Veltebex.AddIn.Services
             WhoAmIRequest whoAmIRequest = new WhoAmIRequest();
             WhoAmIResponse whoAmIResponse = (WhoAmIResponse)serviceClient.Execute(whoAmIRequest);
 
-            var result = serviceClient.ExecuteWebRequest(HttpMethod.Get, "appmodules?$filter=uniquename eq 'sensei_kaizen'&$select=appmoduleid,uniquename").Content.ReadAsStringAsync().Result;
+            var result = serviceClient.ExecuteWebRequest(HttpMethod.Get, "appmodules?$filter=uniquename eq 'sensei_kaizen'&$select=appmoduleid,uniquename", null, null).Content.ReadAsStringAsync().Result;
 
             return JObject.Parse(result)["value"].Any();
         }
@@ -1100,7 +1100,7 @@ namespace Veltebex.AddIn.Services
         {
             var serviceClient = GetEnvironmentServiceClient(environmentId);
 
-            var result = serviceClient.ExecuteWebRequest(HttpMethod.Get, "sensei_projects?$expand=owningteam($select=azureactivedirectoryobjectid),sensei_externalproject_project_sensei_pro($select=sensei_name,sensei_url,_sensei_externalsystem_value,sensei_externalprojectidentifier;$filter=sensei_isprimary eq true)&$select=sensei_name,sensei_description,sensei_projectid").Content.ReadAsStringAsync().Result;
+            var result = serviceClient.ExecuteWebRequest(HttpMethod.Get, "sensei_projects?$expand=owningteam($select=azureactivedirectoryobjectid),sensei_externalproject_project_sensei_pro($select=sensei_name,sensei_url,_sensei_externalsystem_value,sensei_externalprojectidentifier;$filter=sensei_isprimary eq true)&$select=sensei_name,sensei_description,sensei_projectid", null, null).Content.ReadAsStringAsync().Result;
 
             var test = JObject.Parse(result);
 

@@ -11,7 +11,7 @@ namespace Veltebex.AddIn.Services
     public interface ITimesheetService
     {
         Task<TimesheetComparisonResult> ProcessTimesheets(Project ActiveProject, IProjectController ProjectController, IProgress<LoadingInput> progressBarUpdate, CancellationToken cancellationToken);
-        Task UpdateLocalTimesheetData(System.Collections.Generic.List<TimesheetListItem> listItems, TimesheetComparisonResult result, IProgress<LoadingInput> progressBarUpdate);
+        System.Threading.Tasks.Task UpdateLocalTimesheetData(System.Collections.Generic.List<TimesheetListItem> listItems, TimesheetComparisonResult result, IProgress<LoadingInput> progressBarUpdate);
         void Initialise(Control Control);
     }
 }

@@ -1,9 +1,10 @@
 using Veltebex.AddIn.Interfaces;
 using Veltebex.AddIn.Models;
-using Veltebex.AddIn.Services.Mapper;
 using Veltebex.AddIn.Utils;
 using Veltebex.Properties;
 using Microsoft.Office.Interop.MSProject;
+using Resources = Veltebex.Properties.Resources;
+using Exception = System.Exception;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Query;
 using System;

@@ -1,5 +1,6 @@
 using Veltebex.AddIn.Interfaces;
 using Veltebex.AddIn.Utils;
+using Constants = Veltebex.AddIn.Utils.Constants;
 using Veltebex.Properties;
 
 using Microsoft.Graph;
@@ -128,7 +129,7 @@ namespace Veltebex.AddIn.Services
 
                     log.Append(String.Format("Code:{0}\nMessage:{1}\nTrace:{2}", ex.Detail.ErrorCode, ex.Detail.Message, ex.Detail.TraceText));
 
-                    ExceptionHandlerService.HandleException(new VeltebexCustomException("ProjectUploadService_ErrorUploadProcess"), GetType().Name, MethodBase.GetCurrentMethod().Name, includeExceptionMessage: false, logToDatabase: true, log.ToString());
+                    ExceptionHandlerService.HandleException(new VeltebexCustomException("ProjectUploadService_ErrorUploadProcess"), GetType().Name, MethodBase.GetCurrentMethod().Name, displayMessage: false, logAppInsights: true, log.ToString());
                 }
             }
             catch (TimeoutException ex)
@@ -136,13 +137,13 @@ namespace Veltebex.AddIn.Services
                 var exception = $"Message:{ex.Message}" +
                         $"\nStackTrace:{ex.StackTrace}";
 
-                ExceptionHandlerService.HandleException(new VeltebexCustomException("ProjectUploadService_ErrorUploadProcess"), GetType().Name, MethodBase.GetCurrentMethod().Name, includeExceptionMessage: true, logToDatabase: true, exception);
+                ExceptionHandlerService.HandleException(new VeltebexCustomException("ProjectUploadService_ErrorUploadProcess"), GetType().Name, MethodBase.GetCurrentMethod().Name, displayMessage: true, logAppInsights: true, exception);
             }
             catch (Exception ex)
             {
                 var exception = $"Message:{ex.Message}";
 
-                ExceptionHandlerService.HandleException(new VeltebexCustomException("ProjectUploadService_ErrorUploadProcess"), GetType().Name, MethodBase.GetCurrentMethod().Name, includeExceptionMessage: true, logToDatabase: true, exception);
+                ExceptionHandlerService.HandleException(new VeltebexCustomException("ProjectUploadService_ErrorUploadProcess"), GetType().Name, MethodBase.GetCurrentMethod().Name, displayMessage: true, logAppInsights: true, exception);
             }
             finally
             {

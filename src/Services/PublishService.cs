@@ -283,7 +283,7 @@ namespace Veltebex.AddIn.Services
                 }
             }
 
-            _progressService.UpdateProgressBars(task, task.Name, Properties.Resources.PublishService_Status_Completed, closing:true);
+            _progressService.UpdateProgressBars(task, task.Name, Properties.Resources.PublishService_Status_Completed, updateOverallProgress: true);
         }
     }
 }

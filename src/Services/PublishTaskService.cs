@@ -8,6 +8,7 @@ using Veltebex.AddIn.Interfaces;
 using Veltebex.AddIn.Models;
 using Veltebex.AddIn.Utils;
 using Microsoft.Office.Interop.MSProject;
+using Exception = System.Exception;
 using Microsoft.Xrm.Sdk;
 using Task = System.Threading.Tasks.Task;
 

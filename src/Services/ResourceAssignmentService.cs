@@ -3,6 +3,8 @@ using Veltebex.AddIn.Models;
 using Veltebex.AddIn.Utils;
 using Veltebex.Properties;
 using Microsoft.Office.Interop.MSProject;
+using Resources = Veltebex.Properties.Resources;
+using Exception = System.Exception;
 using Microsoft.Xrm.Sdk;
 using System;
 using System.Collections.Concurrent;

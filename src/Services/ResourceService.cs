@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Office.Interop.MSProject;
+using Exception = System.Exception;
 using Microsoft.Xrm.Sdk;
 using System.Collections.Generic;
 using System.Text.Json;

@@ -62,7 +62,7 @@ namespace Veltebex.AddIn.Services {
                 DataCache.Instance.PublishMetrics.Add("Deleted Dependencies",
                     dependencyList.Where(o => o.RequestType == DataverseRequestType.Delete).ToList().Count);
 
-                await dependencyList.ForEachAsync(service.ServiceClient.RecommendedDegreesOfParallelism,
+                await Utilities.ForEachAsync(dependencyList, service.ServiceClient.RecommendedDegreesOfParallelism,
                     async Dependency => {
                         Interlocked.Increment(ref counter);
                         progressService.UpdateProgressBars(dependencyTask,

@@ -2,6 +2,7 @@ using Veltebex.AddIn.Interfaces;
 using Veltebex.AddIn.Models;
 using Veltebex.AddIn.Utils;
 using Microsoft.Office.Interop.MSProject;
+using Exception = System.Exception;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,6 +2,7 @@ using Veltebex.AddIn.Models;
 using Veltebex.AddIn.Services;
 using Veltebex.AddIn.Utils;
 using Microsoft.Office.Interop.MSProject;
+using Exception = System.Exception;
 using Microsoft.Xrm.Sdk;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,6 @@
 using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Office.Interop.MSProject;
+using Exception = System.Exception;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

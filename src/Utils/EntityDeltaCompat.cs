@@ -39,7 +39,7 @@ namespace Veltebex.AddIn.Utils
             int varIterationCount = 0; //This is meant to keep track of how far along in the loop we are for percentage display to the user in the form
             var varIterationTotalCount = entList.Count; //Collection count for percentage tracking
 
-            var processTask = progressService.InitialiseProcessTask(Resources.PublishService_ProcessTask_PublishTasksDeltas, Resources.PublishService_Status_Validating);
+            var processTask = progressService.InitialiseProcessTask((int)ProcessTaskEnumerator.PublishTasksDeltas, Resources.PublishService_Status_Validating);
 
             //Iterate through each object in the dictionary and compare with record to set flag
             foreach (var ent in entList)
@@ -189,7 +189,7 @@ namespace Veltebex.AddIn.Utils
             int varIterationCount = 0; //This is meant to keep track of how far along in the loop we are for percentage display to the user in the form
             var varIterationTotalCount = ResourceDict.Count; //Collection count for percentage tracking
 
-            var processTask = progressService.InitialiseProcessTask(Resources.PublishService_ProcessTask_PublishResourcesDeltas, Resources.PublishService_Status_Processing);
+            var processTask = progressService.InitialiseProcessTask((int)ProcessTaskEnumerator.PublishResourcesDeltas, Resources.PublishService_Status_Processing);
 
             //Iterate through each object in the dictionary and compare with record to set flag
             foreach (var resKvpair in ResourceDict)
@@ -303,7 +303,7 @@ namespace Veltebex.AddIn.Utils
             int varIterationCount = 0; //This is meant to keep track of how far along in the loop we are for percentage display to the user in the form
             var varIterationTotalCount = TaskDependencies.Count; //Collection count for percentage tracking
 
-            var processTask = progressService.InitialiseProcessTask(Resources.PublishService_ProcessTask_PublishTasksDependenciesDeltas, Resources.PublishService_Status_Processing);
+            var processTask = progressService.InitialiseProcessTask((int)ProcessTaskEnumerator.PublishTasksDependenciesDeltas, Resources.PublishService_Status_Processing);
 
             //Going through all the dependencies from the OM
             foreach (var dependency in TaskDependencies)

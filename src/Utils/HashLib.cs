@@ -48,7 +48,7 @@ namespace Veltebex.AddIn.Utils
         /// <param name="type"></param> The type of the object. Will select fields that we need to traverse, depending on the object type.
         /// <param name="allFields"></param> All the fields of the object.
         /// <returns></returns>
-        public static string Hash(Entity entity, int type, string[] allFields)
+        public static string Hash(Entity entity, int type, string[] allFields = null)
         {
             return Convert.ToBase64String(HashCode(entity, type, allFields));
         }

@@ -455,9 +455,9 @@ namespace Veltebex.AddIn.Utils
             {
                 ExceptionHandlerService.HandleException(
                     ex,
-                    source: "Utilities",
-                    callSite: nameof(ForEachAsync),
-                    logToAppInsights: true
+                    component: "Utilities",
+                    method: nameof(ForEachAsync),
+                    logAppInsights: true
                 );
                 throw;
             }

@@ -1132,6 +1132,15 @@ namespace Veltebex.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Validating.
+        /// </summary>
+        internal static string PublishService_Status_Validating {
+            get {
+                return ResourceManager.GetString("PublishService_Status_Validating", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Unable to import remote timesheet..
         /// </summary>
         internal static string RemoteTimesheetService_Import_Error {

@@ -1,0 +1,29 @@
+using Microsoft.Office.Tools.Ribbon;
+
+namespace Veltebex.AddIn
+{
+    public partial class VeltebexRibbon
+    {
+        private ProjectController ActiveController => Globals.VeltebexAddIn.GetProjectController(Globals.VeltebexAddIn.Application.ActiveProject);
+
+        private void VeltebexRibbon_Load(object sender, RibbonUIEventArgs e)
+        {
+            Globals.VeltebexAddIn?.RefreshRibbon();
+        }
+
+        private void btnConnect_Click(object sender, RibbonControlEventArgs e)
+        {
+            ActiveController.BtnConnect_Click();
+        }
+
+        private void btnPublish_Click(object sender, RibbonControlEventArgs e)
+        {
+            ActiveController.BtnPublish_Click();
+        }
+
+        private void btnUpdate_Click(object sender, RibbonControlEventArgs e)
+        {
+            ActiveController.BtnUpdate_Click();
+        }
+    }
+}
