@@ -63,8 +63,8 @@ namespace Veltebex.AddIn.Services
         public static Dictionary<string, EntityMetadata> GenerateEntityMetadataDict(PublishService publishService)
         {
             IOrganizationService orgService = publishService.DataverseService.OrgService;
-            string cylevioTaskLogicalName = new Entity("cylevio_task").LogicalName;
-            string cylevioResourceAssignLogicalName = new Entity("cylevio_resourceassignment").LogicalName;
+            string cylevioTaskLogicalName = new Entity("sensei_task").LogicalName;
+            string cylevioResourceAssignLogicalName = new Entity("sensei_resourceassignment").LogicalName;
 
             Dictionary<string, EntityMetadata> dict = new Dictionary<string, EntityMetadata>
             {
@@ -120,7 +120,7 @@ namespace Veltebex.AddIn.Services
             Dictionary<string, CustomFieldMapping> veltebexEntityMetadataMappingDict = null;
             if (taskOrAssignment is Microsoft.Office.Interop.MSProject.Task)
             {
-                entityName = "cylevio_task";
+                entityName = "sensei_task";
                 itemName = ((Microsoft.Office.Interop.MSProject.Task)taskOrAssignment).Name;
                 if (_cylevioTaskVeltebexEntityMetadataMappingDict == null)
                 {
@@ -130,7 +130,7 @@ namespace Veltebex.AddIn.Services
             }
             else if (taskOrAssignment is Microsoft.Office.Interop.MSProject.Assignment)
             {
-                entityName = "cylevio_resourceassignment";
+                entityName = "sensei_resourceassignment";
                 itemName = ((Microsoft.Office.Interop.MSProject.Assignment)taskOrAssignment).ResourceName;
                 if (_cylevioResourceAssignmentVeltebexEntityMetadataMappingDict == null)
                 {
@@ -221,11 +221,11 @@ namespace Veltebex.AddIn.Services
             string internalName = string.Empty;
             if (taskOrAssignment is Microsoft.Office.Interop.MSProject.Task)
             {
-                return "cylevio_task";
+                return "sensei_task";
             }
             else if (taskOrAssignment is Microsoft.Office.Interop.MSProject.Assignment)
             {
-                return "cylevio_resourceassignment";
+                return "sensei_resourceassignment";
             }
 
             return internalName;
@@ -558,8 +558,8 @@ namespace Veltebex.AddIn.Services
         {
             return fieldMapping.Entity switch
             {
-                "cylevio_task" => PjFieldType.pjTask,
-                "cylevio_resource" => PjFieldType.pjResource,
+                "sensei_task" => PjFieldType.pjTask,
+                "sensei_resource" => PjFieldType.pjResource,
                 _ => PjFieldType.pjProject,
             };
         }

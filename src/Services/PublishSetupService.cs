@@ -49,7 +49,7 @@ namespace Veltebex.AddIn.Services
         {
             try
             {
-                var entity = new DataverseEntity("cylevio_task");
+                var entity = new DataverseEntity("sensei_task");
 
                 var task = Task.GetType();
 
@@ -114,7 +114,7 @@ namespace Veltebex.AddIn.Services
                                     case double: entity[mappingItem.VeltebexField] = Convert.ToDecimal((double)prop) / 60; break; // Minutes to Hours
                                     case DateTime:
                                         DateTime tmpDate = (DateTime)prop;
-                                        if (mappingItem.VeltebexField == "cylevio_taskstart" || mappingItem.VeltebexField == "cylevio_taskfinish")
+                                        if (mappingItem.VeltebexField == "sensei_taskstart" || mappingItem.VeltebexField == "sensei_taskfinish")
                                         {
                                             entity[mappingItem.VeltebexField] = tmpDate;
                                             entity[mappingItem.VeltebexField + "datetime"] = tmpDate;
@@ -130,27 +130,27 @@ namespace Veltebex.AddIn.Services
                     }
                 }
 
-                entity["cylevio_project"] = new DataverseEntityReference("cylevio_project", ConnectedProjectId);
-                entity["cylevio_effortremainingoverride"] = Convert.ToDecimal(Task.RemainingWork) / 60; //Minutes to hours
-                entity["cylevio_percentcomplete"] = (int)Task.PercentComplete;
-                entity["cylevio_fieldlock"] = taskCustomFieldLock;
-                entity["cylevio_originofchange"] = "CylevioSync";
-                entity["cylevio_externalprojectid"] = externalProjectId;
-                entity["cylevio_index"] = Task.ID;
-                entity["cylevio_locked"] = lockedField == 0 ? false : Veltebex.AddIn.Utils.Utilities.ToBool(Task.GetField(lockedField));
+                entity["sensei_project"] = new DataverseEntityReference("sensei_project", ConnectedProjectId);
+                entity["sensei_effortremainingoverride"] = Convert.ToDecimal(Task.RemainingWork) / 60; //Minutes to hours
+                entity["sensei_percentcomplete"] = (int)Task.PercentComplete;
+                entity["sensei_fieldlock"] = taskCustomFieldLock;
+                entity["sensei_originofchange"] = "CylevioSync";
+                entity["sensei_externalprojectid"] = externalProjectId;
+                entity["sensei_index"] = Task.ID;
+                entity["sensei_locked"] = lockedField == 0 ? false : Veltebex.AddIn.Utils.Utilities.ToBool(Task.GetField(lockedField));
 
                 var bucketEntity = SetupBucket(Task, ConnectedProjectId);
 
                 if (bucketEntity != null)
                 {
-                    entity["cylevio_bucket"] = bucketEntity.GetAttributeValue<string>("cylevio_externalid");
+                    entity["sensei_bucket"] = bucketEntity.GetAttributeValue<string>("sensei_externalid");
                 }
 
                 var sprintEntity = SetupSprint(Task, ConnectedProjectId);
 
                 if (sprintEntity != null)
                 {
-                    entity["cylevio_sprint"] = sprintEntity.GetAttributeValue<string>("cylevio_name");
+                    entity["sensei_sprint"] = sprintEntity.GetAttributeValue<string>("sensei_name");
                 }
 
                 entity = EntityDelta.NormalizeEntity(dataverseService.OrgService, entity);
@@ -171,7 +171,7 @@ namespace Veltebex.AddIn.Services
         {
             try
             {
-                var entity = new DataverseEntity("cylevio_resourceassignment");
+                var entity = new DataverseEntity("sensei_resourceassignment");
 
                 var assignment = Assignment.GetType();
 
@@ -190,7 +190,7 @@ namespace Veltebex.AddIn.Services
                             case "Resource Name":
                                 var resourceMapping = resourceMappings.FirstOrDefault();
                                 var guid = new Guid(resourceMapping?.RemoteResourceGuid ?? resourceMapping?.LocalResourceGuid);
-                                entity[mappingItem.VeltebexField] = new Microsoft.Xrm.Sdk.EntityReference("cylevio_bookableresource", guid);
+                                entity[mappingItem.VeltebexField] = new Microsoft.Xrm.Sdk.EntityReference("sensei_bookableresource", guid);
                                 break;
                             case "Resource Units":
 
@@ -209,7 +209,7 @@ namespace Veltebex.AddIn.Services
                     return null;
                 }
 
-                entity["cylevio_externalassignmentid"] = Assignment.Guid;
+                entity["sensei_externalassignmentid"] = Assignment.Guid;
 
                 return entity;
             }
@@ -243,11 +243,11 @@ namespace Veltebex.AddIn.Services
                 {
                     Constants.DependencyType.TryGetValue(taskDependencyTypeValue, out int value);
 
-                    return new DataverseEntity("cylevio_taskdependency")
+                    return new DataverseEntity("sensei_taskdependency")
                     {
-                        ["cylevio_task"] = ParentUniqueId,
-                        ["cylevio_taskdependency"] = Task.UniqueID,
-                        ["cylevio_type"] = new DataverseOptionSetValue(value)
+                        ["sensei_task"] = ParentUniqueId,
+                        ["sensei_taskdependency"] = Task.UniqueID,
+                        ["sensei_type"] = new DataverseOptionSetValue(value)
                     };
                 }
                 else
@@ -265,7 +265,7 @@ namespace Veltebex.AddIn.Services
 
         private string AddCustomFieldsToFieldLock(DataverseEntity task)
         {
-            var localDefaultLock = "{\"value\":[\"cylevio_duration\",\"cylevio_percentcomplete\",\"cylevio_effort\",\"cylevio_effortcompleted\",\"cylevio_effortremainingoverride\",\"cylevio_index\",\"cylevio_milestone\",\"cylevio_name\",\"cylevio_summary\",\"cylevio_taskfinish\",\"cylevio_taskstart\",\"cylevio_locked\",\"cylevio_tasktype\",\"cylevio_tasknumber\",\"cylevio_notes\"]}";
+            var localDefaultLock = "{\"value\":[\"sensei_duration\",\"sensei_percentcomplete\",\"sensei_effort\",\"sensei_effortcompleted\",\"sensei_effortremainingoverride\",\"sensei_index\",\"sensei_milestone\",\"sensei_name\",\"sensei_summary\",\"sensei_taskfinish\",\"sensei_taskstart\",\"sensei_locked\",\"sensei_tasktype\",\"sensei_tasknumber\",\"sensei_notes\"]}";
 
             var customFields = task.Attributes.Keys.ToArray();
 
@@ -301,12 +301,12 @@ namespace Veltebex.AddIn.Services
                         return bucketEntity;
                     }
 
-                    bucketEntity = new DataverseEntity("cylevio_bucket")
+                    bucketEntity = new DataverseEntity("sensei_bucket")
                     {
-                        ["cylevio_name"] = boardTask.TaskBoardStatus,
-                        ["cylevio_project"] = new DataverseEntityReference("cylevio_project", connectedProjectId),
-                        ["cylevio_externalid"] = Convert.ToString(boardTask.BoardColumnUid),
-                        ["cylevio_order"] = Convert.ToDecimal(boardTask.BoardColumnId)
+                        ["sensei_name"] = boardTask.TaskBoardStatus,
+                        ["sensei_project"] = new DataverseEntityReference("sensei_project", connectedProjectId),
+                        ["sensei_externalid"] = Convert.ToString(boardTask.BoardColumnUid),
+                        ["sensei_order"] = Convert.ToDecimal(boardTask.BoardColumnId)
                     };
 
                     bucketDictionary.Add(boardTask.BoardColumnUid, bucketEntity);
@@ -349,12 +349,12 @@ namespace Veltebex.AddIn.Services
                         return null;
                     }
 
-                    sprintEntity = new DataverseEntity("cylevio_sprint")
+                    sprintEntity = new DataverseEntity("sensei_sprint")
                     {
-                        ["cylevio_name"] = sprintName,
-                        ["cylevio_project"] = new DataverseEntityReference("cylevio_project", connectedProjectId),
-                        ["cylevio_start"] = start,
-                        ["cylevio_finish"] = end
+                        ["sensei_name"] = sprintName,
+                        ["sensei_project"] = new DataverseEntityReference("sensei_project", connectedProjectId),
+                        ["sensei_start"] = start,
+                        ["sensei_finish"] = end
                     };
 
                     sprintDictionary.Add(sprintTask.Sprint, sprintEntity);
@@ -417,7 +417,7 @@ namespace Veltebex.AddIn.Services
                     segments.Add(segment);
                 }
 
-                entity["cylevio_segments"] = Utilities.Serialize<Segment[]>(segments.ToArray());
+                entity["sensei_segments"] = Utilities.Serialize<Segment[]>(segments.ToArray());
             }
         }
     }

@@ -38,7 +38,7 @@ namespace Veltebex.AddIn.Utils
                 if (rGuid == null || rGuid == string.Empty)
                 {
                     DeltaWrapper dw = new DeltaWrapper() { Hash = hash, MMPId = ent.Key, Entity = ent.Value, RequestType = DataverseRequestType.Create };
-                    dw.Entity.Attributes.Add("cylevio_hash", hash);
+                    dw.Entity.Attributes.Add("sensei_hash", hash);
                     deltaList.Add(dw);
                     continue;
                 }
@@ -52,14 +52,14 @@ namespace Veltebex.AddIn.Utils
                 if (remoteTask == null)
                 {
                     DeltaWrapper dw = new DeltaWrapper() { MMPId = ent.Key, Hash = hash, Entity = ent.Value, RequestType = DataverseRequestType.Create };
-                    dw.Entity.Attributes.Add("cylevio_hash", hash);
+                    dw.Entity.Attributes.Add("sensei_hash", hash);
                     deltaList.Add(dw);
                     continue;
                 };
 
                 hash = HashLib.Hash(ent.Value, (int)LocalEntityType.Task, allFields.ToArray());
 
-                var parent = remoteTask.GetAttributeValue<EntityReference>("cylevio_parenttask");
+                var parent = remoteTask.GetAttributeValue<EntityReference>("sensei_parenttask");
 
                 if ((project.Tasks[ent.Key].OutlineParent != null && project.Tasks[ent.Key].OutlineLevel > 1)
                     || (parent != null))
@@ -72,13 +72,13 @@ namespace Veltebex.AddIn.Utils
                             Id = remoteTask.Id.ToString(),
                             MMPId = ent.Key,
                             Hash = hash,
-                            RemoteHash = remoteTask.GetAttributeValue<string>("cylevio_hash"),
+                            RemoteHash = remoteTask.GetAttributeValue<string>("sensei_hash"),
                             Entity = ent.Value,
                             RemoteEntity = remoteTask,
                             RequestType = DataverseRequestType.Update
                         };
                         dws.Entity.Id = remoteTask.Id;
-                        dws.Entity.Attributes.Add("cylevio_hash", hash);
+                        dws.Entity.Attributes.Add("sensei_hash", hash);
 
                         deltaList.Add(dws);
 
@@ -88,7 +88,7 @@ namespace Veltebex.AddIn.Utils
                     }
                 }
 
-                string rHash = remoteTask.GetAttributeValue<string>("cylevio_hash");
+                string rHash = remoteTask.GetAttributeValue<string>("sensei_hash");
 
                 if (rHash != hash || hash != HashLib.Hash(ent.Value, (int)LocalEntityType.Task, allFields.ToArray()))
                 {
@@ -103,7 +103,7 @@ namespace Veltebex.AddIn.Utils
                         RequestType = DataverseRequestType.Update
                     };
                     dw.Entity.Id = remoteTask.Id;
-                    dw.Entity.Attributes.Add("cylevio_hash", hash);
+                    dw.Entity.Attributes.Add("sensei_hash", hash);
                     deltaList.Add(dw);
                     remoteTasks.Entities.Remove(remoteTask);
                 }
@@ -157,34 +157,34 @@ namespace Veltebex.AddIn.Utils
 
                     if (src != null)
                     {
-                        resource["cylevio_task"] = new EntityReference("cylevio_task", src.Id);
+                        resource["sensei_task"] = new EntityReference("sensei_task", src.Id);
                     }
 
 
-                    var rGuid = resource.GetAttributeValue<string>("cylevio_externalassignmentid");
+                    var rGuid = resource.GetAttributeValue<string>("sensei_externalassignmentid");
                     var hash = HashLib.Hash(resource, (int)LocalEntityType.Assignment);
 
                     if (rGuid == null || rGuid == string.Empty)
                     {
                         DeltaWrapper dw = new DeltaWrapper() { Hash = hash, MMPId = taskResourceList.Key, Entity = resource, RequestType = DataverseRequestType.Create };
-                        dw.Entity.Attributes.Add("cylevio_hash", hash);
+                        dw.Entity.Attributes.Add("sensei_hash", hash);
                         deltaList.Add(dw);
                         continue;
                     }
 
                     var remoteAssigmnent =
                         (from t in RemoteAssignments.Entities
-                         where t.GetAttributeValue<string>("cylevio_externalassignmentid").ToUpper() == rGuid.ToUpper()
+                         where t.GetAttributeValue<string>("sensei_externalassignmentid").ToUpper() == rGuid.ToUpper()
                          select t).FirstOrDefault();
 
                     if (remoteAssigmnent == null)
                     {
                         DeltaWrapper dw = new DeltaWrapper() { MMPId = taskResourceList.Key, Hash = hash, Entity = resource, RequestType = DataverseRequestType.Create };
-                        dw.Entity.Attributes.Add("cylevio_hash", hash);
+                        dw.Entity.Attributes.Add("sensei_hash", hash);
                         deltaList.Add(dw);
                         continue;
                     }
-                    else if (remoteAssigmnent.GetAttributeValue<string>("cylevio_hash") != hash)
+                    else if (remoteAssigmnent.GetAttributeValue<string>("sensei_hash") != hash)
                     {
                         DeltaWrapper dw = new DeltaWrapper()
                         {
@@ -195,7 +195,7 @@ namespace Veltebex.AddIn.Utils
                             RequestType = DataverseRequestType.Update
                         };
                         dw.Entity.Id = remoteAssigmnent.Id;
-                        dw.Entity.Attributes.Add("cylevio_hash", hash);
+                        dw.Entity.Attributes.Add("sensei_hash", hash);
 
                         deltaList.Add(dw);
 
@@ -214,7 +214,7 @@ namespace Veltebex.AddIn.Utils
                         RequestType = DataverseRequestType.NoOp
                     };
                     dwNoOp.Entity.Id = remoteAssigmnent.Id;
-                    dwNoOp.Entity.Attributes.Add("cylevio_hash", hash);
+                    dwNoOp.Entity.Attributes.Add("sensei_hash", hash);
                     deltaList.Add(dwNoOp);
 
                     RemoteAssignments.Entities.Remove(remoteAssigmnent);
@@ -248,19 +248,19 @@ namespace Veltebex.AddIn.Utils
 
                 var remoteDependency =
                     (from _t in RemoteDependencies.Entities
-                     where _t.GetAttributeValue<EntityReference>("cylevio_task")?.Id == dependency.GetAttributeValue<EntityReference>("cylevio_task").Id
-                     && _t.GetAttributeValue<EntityReference>("cylevio_taskdependency")?.Id == dependency.GetAttributeValue<EntityReference>("cylevio_taskdependency").Id
+                     where _t.GetAttributeValue<EntityReference>("sensei_task")?.Id == dependency.GetAttributeValue<EntityReference>("sensei_task").Id
+                     && _t.GetAttributeValue<EntityReference>("sensei_taskdependency")?.Id == dependency.GetAttributeValue<EntityReference>("sensei_taskdependency").Id
                      select _t).FirstOrDefault();
 
                 if (remoteDependency == null)
                 {
                     DeltaWrapper dw = new DeltaWrapper() { Hash = hash, Entity = dependency, RequestType = DataverseRequestType.Create };
-                    dw.Entity.Attributes.Add("cylevio_hash", hash);
+                    dw.Entity.Attributes.Add("sensei_hash", hash);
                     deltaList.Add(dw);
                     continue;
                 };
 
-                var rHash = remoteDependency.GetAttributeValue<string>("cylevio_hash");
+                var rHash = remoteDependency.GetAttributeValue<string>("sensei_hash");
 
                 if (hash != rHash)
                 {
@@ -273,7 +273,7 @@ namespace Veltebex.AddIn.Utils
                         RequestType = DataverseRequestType.Update
                     };
                     dw.Entity.Id = remoteDependency.Id;
-                    dw.Entity.Attributes.Add("cylevio_hash", hash);
+                    dw.Entity.Attributes.Add("sensei_hash", hash);
                     deltaList.Add(dw);
                     RemoteDependencies.Entities.Remove(remoteDependency);
                 }
@@ -288,7 +288,7 @@ namespace Veltebex.AddIn.Utils
                         RequestType = DataverseRequestType.NoOp
                     };
                     dw.Entity.Id = remoteDependency.Id;
-                    dw.Entity.Attributes.Add("cylevio_hash", hash);
+                    dw.Entity.Attributes.Add("sensei_hash", hash);
                     deltaList.Add(dw);
                     RemoteDependencies.Entities.Remove(remoteDependency);
                 }
