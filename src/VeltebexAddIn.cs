@@ -11,6 +11,7 @@ namespace Veltebex.AddIn
     public partial class VeltebexAddIn
     {
         private readonly Dictionary<Project, ProjectController> projectControllers = new Dictionary<Project, ProjectController>();
+        private VeltebexAutomation automation;
 
         public string MyVersion { get; set; }
 
@@ -30,6 +31,11 @@ namespace Veltebex.AddIn
 
         private void VeltebexAddIn_Shutdown(object sender, EventArgs e)
         {
+        }
+
+        protected override object RequestComAddInAutomationService()
+        {
+            return automation ?? (automation = new VeltebexAutomation(Application));
         }
 
         internal void RefreshRibbon()
