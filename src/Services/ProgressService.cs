@@ -96,6 +96,7 @@ namespace Veltebex.AddIn.Services
 
             if (updateTaskProgress != int.MinValue)
             {
+                taskProgress.Report(new ProgressInput(updateTaskProgress));
                 // Reset and calculate new overall progress
                 // Calculate the overall progress value
                 double perTaskProgress = (double)updateTaskProgress / (taskDictionary.Count * 100);

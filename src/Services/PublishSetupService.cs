@@ -134,7 +134,7 @@ namespace Veltebex.AddIn.Services
                 entity["sensei_effortremainingoverride"] = Convert.ToDecimal(Task.RemainingWork) / 60; //Minutes to hours
                 entity["sensei_percentcomplete"] = (int)Task.PercentComplete;
                 entity["sensei_fieldlock"] = taskCustomFieldLock;
-                entity["sensei_originofchange"] = "CylevioSync";
+                entity["sensei_originofchange"] = "SenseiSync";
                 entity["sensei_externalprojectid"] = externalProjectId;
                 entity["sensei_index"] = Task.ID;
                 entity["sensei_locked"] = lockedField == 0 ? false : Veltebex.AddIn.Utils.Utilities.ToBool(Task.GetField(lockedField));

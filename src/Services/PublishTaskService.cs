@@ -208,7 +208,7 @@ namespace Veltebex.AddIn.Services
                                 taskUpdate.Id = entity.Value.Id;
                                 taskUpdate["sensei_parenttask"] = new EntityReference
                                 {
-                                    Id = taskAssociation[task.OutlineParent.UniqueID]
+                                    LogicalName = "sensei_task", Id = taskAssociation[task.OutlineParent.UniqueID]
                                 };
                                 result.Add(taskUpdate);
                             }

@@ -21,7 +21,7 @@ namespace Veltebex.AddIn.Utils
 
     public enum LoadingScreenTask
     {
-        PublishMPP = Constants.PublishService_MPPProcessId
+        PublishMPP = Constants.PublishService_UploadFile
     }
 
     public enum MSProjectProperties
