@@ -559,7 +559,7 @@ namespace Veltebex.AddIn.Services
             return fieldMapping.Entity switch
             {
                 "sensei_task" => PjFieldType.pjTask,
-                "sensei_resource" => PjFieldType.pjResource,
+                "sensei_resourceassignment" => PjFieldType.pjResource,
                 _ => PjFieldType.pjProject,
             };
         }

@@ -82,12 +82,8 @@ namespace Veltebex.AddIn.Services
            
             _progressService = progressService;
             _progressService.UpdateTaskDictionary(taskDictionary);
-            projectUpdateService = new ProjectUpdateService(progressService, DataverseService, externalProjectId, cancellationToken);
             projectUploadService = new ProjectUploadService(DataverseService, progressService);
-            taskDependencyService = new TaskDependencyService(progressService, DataverseService, cancellationToken);
-            resourceAssignmentService = new ResourceAssignmentService(progressService, DataverseService, cancellationToken);
             projectDesktopConfigSetting = await new BusinessValidationService(DataverseService).GetProjectDesktopConfig();
-            publishTaskService = new PublishTaskService(progressService, DataverseService, projectDesktopConfigSetting, cancellationToken);
             currencyService = new CurrencyService(DataverseService);
             customMappingService = new CustomMappingService(CustomMappingService.GenerateEntityMetadataDict(this));
             customMappingService.ValidateCustomMappings(Globals.VeltebexAddIn.Application.ActiveProject, projectDesktopConfigSetting);
@@ -113,6 +109,10 @@ namespace Veltebex.AddIn.Services
         public async Task<Error<PublishError>> ExecuteTaskAsync(CancellationToken cancellationToken, Action onCloseButtonOnClick)
         {
             this.cancellationToken = cancellationToken;
+            projectUpdateService = new ProjectUpdateService(_progressService, DataverseService, externalProjectId, cancellationToken);
+            taskDependencyService = new TaskDependencyService(_progressService, DataverseService, cancellationToken);
+            resourceAssignmentService = new ResourceAssignmentService(_progressService, DataverseService, cancellationToken);
+            publishTaskService = new PublishTaskService(_progressService, DataverseService, projectDesktopConfigSetting, cancellationToken);
             _progressService.SetupTasks();
             DataCache.Instance.PublishMetrics = new Dictionary<string, double>();
 
