@@ -75,6 +75,8 @@ namespace Veltebex.Stubs.Dataverse
     {
         internal readonly object Sync = new object();
         internal readonly Dictionary<string, TableSchema> Schema = new Dictionary<string, TableSchema>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>One-to-many navigation properties: "parent.navigation" to "child.lookupattribute".</summary>
+        internal readonly Dictionary<string, string> Relationships = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         readonly List<StoreEnvironment> environments = new List<StoreEnvironment>();
         readonly List<StoreUser> users = new List<StoreUser>();
 
@@ -110,6 +112,7 @@ namespace Veltebex.Stubs.Dataverse
                 s.Attributes["createdon"] = s.Attributes["modifiedon"] = "DateTime";
                 s.Attributes["createdby"] = s.Attributes["modifiedby"] = "Lookup:systemuser";
                 foreach (var a in (JObject)t.Value["attributes"]) s.Attributes[a.Key] = (string)a.Value;
+                foreach (var r in (JObject)t.Value["relationships"] ?? new JObject()) Relationships[t.Key + "." + r.Key] = (string)r.Value;
                 Schema[t.Key] = s;
             }
             foreach (var u in seed["signInUsers"] ?? new JArray())
@@ -167,17 +170,26 @@ namespace Veltebex.Stubs.Dataverse
         {
             lock (Sync)
             {
-                var envs = new JObject();
-                foreach (var env in environments)
+                // one row per line, so the file reads (and diffs) well
+                var sb = new System.Text.StringBuilder();
+                sb.Append("{\n  \"savedAt\": ").Append(JsonConvert.ToString(DateTime.UtcNow.ToString("o")))
+                  .Append(",\n  \"seed\": ").Append(JsonConvert.ToString(Path.GetFullPath(SeedPath))).Append(",\n  \"environments\": {");
+                for (int e = 0; e < environments.Count; e++)
                 {
-                    var tables = new JObject();
-                    foreach (var t in env.Tables) tables[t.Key] = new JArray(t.Value.Select(WriteRow));
-                    envs[env.UniqueName] = tables;
+                    sb.Append(e == 0 ? "\n" : ",\n").Append("    ").Append(JsonConvert.ToString(environments[e].UniqueName)).Append(": {");
+                    var tables = environments[e].Tables.ToList();
+                    for (int t = 0; t < tables.Count; t++)
+                    {
+                        sb.Append(t == 0 ? "\n" : ",\n").Append("      ").Append(JsonConvert.ToString(tables[t].Key)).Append(": [");
+                        sb.Append(string.Join(",", tables[t].Value.Select(r => "\n        " + WriteRow(r).ToString(Formatting.None))));
+                        sb.Append(tables[t].Value.Count > 0 ? "\n      ]" : "]");
+                    }
+                    sb.Append("\n    }");
                 }
-                var doc = new JObject { ["savedAt"] = DateTime.UtcNow.ToString("o"), ["seed"] = Path.GetFullPath(SeedPath), ["environments"] = envs };
+                sb.Append("\n  }\n}\n");
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(WorkingCopyPath)));
                 var tmp = WorkingCopyPath + ".tmp";
-                File.WriteAllText(tmp, doc.ToString(Formatting.Indented));
+                File.WriteAllText(tmp, sb.ToString());
                 if (File.Exists(WorkingCopyPath)) File.Delete(WorkingCopyPath);
                 File.Move(tmp, WorkingCopyPath);
             }

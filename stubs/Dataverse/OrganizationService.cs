@@ -209,6 +209,11 @@ namespace Veltebex.Stubs.Dataverse
         // ---------- Execute ----------
         public OrganizationResponse Execute(OrganizationRequest request)
         {
+            lock (store.Sync) return Dispatch(request);
+        }
+
+        OrganizationResponse Dispatch(OrganizationRequest request)
+        {
             switch (request.RequestName)
             {
                 case "Create": return new CreateResponse { Results = { ["id"] = Create((Entity)request["Target"]) } };
@@ -225,10 +230,8 @@ namespace Veltebex.Stubs.Dataverse
                 case "RetrieveCurrentOrganization":
                     return new RetrieveCurrentOrganizationResponse { Results = { ["Detail"] = DataverseStandIn.CurrentOrganizationDetail(Environment) } };
                 case "RetrieveEntity":
-                    lock (store.Sync)
-                        return new RetrieveEntityResponse { Results = { ["EntityMetadata"] = Metadata.Entity(SchemaOf((string)request["LogicalName"])) } };
+                    return new RetrieveEntityResponse { Results = { ["EntityMetadata"] = Metadata.Entity(SchemaOf((string)request["LogicalName"])) } };
                 case "RetrieveAttribute":
-                    lock (store.Sync)
                     {
                         var s = SchemaOf((string)request["EntityLogicalName"]);
                         var name = (string)request["LogicalName"];
@@ -236,7 +239,6 @@ namespace Veltebex.Stubs.Dataverse
                         return new RetrieveAttributeResponse { Results = { ["AttributeMetadata"] = Metadata.Attribute(s, name) } };
                     }
                 case "RetrieveUserPrivilegeByPrivilegeName":
-                    lock (store.Sync)
                     {
                         var name = (string)request["PrivilegeName"];
                         var user = (Guid)request["UserId"];
@@ -244,7 +246,6 @@ namespace Veltebex.Stubs.Dataverse
                         return new RetrieveUserPrivilegeByPrivilegeNameResponse { Results = { ["RolePrivileges"] = privileges } };
                     }
                 case "RetrievePrincipalAccess":
-                    lock (store.Sync)
                     {
                         var principal = (EntityReference)request["Principal"];
                         var target = (EntityReference)request["Target"];
