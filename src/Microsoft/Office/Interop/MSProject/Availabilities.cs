@@ -6,7 +6,7 @@ namespace Microsoft.Office.Interop.MSProject
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [ComImport, Guid("1251566C-2BDF-11D2-9EAC-00C04FB92E6F"), DefaultMember("Item"), TypeIdentifier]
+    [ComImport, Guid("1251566C-2BDF-11D2-9EAC-00C04FB92E6F"), DefaultMember("Item")]
     public interface Availabilities : IEnumerable
     {
         [DispId(-4), MethodImpl(MethodImplOptions.InternalCall)]

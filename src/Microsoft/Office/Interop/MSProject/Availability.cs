@@ -5,7 +5,7 @@ namespace Microsoft.Office.Interop.MSProject
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [ComImport, Guid("1251566D-2BDF-11D2-9EAC-00C04FB92E6F"), TypeIdentifier]
+    [ComImport, Guid("1251566D-2BDF-11D2-9EAC-00C04FB92E6F")]
     public interface Availability
     {
         [DispId(1)]

@@ -6,7 +6,7 @@ namespace Microsoft.Office.Interop.MSProject
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [ComImport, Guid("000C0C44-0000-0000-C000-000000000046"), DefaultMember("Item"), TypeIdentifier]
+    [ComImport, Guid("000C0C44-0000-0000-C000-000000000046"), DefaultMember("Item")]
     public interface Calendars : IEnumerable
     {
         [DispId(0xfff4)]

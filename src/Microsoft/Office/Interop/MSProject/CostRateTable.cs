@@ -6,7 +6,7 @@ namespace Microsoft.Office.Interop.MSProject
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [ComImport, Guid("000C0C56-0000-0000-C000-000000000046"), DefaultMember("Index"), TypeIdentifier]
+    [ComImport, Guid("000C0C56-0000-0000-C000-000000000046"), DefaultMember("Index")]
     public interface CostRateTable
     {
         [DispId(0)]

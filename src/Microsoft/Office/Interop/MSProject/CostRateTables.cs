@@ -5,7 +5,7 @@ namespace Microsoft.Office.Interop.MSProject
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [ComImport, Guid("000C0C55-0000-0000-C000-000000000046"), TypeIdentifier]
+    [ComImport, Guid("000C0C55-0000-0000-C000-000000000046")]
     public interface CostRateTables : IEnumerable
     {
         [DispId(0)]

@@ -6,7 +6,7 @@ namespace Microsoft.Office.Interop.MSProject
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [ComImport, Guid("936F4D59-007B-4F7B-8932-90A40FC44391"), DefaultMember("Name"), TypeIdentifier]
+    [ComImport, Guid("936F4D59-007B-4F7B-8932-90A40FC44391"), DefaultMember("Name")]
     public interface Exception
     {
         [DispId(0)]

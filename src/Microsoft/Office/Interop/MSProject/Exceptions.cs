@@ -6,7 +6,7 @@ namespace Microsoft.Office.Interop.MSProject
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [ComImport, Guid("9DBAEC97-ADA1-4488-8845-818E734F182E"), DefaultMember("Item"), TypeIdentifier]
+    [ComImport, Guid("9DBAEC97-ADA1-4488-8845-818E734F182E"), DefaultMember("Item")]
     public interface Exceptions : IEnumerable
     {
         [DispId(-4), MethodImpl(MethodImplOptions.InternalCall)]
