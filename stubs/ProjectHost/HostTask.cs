@@ -65,6 +65,14 @@ namespace Veltebex.ProjectHost
         public dynamic Deadline { get => deadline ?? (object)"NA"; set => deadline = value is string s && s == "NA" ? (DateTime?)null : Convert.ToDateTime(value); }
         public dynamic Date10 { get => date10 ?? (object)"NA"; set => date10 = value is string s && s == "NA" ? (DateTime?)null : Convert.ToDateTime(value); }
 
+        // Custom fields that Publish reads by name when the Veltebex config maps them, and the task board and sprint that it
+        // reads through `dynamic` (the sample plans have neither a board nor sprints).
+        public string Text1 => GetField(PjField.pjTaskText1);
+        public string Text2 => GetField(PjField.pjTaskText2);
+        public double Number1 => double.TryParse(GetField(PjField.pjTaskNumber1), out double n) ? n : 0;
+        public object BoardColumnUid => null;
+        public string Sprint => null;
+
         public dynamic Summary
         {
             get
