@@ -23,6 +23,6 @@ namespace Veltebex.AddIn.Models
     }
     public class ResourceFinanceSyncConfigSettingDefault
     {
-        public const string Default = "{&#xA;  &amp;quot;allowResourceToFinanceSync&amp;quot;: true,&#xA;  &amp;quot;calculationMode&amp;quot;: &amp;quot;Proposed Only&amp;quot;,&#xA;  &amp;quot;defaultCostCategory&amp;quot;: &amp;quot;2e76784f-de6c-eb11-a812-002248146a25&amp;quot;,&#xA;  &amp;quot;rateType&amp;quot;: &amp;quot;Cost&amp;quot; &#xA;}";
+        public const string Default = "{\n  \"allowResourceToFinanceSync\": true,\n  \"calculationMode\": \"Proposed Only\",\n  \"defaultCostCategory\": \"2e76784f-de6c-eb11-a812-002248146a25\",\n  \"rateType\": \"Cost\" \n}";
     }
 }
