@@ -220,6 +220,17 @@ namespace Veltebex.AddIn
             _isBusy = false;
         }
 
+        internal void BtnBuildTeam_Click()
+        {
+            if (!IsConnected || _isBusy) return;
+            _isBusy = true;
+            using (BuildTeamForm displayForm = new BuildTeamForm(new ResourceMappingService(DataverseService)))
+            {
+                displayForm.ShowDialog();
+            }
+            _isBusy = false;
+        }
+
         public void UpdateProjectInfoDocuProps(ProjectController projectController)
         {
             if (projectController.ProjectId == null) return;

@@ -68,6 +68,7 @@ namespace Veltebex.AddIn
             this.btnBuildTeam.Name = "btnBuildTeam";
             this.btnBuildTeam.OfficeImageId = "ResourceSheet";
             this.btnBuildTeam.SuperTip = "Bring Veltebex's bookable resources into the plan.";
+            this.btnBuildTeam.Click += new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.btnBuildTeam_Click);
             // 
             // btnOpenLinkedInformation
             // 

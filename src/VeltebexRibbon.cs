@@ -25,5 +25,10 @@ namespace Veltebex.AddIn
         {
             ActiveController.BtnUpdate_Click();
         }
+
+        private void btnBuildTeam_Click(object sender, RibbonControlEventArgs e)
+        {
+            ActiveController.BtnBuildTeam_Click();
+        }
     }
 }
