@@ -231,6 +231,51 @@ namespace Veltebex.AddIn
             _isBusy = false;
         }
 
+        internal void BtnOpenLinkedInformation_Click()
+        {
+            try
+            {
+                if (IsConnected) UpdateProjectInfoDocuProps(this);
+                using (LinkedInformationForm displayForm = new LinkedInformationForm(this))
+                {
+                    displayForm.ShowDialog();
+                }
+            }
+            catch (System.Exception ex)
+            {
+                ExceptionHandlerService.HandleException(ex, GetType().Name, nameof(BtnOpenLinkedInformation_Click), true, true);
+            }
+        }
+
+        internal void BtnOpenInVeltebex_Click() => OpenInVeltebex(null);
+
+        internal void BtnResourceRequests_Click() => OpenInVeltebex("resourcerequests");
+
+        internal void BtnFinance_Click() => OpenInVeltebex("finance");
+
+        /// <summary>
+        /// The linked Veltebex project's record in the environment's web application, optionally on one of its areas.
+        /// </summary>
+        public string GetProjectRecordUrl(string area = null)
+        {
+            return $"{DataverseService.GetOrganizationURL()}/main.aspx?pagetype=entityrecord&etn=sensei_project&id={ConnectedProjectId}" + (area == null ? string.Empty : $"&tab={area}");
+        }
+
+        private void OpenInVeltebex(string area)
+        {
+            if (!IsConnected) return;
+            try
+            {
+                string url = GetProjectRecordUrl(area);
+                ApplicationInsights.TrackEvent("Open in Veltebex", new System.Collections.Generic.Dictionary<string, string> { { "Url", url } });
+                System.Diagnostics.Process.Start(url);
+            }
+            catch (System.Exception ex)
+            {
+                ExceptionHandlerService.HandleException(ex, GetType().Name, nameof(OpenInVeltebex), true, true);
+            }
+        }
+
         public void UpdateProjectInfoDocuProps(ProjectController projectController)
         {
             if (projectController.ProjectId == null) return;

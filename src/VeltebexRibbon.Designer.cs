@@ -75,24 +75,28 @@ namespace Veltebex.AddIn
             this.btnOpenLinkedInformation.Label = "Linked Information";
             this.btnOpenLinkedInformation.Name = "btnOpenLinkedInformation";
             this.btnOpenLinkedInformation.OfficeImageId = "Info";
+            this.btnOpenLinkedInformation.Click += new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.btnOpenLinkedInformation_Click);
             // 
             // btnOpenInVeltebex
             // 
             this.btnOpenInVeltebex.Label = "Open in Veltebex";
             this.btnOpenInVeltebex.Name = "btnOpenInVeltebex";
             this.btnOpenInVeltebex.OfficeImageId = "OpenInBrowser";
+            this.btnOpenInVeltebex.Click += new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.btnOpenInVeltebex_Click);
             // 
             // btnResourceRequests
             // 
             this.btnResourceRequests.Label = "Resource Requests";
             this.btnResourceRequests.Name = "btnResourceRequests";
             this.btnResourceRequests.SuperTip = "Open the linked project's resource requests in Veltebex.";
+            this.btnResourceRequests.Click += new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.btnResourceRequests_Click);
             // 
             // btnFinance
             // 
             this.btnFinance.Label = "Finance";
             this.btnFinance.Name = "btnFinance";
             this.btnFinance.SuperTip = "Open the linked project's finance in Veltebex.";
+            this.btnFinance.Click += new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.btnFinance_Click);
             // 
             // VeltebexRibbon
             // 

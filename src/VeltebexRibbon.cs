@@ -30,5 +30,25 @@ namespace Veltebex.AddIn
         {
             ActiveController.BtnBuildTeam_Click();
         }
+
+        private void btnOpenLinkedInformation_Click(object sender, RibbonControlEventArgs e)
+        {
+            ActiveController.BtnOpenLinkedInformation_Click();
+        }
+
+        private void btnOpenInVeltebex_Click(object sender, RibbonControlEventArgs e)
+        {
+            ActiveController.BtnOpenInVeltebex_Click();
+        }
+
+        private void btnResourceRequests_Click(object sender, RibbonControlEventArgs e)
+        {
+            ActiveController.BtnResourceRequests_Click();
+        }
+
+        private void btnFinance_Click(object sender, RibbonControlEventArgs e)
+        {
+            ActiveController.BtnFinance_Click();
+        }
     }
 }
