@@ -406,7 +406,7 @@ namespace Veltebex.AddIn.Presenters
                         var roleText = globalResource.Type == BookableResource.BookableResourceTypes.Generic ? globalResource.BookableResourceName : globalResource.Role;
                         selectedLocalItem.SubItems[1].Text = roleText;
 
-                        var updatedLocalItem = new BookableResourceLocal(localResource.UniqueId, globalResource.BookableResourceName, globalResource.Type, roleText, globalResource.State, globalResource.UniqueId, string.Empty, BuildTeamAction.Add) { Action = BuildTeamAction.Replace };
+                        var updatedLocalItem = new BookableResourceLocal(localResource.UniqueId, globalResource.BookableResourceName, globalResource.Type, roleText, globalResource.State, globalResource.UniqueId, string.Empty, BuildTeamAction.Add) { Action = _initialStateDict.ContainsKey(localResource.UniqueId) ? BuildTeamAction.Replace : BuildTeamAction.Add };
                         selectedLocalItem.Tag = updatedLocalItem;
                         selectedLocalItem.ImageIndex = updatedLocalItem.Type == BookableResource.BookableResourceTypes.Generic
                             ? _view.List_GlobalResources.SmallImageList.Images.IndexOfKey(BookableResource.BookableResourceTypes.Generic.ToString().ToLower())
