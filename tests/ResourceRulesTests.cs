@@ -51,6 +51,14 @@ namespace Veltebex.AddIn.Tests
             Assert.Equal(new[] { 0.0 }, resources[1].CostRateTables["A"].PayRates.Cast<PayRate>().Select(r => (double)r.StandardRate));
         }
 
+        [Fact]
+        public void FinanceSyncFallsBackToItsDefaultSetting()
+        {
+            var linked = new LinkedSample();
+            linked.Controller.OrgService.Delete("sensei_senseiconfigsettings", new Guid("d0000001-0000-4000-8000-000000000071"));
+            Assert.Equal("Cost", new BusinessValidationService(linked.Controller.DataverseService).GetResourceFinanceSyncConfig().Result.RateType);
+        }
+
         [Theory]
         [InlineData(955000001, null, "Veltebex Default Calendar")]
         [InlineData(955000001, "UK Part Time", "Veltebex UK Part Time")]
