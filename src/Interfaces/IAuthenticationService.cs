@@ -1,5 +1,6 @@
 using Microsoft.Identity.Client;
 using System.Threading.Tasks;
+using Veltebex.AddIn.Utils;
 
 namespace Veltebex.AddIn.Interfaces
 {
@@ -7,9 +8,9 @@ namespace Veltebex.AddIn.Interfaces
     {
         IAccount Account { get; set; }
         Task<string> AcquireDiscoveryToken();
-        Task<string> AcquireDataverseToken(string webAppUrl, string tenantId);
-        Task<AuthenticationResult> AcquireGraphToken(System.Guid tenantId);
-        Task<AuthenticationResult> AcquireTokenWithScopes(IPublicClientApplication app, string[] scopes, string tenantId = null);
+        Task<string> AcquireDataverseToken(string webAppUrl, string tenantId, string username);
+        Task<AuthenticationResult> AcquireGraphToken(System.Guid tenantId, string username = null);
+        Task<AuthenticationResult> AcquireTokenWithScopes(ClientApplicationType appType, IPublicClientApplication app, string[] scopes, string tenantId = null, string username = null);
         void CacheHelper(IPublicClientApplication app);
     }
 }

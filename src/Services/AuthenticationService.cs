@@ -6,11 +6,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Veltebex.AddIn.Interfaces;
 using Veltebex.AddIn.Utils;
 
 namespace Veltebex.AddIn.Services
 {
-    public class AuthenticationService
+    public class AuthenticationService : IAuthenticationService
     {
         private const string clientId = "00000000-0000-0000-0000-000000000000";
         private IAccount account;
@@ -83,7 +84,7 @@ namespace Veltebex.AddIn.Services
         }
 
         // Helper to ensure token acquisition satisfies all scopes
-        private async Task<AuthenticationResult> AcquireTokenWithScopes(ClientApplicationType appType, IPublicClientApplication app, string[] scopes, string tenantId = null, string username = null)
+        public async Task<AuthenticationResult> AcquireTokenWithScopes(ClientApplicationType appType, IPublicClientApplication app, string[] scopes, string tenantId = null, string username = null)
         {
 
             IAccount existingAccount = null;
@@ -173,7 +174,7 @@ namespace Veltebex.AddIn.Services
             return null;
         }
 
-        private async void CacheHelper(IPublicClientApplication app)
+        public async void CacheHelper(IPublicClientApplication app)
         {
             string loginCacheFolderLocation = System.IO.Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Veltebex");
 
