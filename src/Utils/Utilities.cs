@@ -486,10 +486,17 @@ namespace Veltebex.AddIn.Utils
             }
         }
 
+        /// <summary>
+        /// Where the release manifest is published: an http(s) URL, or a file:// URL of a folder holding manifest.json.
+        /// </summary>
+        public static string ManifestBaseUrl { get; set; } = "https://project-latest.updates.example";
+
         public static async Task<string> DownloadManifest()
         {
-            var baseUrl = "https://project-latest.updates.example"; 
+            var baseUrl = ManifestBaseUrl; 
             var manifestFileName = "manifest.json";
+            if (new Uri(baseUrl).IsFile)
+                return File.ReadAllText(Path.Combine(new Uri(baseUrl).LocalPath, manifestFileName));
 
             var client = new HttpClient
             {
