@@ -9,6 +9,7 @@ namespace Veltebex.AddIn.Interfaces
     public interface IConnectionService
     {
         IEnvironmentService EnvironmentService { get; }
+        Entity SelectedProject { get; set; }
         void EnvironmentDiscoveryProcess();
         Task<EntityCollection> GetProjectsForEnvironment(ServiceClient client);
         Task Link(Project activeProject);
