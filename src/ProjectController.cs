@@ -178,6 +178,22 @@ namespace Veltebex.AddIn
             }
         }
 
+        /// <summary>
+        /// Reconnects a plan linked before to its environment from the saved connection, without any dialog.
+        /// </summary>
+        internal async void Reconnect()
+        {
+            if (string.IsNullOrEmpty(ConnectedConnectionId)) return;
+            try
+            {
+                await new ConnectionService(new EnvironmentService()).PseudoConnect(ConnectedConnectionId);
+            }
+            catch (System.Exception ex)
+            {
+                ExceptionHandlerService.HandleException(ex, GetType().Name, nameof(Reconnect), displayMessage: false, logAppInsights: true);
+            }
+        }
+
         internal void BtnPublish_Click()
         {
             if (!IsConnected || _isBusy) return;

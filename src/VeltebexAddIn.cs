@@ -24,6 +24,7 @@ namespace Veltebex.AddIn
             MyVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
             Application.NewProject += project => GetProjectController(project).Update();
+            Application.NewProject += project => GetProjectController(project).Reconnect();
             Application.WindowActivate += window => RefreshRibbon();
             RefreshRibbon();
         }
