@@ -179,7 +179,7 @@ namespace Veltebex.AddIn
         }
 
         /// <summary>
-        /// Reconnects a plan linked before to its environment from the saved connection, without any dialog.
+        /// Reconnects a plan linked before to its environment from the saved connection, without any dialog (when the add-in first sees the plan).
         /// </summary>
         internal async void Reconnect()
         {

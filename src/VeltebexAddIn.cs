@@ -24,7 +24,6 @@ namespace Veltebex.AddIn
             MyVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
             Application.NewProject += project => GetProjectController(project).Update();
-            Application.NewProject += project => GetProjectController(project).Reconnect();
             Application.WindowActivate += window => RefreshRibbon();
             RefreshRibbon();
         }
@@ -45,6 +44,7 @@ namespace Veltebex.AddIn
             {
                 controller = new ProjectController(project, Globals.VeltebexRibbon, new DataverseService());
                 projectControllers.Add(project, controller);
+                controller.Reconnect();
             }
             return controller;
         }
