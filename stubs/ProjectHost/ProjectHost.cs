@@ -1,7 +1,11 @@
 // Stand-in for the VSTO runtime's part in Microsoft Project: opens the plans, creates the add-in with the application,
 // raises its Startup, builds its ribbon and raises the ribbon's Load, and switches the active plan as the user would.
+using System;
 using System.Linq;
 using Veltebex.AddIn;
+using Veltebex.AddIn.Services;
+using Veltebex.AddIn.Utils;
+using Veltebex.Stubs.Dataverse;
 
 namespace Veltebex.ProjectHost
 {
@@ -24,9 +28,14 @@ namespace Veltebex.ProjectHost
             return host;
         }
 
-        // The Dataverse and sign-in stand-ins are put in place here, before the add-in starts (left to the integration).
+        // The Dataverse and sign-in stand-ins are put in place here, before the add-in starts; the release manifest is the one next to the host.
         static void UseVeltebexStandIns()
         {
+            var store = new DataverseStore(seedPath: System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json"));
+            EnvironmentService.Authentication = new StandInAuthenticationService(new SignInStandIn(store));
+            EnvironmentService.DiscoverOrganizations = async (tokenProvider, uri) => DataverseStandIn.DiscoverOrganizations(store, await tokenProvider(uri.ToString()));
+            EnvironmentService.CreateClient = (url, tokenProvider) => DataverseStandIn.CreateServiceClient(store, url.ToString(), tokenProvider(url.ToString()).Result);
+            Utilities.ManifestBaseUrl = new Uri(AppDomain.CurrentDomain.BaseDirectory).AbsoluteUri;
         }
 
         public void Activate(HostProject project) => Application.Activate(project);
