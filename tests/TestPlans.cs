@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using Veltebex.ProjectHost;
+using Xunit;
+
+// The add-in and its stand-ins are process-wide (Globals, the EnvironmentService hooks): the tests run one at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Veltebex.AddIn.Tests
 {
@@ -9,6 +13,12 @@ namespace Veltebex.AddIn.Tests
     /// </summary>
     public static class TestPlans
     {
+        static TestPlans()
+        {
+            // A run keeps the application data (the Dataverse stand-in's working copy, saved connections, log) in a folder of its own
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "veltebex-tests", "config-" + Guid.NewGuid().ToString("N")));
+        }
+
         public static string CopyOfSample()
         {
             string folder = Path.Combine(Path.GetTempPath(), "veltebex-tests", Guid.NewGuid().ToString("N"));
