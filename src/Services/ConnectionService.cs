@@ -87,7 +87,8 @@ namespace Veltebex.AddIn.Services
             var projectController = Globals.VeltebexAddIn.GetProjectController(activeProject);
             if (headless)
             {
-                await PseudoConnect(projectController.ConnectedConnectionId);
+                // The automation caller blocks this thread until the publish ends: reconnect away from its synchronization context
+                await Task.Run(() => PseudoConnect(projectController.ConnectedConnectionId)).ConfigureAwait(false);
                 return;
             }
 
