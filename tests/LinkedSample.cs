@@ -4,9 +4,6 @@ using Veltebex.AddIn.Utils;
 using Veltebex.Stubs.Dataverse;
 using Xunit;
 
-// The add-in is reached through the static Globals, so tests that open a host run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Veltebex.AddIn.Tests
 {
     /// <summary>
