@@ -178,6 +178,22 @@ namespace Veltebex.AddIn
             }
         }
 
+        /// <summary>
+        /// Reconnects a plan linked before to its environment from the saved connection, without any dialog (when the add-in first sees the plan).
+        /// </summary>
+        internal async void Reconnect()
+        {
+            if (string.IsNullOrEmpty(ConnectedConnectionId)) return;
+            try
+            {
+                await new ConnectionService(new EnvironmentService()).PseudoConnect(ConnectedConnectionId);
+            }
+            catch (System.Exception ex)
+            {
+                ExceptionHandlerService.HandleException(ex, GetType().Name, nameof(Reconnect), displayMessage: false, logAppInsights: true);
+            }
+        }
+
         internal void BtnPublish_Click()
         {
             if (!IsConnected || _isBusy) return;
@@ -218,6 +234,62 @@ namespace Veltebex.AddIn
             TimesheetActualsImportForm displayForm = new TimesheetActualsImportForm(new TimesheetService(resourceMappingService, localTimesheetService, remoteTimesheetService));
             displayForm.ShowDialog();
             _isBusy = false;
+        }
+
+        internal void BtnBuildTeam_Click()
+        {
+            if (!IsConnected || _isBusy) return;
+            _isBusy = true;
+            using (BuildTeamForm displayForm = new BuildTeamForm(new ResourceMappingService(DataverseService)))
+            {
+                displayForm.ShowDialog();
+            }
+            _isBusy = false;
+        }
+
+        internal void BtnOpenLinkedInformation_Click()
+        {
+            try
+            {
+                if (IsConnected) UpdateProjectInfoDocuProps(this);
+                using (LinkedInformationForm displayForm = new LinkedInformationForm(this))
+                {
+                    displayForm.ShowDialog();
+                }
+            }
+            catch (System.Exception ex)
+            {
+                ExceptionHandlerService.HandleException(ex, GetType().Name, nameof(BtnOpenLinkedInformation_Click), true, true);
+            }
+        }
+
+        internal void BtnOpenInVeltebex_Click() => OpenInVeltebex(null);
+
+        internal void BtnResourceRequests_Click() => OpenInVeltebex("resourcerequests");
+
+        internal void BtnFinance_Click() => OpenInVeltebex("finance");
+
+        /// <summary>
+        /// The linked Veltebex project's record in the environment's web application, optionally on one of its areas.
+        /// </summary>
+        public string GetProjectRecordUrl(string area = null)
+        {
+            return $"{DataverseService.GetOrganizationURL()}/main.aspx?pagetype=entityrecord&etn=sensei_project&id={ConnectedProjectId}" + (area == null ? string.Empty : $"&tab={area}");
+        }
+
+        private void OpenInVeltebex(string area)
+        {
+            if (!IsConnected) return;
+            try
+            {
+                string url = GetProjectRecordUrl(area);
+                ApplicationInsights.TrackEvent("Open in Veltebex", new System.Collections.Generic.Dictionary<string, string> { { "Url", url } });
+                System.Diagnostics.Process.Start(url);
+            }
+            catch (System.Exception ex)
+            {
+                ExceptionHandlerService.HandleException(ex, GetType().Name, nameof(OpenInVeltebex), true, true);
+            }
         }
 
         public void UpdateProjectInfoDocuProps(ProjectController projectController)

@@ -50,6 +50,7 @@ namespace Veltebex.AddIn
             {
                 controller = new ProjectController(project, Globals.VeltebexRibbon, new DataverseService());
                 projectControllers.Add(project, controller);
+                controller.Reconnect();
             }
             return controller;
         }

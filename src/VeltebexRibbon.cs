@@ -25,5 +25,30 @@ namespace Veltebex.AddIn
         {
             ActiveController.BtnUpdate_Click();
         }
+
+        private void btnBuildTeam_Click(object sender, RibbonControlEventArgs e)
+        {
+            ActiveController.BtnBuildTeam_Click();
+        }
+
+        private void btnOpenLinkedInformation_Click(object sender, RibbonControlEventArgs e)
+        {
+            ActiveController.BtnOpenLinkedInformation_Click();
+        }
+
+        private void btnOpenInVeltebex_Click(object sender, RibbonControlEventArgs e)
+        {
+            ActiveController.BtnOpenInVeltebex_Click();
+        }
+
+        private void btnResourceRequests_Click(object sender, RibbonControlEventArgs e)
+        {
+            ActiveController.BtnResourceRequests_Click();
+        }
+
+        private void btnFinance_Click(object sender, RibbonControlEventArgs e)
+        {
+            ActiveController.BtnFinance_Click();
+        }
     }
 }
