@@ -28,7 +28,7 @@ namespace Veltebex.AddIn.Tests
         }
 
         [Fact]
-        public void BuildTeamAddsReplacesAndRemovesResourcesAndSavesTheMapping()
+        public void BuildTeamAddsReplacesAndRemovesResourcesAndSavesTheMapping() => Ui.Run(() =>
         {
             var linked = new LinkedSample();
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
@@ -62,6 +62,6 @@ namespace Veltebex.AddIn.Tests
                 .Single(r => (string)r["sensei_key"] == "resourceMapping")["sensei_value"];
             Assert.Contains(Alex, mapping, StringComparison.OrdinalIgnoreCase);
             Assert.DoesNotContain("Bob Chen", mapping);
-        }
+        });
     }
 }

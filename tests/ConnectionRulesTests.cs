@@ -34,20 +34,20 @@ namespace Veltebex.AddIn.Tests
         [InlineData(ProjectDesktop, 3, false, false)] // linked to another plan
         [InlineData(ProjectDesktop, 3, true, true)]   // linked to this plan
         [InlineData("11111111-2222-3333-4444-555555555555", 0, true, false)] // linked to another system
-        public async Task ProjectsCanBeLinkedOnlyWhenFreeOrLinkedToThisPlan(string externalSystem, int tasks, bool thisPlansProject, bool enabled)
+        public void ProjectsCanBeLinkedOnlyWhenFreeOrLinkedToThisPlan(string externalSystem, int tasks, bool thisPlansProject, bool enabled) => Ui.Run(async () =>
         {
             var id = Guid.NewGuid();
             var projects = await new BusinessValidationService(null).ValidateProjects(new EntityCollection { Entities = { ProjectRow(id, externalSystem, tasks) } },
                 thisPlansProject ? id.ToString() : Guid.NewGuid().ToString());
 
             Assert.Equal(enabled, projects.Entities.Single().GetAttributeValue<bool>("Enabled"));
-        }
+        });
 
         [Theory]
         [InlineData("Contoso Projects", null)]
         [InlineData("Contoso Sales", nameof(Veltebex.Properties.Resources.EnvironmentService_VeltebexNotInstalled))]
         [InlineData("Contoso Legacy PMO", nameof(Veltebex.Properties.Resources.EnvironmentService_VeltebexMinimumRequirement))]
-        public async Task EnvironmentNeedsVeltebexAtTheManifestsMinimumVersion(string environmentName, string error)
+        public void EnvironmentNeedsVeltebexAtTheManifestsMinimumVersion(string environmentName, string error) => Ui.Run(async () =>
         {
             TestPlans.OpenSample();
             var service = new EnvironmentService();
@@ -59,7 +59,7 @@ namespace Veltebex.AddIn.Tests
             else
                 Assert.Equal(Veltebex.Properties.Resources.ResourceManager.GetString(error),
                     (await Assert.ThrowsAsync<VeltebexCustomException>(() => service.IsValidEnvironment(environments, environment))).Message);
-        }
+        });
 
         private sealed class Answer : IMessageBox
         {
@@ -71,7 +71,7 @@ namespace Veltebex.AddIn.Tests
         [Theory]
         [InlineData(DialogResult.OK, "GBP")]
         [InlineData(DialogResult.Cancel, "USD")]
-        public async Task CurrencyMismatchAlignsThePlanOnOkAndStopsOnCancel(DialogResult answer, string planCurrency)
+        public void CurrencyMismatchAlignsThePlanOnOkAndStopsOnCancel(DialogResult answer, string planCurrency) => Ui.Run(async () =>
         {
             var plan = TestPlans.OpenSample().Application.Active;
             var service = new EnvironmentService();
@@ -90,6 +90,6 @@ namespace Veltebex.AddIn.Tests
 
             Assert.Equal(planCurrency, plan.CurrencyCode);
             Assert.Equal(answer == DialogResult.Cancel, cancelled);
-        }
+        });
     }
 }

@@ -60,7 +60,7 @@ namespace Veltebex.AddIn.Tests
             new DataverseStore(seedPath: System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json")).GetEnvironment("https://contoso-projects.crm4.dynamics.com").Rows(table).Any(row => row.TryGetValue(attribute, out var v) && v?.ToString() == value);
 
         [Fact]
-        public void RibbonConnectsThePlanReopensItLinkedAndDisconnectsIt()
+        public void RibbonConnectsThePlanReopensItLinkedAndDisconnectsIt() => Ui.Run(() =>
         {
             var testContext = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
@@ -110,6 +110,6 @@ namespace Veltebex.AddIn.Tests
             {
                 SynchronizationContext.SetSynchronizationContext(testContext);
             }
-        }
+        });
     }
 }

@@ -9,7 +9,7 @@ namespace Veltebex.AddIn.Tests
         static string Field(Form form, string name) => form.Controls[name].Text;
 
         [Fact]
-        public void LinkedPlanShowsItsDetailsAndOpensItsRecord()
+        public void LinkedPlanShowsItsDetailsAndOpensItsRecord() => Ui.Run(() =>
         {
             var linked = new LinkedSample();
             var controller = linked.Controller;
@@ -31,10 +31,10 @@ namespace Veltebex.AddIn.Tests
             Assert.EndsWith(record, controller.GetProjectRecordUrl());
             Assert.EndsWith(record + "&tab=resourcerequests", controller.GetProjectRecordUrl("resourcerequests"));
             Assert.EndsWith(record + "&tab=finance", controller.GetProjectRecordUrl("finance"));
-        }
+        });
 
         [Fact]
-        public void UnlinkedPlanSaysSo()
+        public void UnlinkedPlanSaysSo() => Ui.Run(() =>
         {
             var host = TestPlans.OpenSample();
             using (var form = new LinkedInformationForm(host.AddIn.GetProjectController(host.Application.ActiveProject)))
@@ -43,6 +43,6 @@ namespace Veltebex.AddIn.Tests
                 Assert.True(form.Controls["LabelNotLinked"].Visible);
                 Assert.False(form.Controls["LabelProjectNameValue"].Visible);
             }
-        }
+        });
     }
 }

@@ -12,9 +12,6 @@ using Veltebex.ProjectHost;
 using Veltebex.Stubs.Dataverse;
 using Xunit;
 
-// The tests that open plans in the host share the add-in's static Globals, so they run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Veltebex.AddIn.Tests
 {
     /// <summary>
@@ -37,12 +34,12 @@ namespace Veltebex.AddIn.Tests
 
             Controller = Globals.VeltebexAddIn.GetProjectController(Plan);
             Controller.OrgService = Controller.ServiceClient = DataverseStandIn.CreateServiceClient(store, environment, store.Users[0].UserPrincipalName);
-            Controller.DataverseService.CheckIfEnvironmentHasVeltebex().Wait();
+            Task.Run(() => Controller.DataverseService.CheckIfEnvironmentHasVeltebex()).Wait();
             Controller.ProjectId = Utilities.GetProjectId(Plan);
             Controller.ConnectedProjectId = projectId;
             Utilities.SetDocumentProperty("ProjectId", Plan, Controller.ProjectId);
             Utilities.SetDocumentProperty("ConnectedProjectId", Plan, projectId);
-            Controller.DataverseService.LinkProject(ProjectId, Controller.ProjectId, Plan).Wait();
+            Task.Run(() => Controller.DataverseService.LinkProject(ProjectId, Controller.ProjectId, Plan)).Wait();
 
             var bookable = store.GetEnvironment(environment).Rows("sensei_bookableresource").Select(r => r["sensei_bookableresourceid"].ToString().ToUpper()).ToList();
             int i = 0;

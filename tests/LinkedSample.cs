@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.IO;
 using Veltebex.AddIn.Utils;
 using Veltebex.Stubs.Dataverse;
@@ -26,7 +27,7 @@ namespace Veltebex.AddIn.Tests
             Controller.ServiceClient = DataverseStandIn.CreateServiceClient(Store, Environment, "megan@contoso.example");
             Controller.OrgService = Controller.ServiceClient;
             string projectId = Utilities.GetProjectId(project);
-            Controller.DataverseService.LinkProject(new Guid(VeltebexProjectId), projectId, project).Wait();
+            Task.Run(() => Controller.DataverseService.LinkProject(new Guid(VeltebexProjectId), projectId, project)).Wait();
             Controller.ProjectId = projectId;
             Controller.ConnectedProjectId = VeltebexProjectId;
             Controller.ConnectedProjectName = "Office Relocation";

@@ -27,7 +27,7 @@ namespace Veltebex.AddIn.Tests
         }
 
         [Fact]
-        public void StepProgressMovesTheStepBarAndTheOverallBarByTheStepsPlace()
+        public void StepProgressMovesTheStepBarAndTheOverallBarByTheStepsPlace() => Ui.Run(() =>
         {
             var (step, tasks, overall) = (new Reports<ProgressInput>(), new Reports<ProcessTask>(), new Reports<int>());
             var progress = Progress(step, tasks, overall, 1002, 1011, 1003, 1008);
@@ -44,10 +44,10 @@ namespace Veltebex.AddIn.Tests
             progress.UpdateProgressBars(progress.InitialiseProcessTask(1008, "Processing"), "Upload", "Done", 100, true);
             Assert.Equal(100, overall.Items.Last());
             Assert.Throws<KeyNotFoundException>(() => progress.InitialiseProcessTask(1005, "Processing"));
-        }
+        });
 
         [Fact]
-        public async Task TasksAssignmentsAndLinksAreSetUpFromThePlanAndTheResourceMappings()
+        public void TasksAssignmentsAndLinksAreSetUpFromThePlanAndTheResourceMappings() => Ui.Run(async () =>
         {
             var linked = new LinkedPlan();
             var dv = linked.Controller.DataverseService;
@@ -72,10 +72,10 @@ namespace Veltebex.AddIn.Tests
             var link = setup.SetupTaskDependency(visualDesign, build.UniqueID, build, linked.Plan.Project);
             Assert.Equal((build.UniqueID, visualDesign.UniqueID, 955000002), ((int)link["sensei_task"], (int)link["sensei_taskdependency"], link.GetAttributeValue<OptionSetValue>("sensei_type").Value));
             Assert.Null(setup.SetupTaskDependency(visualDesign, build.UniqueID, build, "Another plan"));
-        }
+        });
 
         [Fact]
-        public void TaskDeltasCreateUpdateSkipAndDeleteByRowIdHashAndParent()
+        public void TaskDeltasCreateUpdateSkipAndDeleteByRowIdHashAndParent() => Ui.Run(() =>
         {
             var linked = new LinkedPlan();
             var fields = new[] { "sensei_name" };
@@ -101,6 +101,6 @@ namespace Veltebex.AddIn.Tests
 
             Assert.Equal(new[] { DataverseRequestType.Delete, DataverseRequestType.NoOp, DataverseRequestType.NoOp, DataverseRequestType.Update, DataverseRequestType.Create, DataverseRequestType.Update },
                 deltas.OrderBy(d => d.MMPId).Select(d => d.RequestType).ToArray());
-        }
+        });
     }
 }

@@ -15,7 +15,7 @@ namespace Veltebex.AddIn.Tests
         [Theory]
         [InlineData("unq7c1e0a2b", "d0000001-0000-4000-8000-000000000200", "GBP", true, "Cost Code,Risk Score,Priority")]
         [InlineData("unq2b8e6d47", "d0000003-0000-4000-8000-000000000200", "EUR", false, "")]
-        public async Task PublishFillsTheLinkedProjectAndRepublishesTheEditedTask(string environment, string projectId, string currency, bool hashDelta, string failedMappings)
+        public void PublishFillsTheLinkedProjectAndRepublishesTheEditedTask(string environment, string projectId, string currency, bool hashDelta, string failedMappings) => Ui.Run(async () =>
         {
             var linked = new LinkedPlan(environment, projectId, currency);
             var plan = linked.Plan;
@@ -63,6 +63,6 @@ namespace Veltebex.AddIn.Tests
                 var csv = new ErrorModalPresenter<PublishError>(modal, PublishError.GenerateErrorForModal(failed)).GenerateCsvData();
                 Assert.Equal(failed.Errors.Count + 1, csv.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Length);
             }
-        }
+        });
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Task = System.Threading.Tasks.Task;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Office.Interop.MSProject;
@@ -22,7 +23,7 @@ namespace Veltebex.AddIn.Tests
         }
 
         [Fact]
-        public void ResourceDeltaListsNewAndChangedResourcesOnly()
+        public void ResourceDeltaListsNewAndChangedResourcesOnly() => Ui.Run(() =>
         {
             var resources = TestPlans.OpenSample().Application.ActiveProject.Resources;
 
@@ -30,10 +31,10 @@ namespace Veltebex.AddIn.Tests
             Assert.Empty(ResourceDelta.GenerateResourceDelta(resources));
             resources[2].Text1 = "Designer";
             Assert.Equal(new[] { "Bob Chen" }, ResourceDelta.GenerateResourceDelta(resources).Select(r => r.Name));
-        }
+        });
 
         [Fact]
-        public void CostRatesFollowVeltebexAndResetWithoutRates()
+        public void CostRatesFollowVeltebexAndResetWithoutRates() => Ui.Run(() =>
         {
             var linked = new LinkedSample();
             var resources = ResourceDelta.GetLocalResources(linked.Host.Application.ActiveProject.Resources);
@@ -49,28 +50,28 @@ namespace Veltebex.AddIn.Tests
             Assert.Equal(new[] { 100.0, 120.0 }, alice.Select(r => (double)r.StandardRate));
             Assert.Equal(new DateTime(2027, 1, 1, 8, 0, 0), (DateTime)alice[1].EffectiveDate);
             Assert.Equal(new[] { 0.0 }, resources[1].CostRateTables["A"].PayRates.Cast<PayRate>().Select(r => (double)r.StandardRate));
-        }
+        });
 
         [Fact]
-        public void FinanceSyncFallsBackToItsDefaultSetting()
+        public void FinanceSyncFallsBackToItsDefaultSetting() => Ui.Run(() =>
         {
             var linked = new LinkedSample();
             linked.Controller.OrgService.Delete("sensei_senseiconfigsettings", new Guid("d0000001-0000-4000-8000-000000000071"));
-            Assert.Equal("Cost", new BusinessValidationService(linked.Controller.DataverseService).GetResourceFinanceSyncConfig().Result.RateType);
-        }
+            Assert.Equal("Cost", Task.Run(() => new BusinessValidationService(linked.Controller.DataverseService).GetResourceFinanceSyncConfig()).Result.RateType);
+        });
 
         [Theory]
         [InlineData(955000001, null, "Veltebex Default Calendar")]
         [InlineData(955000001, "UK Part Time", "Veltebex UK Part Time")]
         [InlineData(955000000, null, "")]
-        public void ResourceCalendarMapsToItsEnterpriseCalendar(int type, string calendar, string expected)
+        public void ResourceCalendarMapsToItsEnterpriseCalendar(int type, string calendar, string expected) => Ui.Run(() =>
         {
             var reference = calendar == null ? null : new EntityReference("sensei_enterprisecalendar", Guid.NewGuid()) { Name = calendar };
             Assert.Equal(expected, CalendarService.GetBaseEnterpriseCalendarNameToMap(new OptionSetValue(type), reference));
-        }
+        });
 
         [Fact]
-        public void EnterpriseCalendarSetsWorkingDaysAndHours()
+        public void EnterpriseCalendarSetsWorkingDaysAndHours() => Ui.Run(() =>
         {
             var linked = new LinkedSample();
             var project = linked.Host.Application.ActiveProject;
@@ -78,17 +79,17 @@ namespace Veltebex.AddIn.Tests
             lee["sensei_resourcetype"] = new OptionSetValue(955000001);
             lee["sensei_enterprisecalendar"] = new EntityReference("sensei_enterprisecalendar", new Guid("d0000001-0000-4000-8000-000000000410")) { Name = "UK Part Time" };
 
-            CalendarService.ProcessBookableResourceBaseCalendars(project, linked.Controller, new EntityCollection(new List<Entity> { lee })).Wait();
+            Task.Run(() => CalendarService.ProcessBookableResourceBaseCalendars(project, linked.Controller, new EntityCollection(new List<Entity> { lee }))).Wait();
 
             var days = project.BaseCalendars.Cast<Calendar>().Single(c => c.Name == "Veltebex UK Part Time").WeekDays.Cast<WeekDay>().ToDictionary(d => d.Name);
             Assert.Equal("09:00 AM", (string)days["Mon"].Shift1.Start);
             Assert.Equal("03:00 PM", (string)days["Mon"].Shift1.Finish);
             Assert.Null(days["Fri"].Shift1.Start);
             Assert.Contains(project.BaseCalendars.Cast<Calendar>(), c => c.Name == "Veltebex Default Calendar");
-        }
+        });
 
         [Fact]
-        public void MappingMatchesByEmailThenByCloseName()
+        public void MappingMatchesByEmailThenByCloseName() => Ui.Run(() =>
         {
             var alex = new Entity("sensei_bookableresource", Guid.NewGuid());
             alex["sensei_name"] = "Alex Wilber";
@@ -111,6 +112,6 @@ namespace Veltebex.AddIn.Tests
             Assert.Equal((alex.Id.ToString(), MatchType.Match), (m[0].RemoteResourceGuid, m[0].Type.Item1));
             Assert.Equal((lee.Id.ToString(), MatchType.FuzzyMatch, MatchField.Name), (m[1].RemoteResourceGuid, m[1].Type.Item1, m[1].Type.Item2));
             Assert.Equal((null, MatchType.NoMatch), (m[2].RemoteResourceGuid, m[2].Type.Item1));
-        }
+        });
     }
 }

@@ -5,7 +5,7 @@ namespace Veltebex.AddIn.Tests
     public class RibbonStartTests
     {
         [Fact]
-        public void RibbonShowsTheActivePlansLinkState()
+        public void RibbonShowsTheActivePlansLinkState() => Ui.Run(() =>
         {
             var host = TestPlans.OpenSample(2);
             var ribbon = host.Ribbon;
@@ -29,6 +29,6 @@ namespace Veltebex.AddIn.Tests
             host.Activate(0);
             Assert.Equal("Disconnect from Veltebex", ribbon.btnConnect.Label);
             Assert.True(ribbon.btnFinance.Enabled);
-        }
+        });
     }
 }

@@ -1,0 +1,51 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+namespace Veltebex.AddIn.Tests
+{
+    /// <summary>
+    /// Runs the tests that open plans or forms on one UI thread with its message loop, as Microsoft Project runs the add-in.
+    /// Mono's WindowsFormsSynchronizationContext posts to the thread that first used it, so that thread is this one.
+    /// </summary>
+    public static class Ui
+    {
+        private static readonly SynchronizationContext context = Start();
+
+        private static SynchronizationContext Start()
+        {
+            var ready = new TaskCompletionSource<SynchronizationContext>();
+            var thread = new Thread(() =>
+            {
+                var uiContext = new WindowsFormsSynchronizationContext();
+                SynchronizationContext.SetSynchronizationContext(uiContext);
+                ready.SetResult(uiContext);
+                Application.Run();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            return ready.Task.Result;
+        }
+
+        public static void Run(Action body) => Run(() => { body(); return Task.CompletedTask; });
+
+        public static void Run(Func<Task> body)
+        {
+            var done = new TaskCompletionSource<bool>();
+            context.Post(async state =>
+            {
+                try
+                {
+                    await body();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            }, null);
+            done.Task.GetAwaiter().GetResult();
+        }
+    }
+}
