@@ -12,9 +12,6 @@ using Veltebex.ProjectHost;
 using Veltebex.Stubs.Dataverse;
 using Xunit;
 
-// The tests that open plans in the host share the add-in's static Globals, so they run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Veltebex.AddIn.Tests
 {
     /// <summary>
@@ -50,15 +47,17 @@ namespace Veltebex.AddIn.Tests
                 resource.Text30 = bookable[i++ % bookable.Count];
         }
 
-        /// <summary>Publishes as ProcessingPresenter does and waits for the plan file's upload, the run's last step.</summary>
-        public async Task<Error<PublishError>> Publish()
+        /// <summary>Publishes as ProcessingPresenter does and waits for the plan file's upload, the run's last step (off the test's thread, which stays the forms' thread).</summary>
+        public Error<PublishError> Publish() => Task.Run(PublishAsync).GetAwaiter().GetResult();
+
+        async Task<Error<PublishError>> PublishAsync()
         {
             var done = new TaskCompletionSource<bool>();
             var progress = new ProgressService(new Progress<ProgressInput>(), new Progress<ProcessTask>(), new Progress<int>(p => { if (p >= 100) done.TrySetResult(true); }));
             var service = new PublishService(Controller.DataverseService, Controller.ProjectId);
-            await service.InitializeServices(progress, false);
-            var errors = await Task.Run(() => service.ExecuteTaskAsync(CancellationToken.None, () => throw new InvalidOperationException("Publish closed")));
-            Assert.Same(done.Task, await Task.WhenAny(done.Task, Task.Delay(30000)));
+            await service.InitializeServices(progress, false).ConfigureAwait(false);
+            var errors = await Task.Run(() => service.ExecuteTaskAsync(CancellationToken.None, () => throw new InvalidOperationException("Publish closed"))).ConfigureAwait(false);
+            Assert.Same(done.Task, await Task.WhenAny(done.Task, Task.Delay(30000)).ConfigureAwait(false));
             return errors;
         }
 

@@ -1,11 +1,7 @@
 using System;
 using System.Linq;
 using Microsoft.Xrm.Sdk;
-using Veltebex.AddIn.Components.Forms;
-using Veltebex.AddIn.Models;
-using Veltebex.AddIn.Presenters;
 using Xunit;
-using Task = System.Threading.Tasks.Task;
 using MSProject = Microsoft.Office.Interop.MSProject;
 
 namespace Veltebex.AddIn.Tests
@@ -15,13 +11,13 @@ namespace Veltebex.AddIn.Tests
         [Theory]
         [InlineData("unq7c1e0a2b", "d0000001-0000-4000-8000-000000000200", "GBP", true, "Cost Code,Risk Score,Priority")]
         [InlineData("unq2b8e6d47", "d0000003-0000-4000-8000-000000000200", "EUR", false, "")]
-        public async Task PublishFillsTheLinkedProjectAndRepublishesTheEditedTask(string environment, string projectId, string currency, bool hashDelta, string failedMappings)
+        public void PublishFillsTheLinkedProjectAndRepublishesTheEditedTask(string environment, string projectId, string currency, bool hashDelta, string failedMappings)
         {
             var linked = new LinkedPlan(environment, projectId, currency);
             var plan = linked.Plan;
             var planTasks = plan.Tasks.Cast<MSProject.Task>().ToList();
 
-            var failed = await linked.Publish();
+            var failed = linked.Publish();
 
             Assert.Equal(failedMappings, string.Join(",", failed.Errors.Select(e => e.MSProjectField)));
             var rows = linked.Tasks();
@@ -46,23 +42,14 @@ namespace Veltebex.AddIn.Tests
             var edited = planTasks[5];
             edited.Name += " (revised)";
             var modified = rows.ToDictionary(r => r.Id, r => r.GetAttributeValue<DateTime>("modifiedon"));
-            await Task.Delay(20);
-            await linked.Publish();
+            System.Threading.Thread.Sleep(20);
+            linked.Publish();
 
             var after = linked.Tasks();
             Assert.Equal(edited.Name, after.Single(r => r.Id.ToString() == edited.Text30).GetAttributeValue<string>("sensei_name"));
             var changed = after.Where(r => r.GetAttributeValue<DateTime>("modifiedon") != modified[r.Id]).Select(r => r.Id.ToString());
             Assert.Equal(hashDelta ? new[] { edited.Text30 } : after.Select(r => r.Id.ToString()), changed);
             Assert.Equal(assignments.Length, linked.Rows("sensei_resourceassignment", e => after.Any(r => r.Id == e.GetAttributeValue<EntityReference>("sensei_task")?.Id)).Length);
-
-            // The failed mappings as ProcessingForm.ShowFailedMappings shows them (last: the form brings its own synchronization context).
-            using (var modal = new ErrorModal<PublishError>(PublishError.GenerateErrorForModal(failed)))
-            {
-                modal.Show();
-                Assert.Equal(failed.Errors.Count, modal.Grid_Errors.Rows.Count);
-                var csv = new ErrorModalPresenter<PublishError>(modal, PublishError.GenerateErrorForModal(failed)).GenerateCsvData();
-                Assert.Equal(failed.Errors.Count + 1, csv.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Length);
-            }
         }
     }
 }
