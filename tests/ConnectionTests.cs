@@ -16,7 +16,7 @@ namespace Veltebex.AddIn.Tests
         private const string OfficeRelocation = "d0000001-0000-4000-8000-000000000200";
 
         // Plays the user in the dialogs the ribbon shows modally: the environment, the project, OK to the currency check, Unlink.
-        private static Timer DriveDialogs(string environment, string project)
+        internal static Timer DriveDialogs(string environment, string project)
         {
             var timer = new Timer { Interval = 100 };
             timer.Tick += (sender, e) =>
@@ -45,7 +45,7 @@ namespace Veltebex.AddIn.Tests
             return timer;
         }
 
-        private static void WaitFor(Func<bool> condition)
+        internal static void WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 300 && !condition(); i++)
             {

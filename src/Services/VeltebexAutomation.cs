@@ -27,7 +27,7 @@ namespace Veltebex.AddIn.Services
 
         public AutomationPublishResult PublishProject()
         {
-            return PublishProjectCoreAsync().GetAwaiter().GetResult();
+            return System.Threading.Tasks.Task.Run(PublishProjectCoreAsync).GetAwaiter().GetResult();
         }
 
         public void LogProcessTask(ProcessTask task, List<string> logs, ref string resourceConfig)
