@@ -226,7 +226,7 @@ namespace Veltebex.AddIn.Services
                                 // 2nd Scenario, find discrepancies in timesheets. 
                                 if (!CompareTimesheetData(LocalTimesheet, RemoteTimesheetItem.Value)) // Add or Update
                                 {
-                                    decimal totalCompletedDelta = LocalTimesheet.Total - RemoteTimesheet.Value.Completed;
+                                    decimal totalCompletedDelta = RemoteTimesheet.Value.Completed - LocalTimesheet.Completed;
 
                                     if (RemoteTimesheet.Value.Completed > LocalTimesheet.Total)
                                     {
