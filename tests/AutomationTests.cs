@@ -22,13 +22,14 @@ namespace Veltebex.AddIn.Tests
             Assert.Equal("SamplePlan.json is not linked to Veltebex.", unlinked.Error);
 
             var controller = host.AddIn.GetProjectController(host.Application.Active);
-            using (ConnectionTests.DriveDialogs("Contoso Projects", "Office Relocation"))
+            using (ConnectionTests.DriveDialogs("Contoso Projects", "Warehouse Fit-out"))
             {
                 host.Ribbon.btnConnect.PerformClick();
                 ConnectionTests.WaitFor(() => controller.IsConnected);
             }
 
-            var linked = PublishThroughAutomation(ProjectHost.ProjectHost.Open(path));
+            var reopened = ProjectHost.ProjectHost.Open(path);
+            var linked = PublishThroughAutomation(reopened);
             Assert.True(linked.Success, linked.Error);
             Assert.Equal(path, linked.ProjectPath);
             Assert.Contains(linked.Logs, log => log.Contains(Properties.Resources.PublishService_Status_Completed));

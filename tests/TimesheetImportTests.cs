@@ -18,9 +18,6 @@ using Task = Microsoft.Office.Interop.MSProject.Task;
 using Application = System.Windows.Forms.Application;
 using CheckedState = Veltebex.AddIn.Components.Controls.TriStateTreeView.CheckedState;
 
-// The add-in keeps its add-in, ribbon and plan caches in statics (Globals, DataCache): tests that start a host run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Veltebex.AddIn.Tests
 {
     /// <summary>
@@ -33,15 +30,16 @@ namespace Veltebex.AddIn.Tests
         static readonly Guid Alex = new Guid("d0000001-0000-4000-8000-000000000500"), Lee = new Guid("d0000001-0000-4000-8000-000000000501"), Megan = new Guid("d0000001-0000-4000-8000-000000000502");
         static readonly DateTime Oct5 = new DateTime(2026, 10, 5), Oct12 = new DateTime(2026, 10, 12), Nov2 = new DateTime(2026, 11, 2), Nov9 = new DateTime(2026, 11, 9);
 
-        readonly ProjectHost.ProjectHost host = TestPlans.OpenSample();
-        readonly Project plan;
-        readonly IOrganizationService dataverse;
-        readonly ProjectController controller;
+        ProjectHost.ProjectHost host;
+        Project plan;
+        IOrganizationService dataverse;
+        ProjectController controller;
         readonly SynchronizationContext context = SynchronizationContext.Current;
         readonly Dictionary<string, Guid> periods = new Dictionary<string, Guid>();
 
-        public TimesheetImportTests()
+        public TimesheetImportTests() => Ui.Run(() =>
         {
+            host = TestPlans.OpenSample();
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             plan = host.Application.ActiveProject;
             var store = new DataverseStore(Path.Combine(Path.GetDirectoryName(plan.FullName), "dataverse.json"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json"));
@@ -71,7 +69,7 @@ namespace Veltebex.AddIn.Tests
                         ["sensei_externalassignmentid"] = assignment.Guid,
                     });
             }
-        }
+        });
 
         public void Dispose()
         {
@@ -127,7 +125,7 @@ namespace Veltebex.AddIn.Tests
         }
 
         [Fact]
-        public void UpdateListsTheDifferingLinesAndAppliesTheCheckedPeriod()
+        public void UpdateListsTheDifferingLinesAndAppliesTheCheckedPeriod() => Ui.Run(() =>
         {
             Approve(Alex, "Build", "2026-W45", Nov2, 8, 8, 8, 8, 8);
             Approve(Megan, "Build", "2026-W45", Nov2, 4, 4, 4, 4, 4);
@@ -150,10 +148,10 @@ namespace Veltebex.AddIn.Tests
             Assert.Equal(new double[] { 8, 8, 8, 8, 8, 0, 0, 0, 0, 0, 0, 0 }, ActualHours("Build", "Alice Martin", Nov2, 12));
             Assert.Equal(new double[] { 4, 4, 4, 4, 4, 0, 0, 0, 0, 0, 0, 0 }, ActualHours("Build", "Carol Diaz", Nov2, 12));
             Assert.Equal(new[] { "2026-W46" }, form.TreeView_Periods.Nodes[0].Nodes.Cast<TreeNode>().Select(p => p.Text));
-        }
+        });
 
         [Fact]
-        public void ComparisonListsChangesOverrunsAndMissingTasksOrResources()
+        public void ComparisonListsChangesOverrunsAndMissingTasksOrResources() => Ui.Run(() =>
         {
             Approve(Megan, "Build", "2026-W45", Nov2, 4, 4);                      // the plan has no actuals yet
             Approve(Alex, "Discovery workshops", "2026-W41", Oct5, 8, 8, 8, 8, 6); // the plan has 8 h a day
@@ -169,10 +167,10 @@ namespace Veltebex.AddIn.Tests
             Assert.Equal((46m, 30m, -6m, true), lines["Wireframes/Lee Gu"]);
             Assert.Equal(new[] { (ErrorType.Resource, "Build"), (ErrorType.Task, "Wireframes") },
                 shown.OfType<TimesheetError>().Select(e => (e.Type, e.TaskName)).OrderBy(e => e.TaskName));
-        }
+        });
 
         [Fact]
-        public void ApplyKeepsTheActualsBeforeTheProtectedDate()
+        public void ApplyKeepsTheActualsBeforeTheProtectedDate() => Ui.Run(() =>
         {
             plan.Tasks["Discovery workshops"].Date10 = Oct5.AddDays(3);
             Approve(Alex, "Discovery workshops", "2026-W41", Oct5, 6, 6, 6, 6, 6);
@@ -181,10 +179,10 @@ namespace Veltebex.AddIn.Tests
             Apply(form);
 
             Assert.Equal(new double[] { 8, 8, 8, 6, 6 }, ActualHours("Discovery workshops", "Alice Martin", Oct5, 5));
-        }
+        });
 
         [Fact]
-        public void TreeCheckStatesPassDownToChildrenAndUpToParents()
+        public void TreeCheckStatesPassDownToChildrenAndUpToParents() => Ui.Run(() =>
         {
             var tree = new TriStateTreeView();
             var all = tree.Nodes.Add("All periods");
@@ -202,6 +200,6 @@ namespace Veltebex.AddIn.Tests
             Assert.True(new[] { all, week, alice }.All(node => node.Checked && State(node) == CheckedState.Checked));
             week.Checked = false;
             Assert.Equal(new[] { CheckedState.Mixed, CheckedState.Unchecked, CheckedState.Unchecked }, new[] { all, week, alice }.Select(State).ToArray());
-        }
+        });
     }
 }

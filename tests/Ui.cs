@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -20,6 +22,8 @@ namespace Veltebex.AddIn.Tests
             {
                 var uiContext = new WindowsFormsSynchronizationContext();
                 SynchronizationContext.SetSynchronizationContext(uiContext);
+                // Mono puts back the context it found first when a modal loop ends: let that be this one
+                typeof(WindowsFormsSynchronizationContext).GetField("previous_context", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, uiContext);
                 ready.SetResult(uiContext);
                 Application.Run();
             }) { IsBackground = true };
@@ -38,6 +42,9 @@ namespace Veltebex.AddIn.Tests
                 try
                 {
                     await body();
+                    // Each test leaves no form open for the next one
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                        form.Dispose();
                     done.SetResult(true);
                 }
                 catch (Exception e)
