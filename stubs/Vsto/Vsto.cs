@@ -45,7 +45,6 @@ namespace Microsoft.Office.Tools.Ribbon
         public string OfficeImageId { get; set; }
         public string SuperTip { get => superTip; set { superTip = value; OnChanged(); } }
         public Microsoft.Office.Core.RibbonControlSize ControlSize { get; set; }
-        public bool ShowImage { get; set; }
         public event RibbonControlEventHandler Click;
         public void PerformClick() => Click?.Invoke(this, new RibbonControlEventArgs(this));
     }
