@@ -50,6 +50,17 @@ namespace Veltebex.AddIn.Tests
             var changed = after.Where(r => r.GetAttributeValue<DateTime>("modifiedon") != modified[r.Id]).Select(r => r.Id.ToString());
             Assert.Equal(hashDelta ? new[] { edited.Text30 } : after.Select(r => r.Id.ToString()), changed);
             Assert.Equal(assignments.Length, linked.Rows("sensei_resourceassignment", e => after.Any(r => r.Id == e.GetAttributeValue<EntityReference>("sensei_task")?.Id)).Length);
+
+            var deleted = planTasks[4];
+            plan.AllTasks.Remove((Veltebex.ProjectHost.HostTask)deleted);
+            planTasks.Remove(deleted);
+            linked.Publish();
+
+            rows = linked.Tasks();
+            Assert.Equal(planTasks.Select(t => t.Name), planTasks.Select(t => Row(t).GetAttributeValue<string>("sensei_name")));
+            Assert.Equal(planTasks.Count, rows.Length);
+            Assert.Equal(planTasks.Sum(t => t.Assignments.Count), linked.Rows("sensei_resourceassignment", OfPlan).Length);
+            Assert.Equal(planTasks.Sum(t => t.PredecessorTasks.Cast<object>().Count()), linked.Rows("sensei_taskdependency", OfPlan).Length);
         });
     }
 }

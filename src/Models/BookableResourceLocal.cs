@@ -28,7 +28,7 @@ namespace Veltebex.AddIn.Models
             if (int.TryParse(UniqueId, out var parsedID))
             {
                 //Hydrate MSProject Resource 
-                MSProject.Resource resource = Globals.VeltebexAddIn.Application.ActiveProject.Resources[parsedID];
+                MSProject.Resource resource = Globals.VeltebexAddIn.Application.ActiveProject.Resources.get_UniqueID(parsedID);
                 if (resource != null)
                     resource.Text29 = string.Empty;
             }

@@ -370,7 +370,7 @@ namespace Veltebex.AddIn.Presenters
                             Resource existingResource = null;
                             try
                             {
-                                existingResource = project.Resources[id];
+                                existingResource = project.Resources.get_UniqueID(id);
                             }
                             catch (Exception ex)
                             {

@@ -185,7 +185,7 @@ namespace Veltebex.AddIn.Services
                             entity.Value.Id = taskAssociation[t.MMPId];
 
                             // get the MMP task, and retrieve the unique ID and parent ID, then set it
-                            var task = activeProject.Tasks[t.MMPId];
+                            var task = activeProject.Tasks.get_UniqueID(t.MMPId);
                             var parentGuid = Guid.Empty;
                             if (task.OutlineParent != null &&
                                 task.OutlineLevel > 1)

@@ -133,7 +133,7 @@ namespace Veltebex.AddIn.Services
 
                 if (t != null && dtask.RequestType != DataverseRequestType.Delete)
                 {
-                    Microsoft.Office.Interop.MSProject.Task task = activeProject.Tasks[dtask.MMPId];
+                    Microsoft.Office.Interop.MSProject.Task task = activeProject.Tasks.get_UniqueID(dtask.MMPId);
 
                     switch (dtask.RequestType)
                     {

@@ -27,8 +27,8 @@ namespace Veltebex.AddIn.Utils
                 progressBarCounter++;
                 progressService.UpdateProgressBars(task, $"{Properties.Resources.PublishService_ProcessTask_PublishTasksDeltas} - {progressBarCounter}/{progressBarMax}", task.Status, (progressBarCounter * 100) / progressBarMax);
 
-                var hash = project.Tasks[ent.Key].Text29;
-                var rGuid = project.Tasks[ent.Key].Text30;
+                var hash = project.Tasks.get_UniqueID(ent.Key).Text29;
+                var rGuid = project.Tasks.get_UniqueID(ent.Key).Text30;
 
                 if (hash == null || hash == string.Empty)
                 {
@@ -61,11 +61,11 @@ namespace Veltebex.AddIn.Utils
 
                 var parent = remoteTask.GetAttributeValue<EntityReference>("sensei_parenttask");
 
-                if ((project.Tasks[ent.Key].OutlineParent != null && project.Tasks[ent.Key].OutlineLevel > 1)
+                if ((project.Tasks.get_UniqueID(ent.Key).OutlineParent != null && project.Tasks.get_UniqueID(ent.Key).OutlineLevel > 1)
                     || (parent != null))
                 {
-                    if (parent == null || project.Tasks[ent.Key].OutlineParent == null
-                        || project.Tasks[ent.Key].OutlineParent.Text30 != parent.Id.ToString())
+                    if (parent == null || project.Tasks.get_UniqueID(ent.Key).OutlineParent == null
+                        || project.Tasks.get_UniqueID(ent.Key).OutlineParent.Text30 != parent.Id.ToString())
                     {
                         DeltaWrapper dws = new DeltaWrapper()
                         {

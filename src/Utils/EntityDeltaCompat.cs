@@ -47,9 +47,9 @@ namespace Veltebex.AddIn.Utils
                 varIterationCount++;
                 progressService.UpdateProgressBars(processTask, $"{Resources.PublishService_ProcessTask_PublishTasksDeltas} - {varIterationCount}/{varIterationTotalCount}", processTask.Status, (varIterationCount * 100 / varIterationTotalCount), false);
 
-                var rGuid = project.Tasks[ent.Key].Text30;
+                var rGuid = project.Tasks.get_UniqueID(ent.Key).Text30;
 
-                var currentHash = project.Tasks[ent.Key].Text29;
+                var currentHash = project.Tasks.get_UniqueID(ent.Key).Text29;
 
                 if (currentHash == null || currentHash == string.Empty)
                 {
@@ -96,10 +96,10 @@ namespace Veltebex.AddIn.Utils
 
                     var parentTask = remoteTask.GetAttributeValue<EntityReference>("sensei_parenttask");
 
-                    if (project.Tasks[ent.Key].OutlineParent != null && project.Tasks[ent.Key].OutlineLevel > 1 ||
+                    if (project.Tasks.get_UniqueID(ent.Key).OutlineParent != null && project.Tasks.get_UniqueID(ent.Key).OutlineLevel > 1 ||
                         parentTask != null)
                     {
-                        if (parentTask == null || project.Tasks[ent.Key].OutlineParent == null || project.Tasks[ent.Key].OutlineParent.Text30 != parentTask.Id.ToString())
+                        if (parentTask == null || project.Tasks.get_UniqueID(ent.Key).OutlineParent == null || project.Tasks.get_UniqueID(ent.Key).OutlineParent.Text30 != parentTask.Id.ToString())
                         {
                             DeltaWrapper entity = new DeltaWrapper
                             {

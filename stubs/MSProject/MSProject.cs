@@ -76,6 +76,7 @@ namespace Microsoft.Office.Interop.MSProject
     {
         [IndexerName("_Default")]
         Task this[object Index] { get; }
+        Task get_UniqueID(object Index);
     }
 
     public interface Resource
@@ -110,6 +111,7 @@ namespace Microsoft.Office.Interop.MSProject
         Resource Add(object Name = null, object Before = null);
         [IndexerName("_Default")]
         Resource this[object Index] { get; }
+        Resource get_UniqueID(object Index);
     }
 
     public interface TimeScaleValues : IEnumerable

@@ -108,6 +108,8 @@ namespace Veltebex.ProjectHost
             }
         }
 
+        public Resource get_UniqueID(object Index) => List.FirstOrDefault(r => r.UniqueID == Convert.ToInt32(Index)) ?? throw new COMException("The argument value is not valid.");
+
         public Resource Add(object Name = null, object Before = null)
         {
             var resource = new HostResource { UniqueID = List.Select(r => r.UniqueID).DefaultIfEmpty(0).Max() + 1, Name = Name as string ?? "" };

@@ -98,7 +98,7 @@ namespace Veltebex.ProjectHost
         // The task's links both ways: its predecessors' and its successors'.
         public TaskDependencies TaskDependencies => new HostTaskDependencies
         {
-            List = predecessors.Concat(Plan.AllTasks.SelectMany(t => t.predecessors).Where(d => d.FromTask == this)).ToList()
+            List = predecessors.Where(d => d.FromTask != null).Concat(Plan.AllTasks.SelectMany(t => t.predecessors).Where(d => d.FromTask == this)).ToList()
         };
 
         public SplitParts SplitParts => new HostSplitParts
@@ -130,6 +130,8 @@ namespace Veltebex.ProjectHost
                 return task ?? throw new COMException("The argument value is not valid.");
             }
         }
+
+        public Task get_UniqueID(object Index) => List.FirstOrDefault(t => t.UniqueID == Convert.ToInt32(Index)) ?? throw new COMException("The argument value is not valid.");
     }
 
     [JsonObject(MemberSerialization.OptIn)]
