@@ -30,7 +30,7 @@ namespace Veltebex.AddIn.Tests
         [Fact]
         public void BuildTeamAddsReplacesAndRemovesResourcesAndSavesTheMapping() => Ui.Run(() =>
         {
-            var linked = new LinkedSample();
+            var linked = new LinkedPlan(mapResources: false);
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var form = new BuildTeamForm(new ResourceMappingService(linked.Controller.DataverseService));
             form.Show();
@@ -46,7 +46,7 @@ namespace Veltebex.AddIn.Tests
             ((Button)form.Controls["ButtonOk"]).PerformClick();
             Pump(() => form.IsDisposed);
 
-            var resources = linked.Host.Application.ActiveProject.Resources.Cast<Resource>().ToDictionary(r => r.Name);
+            var resources = linked.Plan.Resources.Cast<Resource>().ToDictionary(r => r.Name);
             Assert.Equal(new[] { "Alex Wilber", "Alice Martin", "Developer", "Lee Gu", "Megan Bowen" }, resources.Keys.OrderBy(n => n));
             var alex = resources["Alex Wilber"];
             Assert.Equal(Alex, alex.Text30);
@@ -58,7 +58,7 @@ namespace Veltebex.AddIn.Tests
             Assert.Equal(3, resources["Megan Bowen"].UniqueID);
             Assert.Equal("Veltebex UK Part Time", resources["Lee Gu"].BaseCalendar);
 
-            var mapping = (string)linked.Store.GetEnvironment(LinkedSample.Environment).Rows("sensei_projectdesktop_config")
+            var mapping = (string)linked.Store.GetEnvironment(LinkedPlan.Environment).Rows("sensei_projectdesktop_config")
                 .Single(r => (string)r["sensei_key"] == "resourceMapping")["sensei_value"];
             Assert.Contains(Alex, mapping, StringComparison.OrdinalIgnoreCase);
             Assert.DoesNotContain("Bob Chen", mapping);

@@ -11,8 +11,9 @@ namespace Veltebex.AddIn.Tests
         [Fact]
         public void LinkedPlanShowsItsDetailsAndOpensItsRecord() => Ui.Run(() =>
         {
-            var linked = new LinkedSample();
+            var linked = new LinkedPlan(mapResources: false);
             var controller = linked.Controller;
+            controller.ConnectedProjectName = "Office Relocation";
             controller.UpdateProjectInfoDocuProps(controller);
 
             using (var form = new LinkedInformationForm(controller))
@@ -26,7 +27,7 @@ namespace Veltebex.AddIn.Tests
                 Assert.Equal(controller.ProjectId, Field(form, "LabelProjectIdValue"));
             }
 
-            string record = "main.aspx?pagetype=entityrecord&etn=sensei_project&id=" + LinkedSample.VeltebexProjectId;
+            string record = "main.aspx?pagetype=entityrecord&etn=sensei_project&id=" + linked.ProjectId;
             Assert.StartsWith("https://contoso-projects.crm4.dynamics.com/", controller.GetProjectRecordUrl());
             Assert.EndsWith(record, controller.GetProjectRecordUrl());
             Assert.EndsWith(record + "&tab=resourcerequests", controller.GetProjectRecordUrl("resourcerequests"));

@@ -16,32 +16,38 @@ namespace Veltebex.AddIn.Tests
 {
     /// <summary>
     /// A copy of the sample plan open in the host, linked as DataverseService.LinkProject links it to a project of a fresh
-    /// working copy of the Dataverse stand-in, its resources mapped to bookable resources as Build Team maps them.
+    /// working copy of the Dataverse stand-in (by default the seed's "Office Relocation"), its resources mapped to bookable
+    /// resources as Build Team maps them unless mapResources is false.
     /// </summary>
     public sealed class LinkedPlan
     {
+        public const string Environment = "unq7c1e0a2b";
         public readonly HostProject Plan;
+        public readonly DataverseStore Store;
         public readonly ProjectController Controller;
         public readonly Guid ProjectId;
 
-        public LinkedPlan(string environment = "unq7c1e0a2b", string projectId = "d0000001-0000-4000-8000-000000000200", string currency = "GBP")
+        public LinkedPlan(string environment = Environment, string projectId = "d0000001-0000-4000-8000-000000000200", string currency = "GBP", bool mapResources = true)
         {
             var planPath = TestPlans.CopyOfSample();
-            var store = new DataverseStore(Path.Combine(Path.GetDirectoryName(planPath), "dataverse.json"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json"));
+            Store = new DataverseStore(Path.Combine(Path.GetDirectoryName(planPath), "dataverse.json"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json"));
             Plan = Veltebex.ProjectHost.ProjectHost.Open(planPath).Application.Active;
             Plan.CurrencyCode = currency;
             ProjectId = new Guid(projectId);
 
             Controller = Globals.VeltebexAddIn.GetProjectController(Plan);
-            Controller.OrgService = Controller.ServiceClient = DataverseStandIn.CreateServiceClient(store, environment, store.Users[0].UserPrincipalName);
+            Controller.OrgService = Controller.ServiceClient = DataverseStandIn.CreateServiceClient(Store, environment, Store.Users[0].UserPrincipalName);
             Task.Run(() => Controller.DataverseService.CheckIfEnvironmentHasVeltebex()).Wait();
             Controller.ProjectId = Utilities.GetProjectId(Plan);
             Controller.ConnectedProjectId = projectId;
             Utilities.SetDocumentProperty("ProjectId", Plan, Controller.ProjectId);
             Utilities.SetDocumentProperty("ConnectedProjectId", Plan, projectId);
             Task.Run(() => Controller.DataverseService.LinkProject(ProjectId, Controller.ProjectId, Plan)).Wait();
+            Controller.IsConnected = true;
+            if (!mapResources)
+                return;
 
-            var bookable = store.GetEnvironment(environment).Rows("sensei_bookableresource").Select(r => r["sensei_bookableresourceid"].ToString().ToUpper()).ToList();
+            var bookable = Store.GetEnvironment(environment).Rows("sensei_bookableresource").Select(r => r["sensei_bookableresourceid"].ToString().ToUpper()).ToList();
             int i = 0;
             foreach (Microsoft.Office.Interop.MSProject.Resource resource in Plan.Resources)
                 resource.Text30 = bookable[i++ % bookable.Count];

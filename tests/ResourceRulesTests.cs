@@ -36,8 +36,8 @@ namespace Veltebex.AddIn.Tests
         [Fact]
         public void CostRatesFollowVeltebexAndResetWithoutRates() => Ui.Run(() =>
         {
-            var linked = new LinkedSample();
-            var resources = ResourceDelta.GetLocalResources(linked.Host.Application.ActiveProject.Resources);
+            var linked = new LinkedPlan(mapResources: false);
+            var resources = ResourceDelta.GetLocalResources(linked.Plan.Resources);
             const string withRates = "D0000001-0000-4000-8000-000000000500";
             resources[0].Text30 = withRates;
             resources[1].Text30 = "D0000001-0000-4000-8000-000000000501";
@@ -55,7 +55,7 @@ namespace Veltebex.AddIn.Tests
         [Fact]
         public void FinanceSyncFallsBackToItsDefaultSetting() => Ui.Run(() =>
         {
-            var linked = new LinkedSample();
+            var linked = new LinkedPlan(mapResources: false);
             linked.Controller.OrgService.Delete("sensei_senseiconfigsettings", new Guid("d0000001-0000-4000-8000-000000000071"));
             Assert.Equal("Cost", Task.Run(() => new BusinessValidationService(linked.Controller.DataverseService).GetResourceFinanceSyncConfig()).Result.RateType);
         });
@@ -73,8 +73,8 @@ namespace Veltebex.AddIn.Tests
         [Fact]
         public void EnterpriseCalendarSetsWorkingDaysAndHours() => Ui.Run(() =>
         {
-            var linked = new LinkedSample();
-            var project = linked.Host.Application.ActiveProject;
+            var linked = new LinkedPlan(mapResources: false);
+            var project = linked.Plan;
             var lee = new Entity("sensei_bookableresource", Guid.NewGuid());
             lee["sensei_resourcetype"] = new OptionSetValue(955000001);
             lee["sensei_enterprisecalendar"] = new EntityReference("sensei_enterprisecalendar", new Guid("d0000001-0000-4000-8000-000000000410")) { Name = "UK Part Time" };
