@@ -23,7 +23,7 @@ namespace Microsoft.Office.Interop.MSProject
         [DispId(0xf40027c)]
         string Guid { [DispId(0xf40027c), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get; }
         [DispId(0xf40027e)]
-        string ResourceName { get; }
         string ResourceGuid { [DispId(0xf40027e), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get; }
+        string ResourceName { get; }
     }
 }
