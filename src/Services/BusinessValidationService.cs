@@ -105,7 +105,7 @@ namespace Veltebex.AddIn.Services
 		{
 			EntityMetadata taskMetadata = await Service.GetEntityAttributeData("sensei_task");
 			EntityMetadata resourceMetadata = await Service.GetEntityAttributeData("sensei_resourceassignment");
-            ProjectDesktopConfigSetting configValue = await Service.GetVeltebexConfigSetting<ProjectDesktopConfigSetting>("projectDesktopConfig", "{\"enabled\":true,\"linkSecurityRoles\":[\"9959280b-3621-ea11-a810-000d3a530fe5\"],\"unlinkSecurityRoles\":[\"4c0f0c74-8b09-ea11-a811-000d3a530fe5\"],\"standardFieldMapping\":[{\"projectDesktopField\":\"Name\",\"entity\":\"sensei_task\",\"veltebexField\":\"sensei_name\"},{\"projectDesktopField\":\"Schedule Mode\",\"entity\":\"sensei_task\",\"veltebexField\":\"sensei_scheduletype\"},{\"projectDesktopField\":\"Task Type\",\"entity\":\"sensei_task\",\"veltebexField\":\"sensei_tasktype\"},{\"projectDesktopField\":\"Summary\",\"entity\":\"sensei_task\",\"veltebexField\":\"sensei_summary\"},{\"projectDesktopField\":\"Milestone\",\"entity\":\"sensei_task\",\"veltebexField\":\"sensei_milestone\"},{\"projectDesktopField\":\"Start\",\"entity\":\"sensei_task\",\"veltebexField\":\"sensei_taskstart\"},{\"projectDesktopField\":\"Finish\",\"entity\":\"sensei_task\",\"veltebexField\":\"sensei_taskfinish\"},{\"projectDesktopField\":\"Duration\",\"entity\":\"sensei_task\",\"veltebexField\":\"sensei_duration\"},{\"projectDesktopField\":\"Work\",\"entity\":\"sensei_task\",\"veltebexField\":\"sensei_effort\"},{\"projectDesktopField\":\"Actual Work\",\"entity\":\"sensei_task\",\"veltebexField\":\"sensei_effortcompleted\"},{\"projectDesktopField\":\"Deadline\",\"entity\":\"sensei_task\",\"veltebexField\":\"sensei_duedate\"},{\"projectDesktopField\":\"Resource Name\",\"entity\":\"sensei_resourceassignment\",\"veltebexField\":\"sensei_resource\"},{\"projectDesktopField\":\"Resource Units\",\"entity\":\"sensei_resourceassignment\",\"veltebexField\":\"sensei_unit\"},{\"projectDesktopField\":\"Notes\",\"entity\":\"sensei_task\",\"veltebexField\":\"sensei_notes\"}],\"customFieldMapping\":[]}");
+            ProjectDesktopConfigSetting configValue = await Service.GetVeltebexConfigSetting<ProjectDesktopConfigSetting>("projectDesktopConfig", ProjectDesktopConfigSettingDefault.Default);
 			
 			Dictionary<string, EntityMetadata> Metadata = new Dictionary<string, EntityMetadata> { { "sensei_task", taskMetadata }, { "sensei_resourceassignment", resourceMetadata } };
 			ValidateCustomFields(configValue);
@@ -118,7 +118,7 @@ namespace Veltebex.AddIn.Services
 		/// </summary>
 		public async Task<ResourceFinanceSyncConfigSetting> GetResourceFinanceSyncConfig()
 		{
-            return await Service.GetVeltebexConfigSetting<ResourceFinanceSyncConfigSetting>("resourceFinanceSync", "{\n  \"allowResourceToFinanceSync\": true,\n  \"calculationMode\": \"Proposed Only\",\n  \"defaultCostCategory\": \"2e76784f-de6c-eb11-a812-002248146a25\",\n  \"rateType\": \"Cost\" \n}");
+            return await Service.GetVeltebexConfigSetting<ResourceFinanceSyncConfigSetting>("resourceFinanceSync", ResourceFinanceSyncConfigSettingDefault.Default);
 		}
 
 		/// <summary>
