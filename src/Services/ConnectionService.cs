@@ -87,8 +87,7 @@ namespace Veltebex.AddIn.Services
             var projectController = Globals.VeltebexAddIn.GetProjectController(activeProject);
             if (headless)
             {
-                // The automation caller blocks this thread until the publish ends: reconnect away from its synchronization context
-                await Task.Run(() => PseudoConnect(projectController.ConnectedConnectionId)).ConfigureAwait(false);
+                await PseudoConnect(projectController.ConnectedConnectionId);
                 return;
             }
 
