@@ -70,7 +70,6 @@ namespace Veltebex.AddIn.Presenters
                 root.ExpandAll();
                 tree.EndUpdate();
                 tree.SelectedNode = root;
-                DisplayLines(root);
 
                 _view.Button_Apply.Enabled = _result.ListItems.Count > 0;
                 _progressBarUpdate.Report(new LoadingInput(false, string.Empty));
@@ -148,8 +147,10 @@ namespace Veltebex.AddIn.Presenters
 
         private void OnAfterCheck_TreeView(object sender, TreeViewEventArgs e)
         {
-            _view.TreeView_Periods.SelectedNode = e.Node;
-            DisplayLines(e.Node);
+            if (_view.TreeView_Periods.SelectedNode == e.Node)
+                DisplayLines(e.Node);
+            else
+                _view.TreeView_Periods.SelectedNode = e.Node;
         }
 
         /// <summary>
