@@ -81,7 +81,7 @@ namespace Veltebex.Stubs.Dataverse
         readonly List<StoreUser> users = new List<StoreUser>();
 
         public static string DefaultWorkingCopyPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Veltebex", "dataverse-working.json");
-        public static string DefaultSeedPath => Path.Combine(Path.GetDirectoryName(typeof(DataverseStore).Assembly.Location) ?? ".", "seed.json");
+        public static string DefaultSeedPath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json");
 
         public string SeedPath { get; }
         public string WorkingCopyPath { get; }
@@ -91,7 +91,7 @@ namespace Veltebex.Stubs.Dataverse
         public IReadOnlyDictionary<string, TableSchema> Tables => Schema;
 
         /// <param name="workingCopyPath">Where rows are kept between runs (default %APPDATA%/Veltebex/dataverse-working.json); created from the seed when absent.</param>
-        /// <param name="seedPath">The seed (default seed.json beside this assembly). Never written.</param>
+        /// <param name="seedPath">The seed (default seed.json in the program's folder). Never written.</param>
         public DataverseStore(string workingCopyPath = null, string seedPath = null)
         {
             SeedPath = seedPath ?? DefaultSeedPath;

@@ -31,7 +31,7 @@ namespace Veltebex.ProjectHost
         // The Dataverse and sign-in stand-ins are put in place here, before the add-in starts; the release manifest is the one next to the host.
         static void UseVeltebexStandIns()
         {
-            var store = new DataverseStore(seedPath: System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json"));
+            var store = new DataverseStore();
             EnvironmentService.Authentication = new StandInAuthenticationService(new SignInStandIn(store));
             EnvironmentService.DiscoverOrganizations = async (tokenProvider, uri) => DataverseStandIn.DiscoverOrganizations(store, await tokenProvider(uri.ToString()));
             EnvironmentService.CreateClient = (url, tokenProvider) => DataverseStandIn.CreateServiceClient(store, url.ToString(), tokenProvider(url.ToString()).Result);
