@@ -25,7 +25,7 @@ namespace Veltebex.AddIn.Tests
             using (ConnectionTests.DriveDialogs("Contoso Projects", "Warehouse Fit-out"))
             {
                 host.Ribbon.btnConnect.PerformClick();
-                ConnectionTests.WaitFor(() => controller.IsConnected);
+                Ui.WaitFor(() => controller.IsConnected);
             }
 
             var reopened = ProjectHost.ProjectHost.Open(path);

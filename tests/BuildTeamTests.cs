@@ -14,12 +14,6 @@ namespace Veltebex.AddIn.Tests
     {
         const string Alex = "D0000001-0000-4000-8000-000000000500";
 
-        static void Pump(Func<bool> until)
-        {
-            for (int i = 0; i < 500 && !until(); i++) { Application.DoEvents(); Thread.Sleep(10); }
-            Assert.True(until());
-        }
-
         static void Select(ListView list, params string[] names)
         {
             list.SelectedItems.Clear();
@@ -31,10 +25,9 @@ namespace Veltebex.AddIn.Tests
         public void BuildTeamAddsReplacesAndRemovesResourcesAndSavesTheMapping() => Ui.Run(() =>
         {
             var linked = new LinkedPlan(mapResources: false);
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var form = new BuildTeamForm(new ResourceMappingService(linked.Controller.DataverseService));
             form.Show();
-            Pump(() => form.List_GlobalResources.Items.Count == 4 && form.List_LocalResources.Items.Count == 3);
+            Ui.WaitFor(() => form.List_GlobalResources.Items.Count == 4 && form.List_LocalResources.Items.Count == 3);
 
             Select(form.List_GlobalResources, "Alex Wilber", "Lee Gu", "Developer");
             form.Button_Add.PerformClick();
@@ -44,7 +37,7 @@ namespace Veltebex.AddIn.Tests
             Select(form.List_LocalResources, "Bob Chen");
             form.Button_Remove.PerformClick();
             ((Button)form.Controls["ButtonOk"]).PerformClick();
-            Pump(() => form.IsDisposed);
+            Ui.WaitFor(() => form.IsDisposed);
 
             var resources = linked.Plan.Resources.Cast<Resource>().ToDictionary(r => r.Name);
             Assert.Equal(new[] { "Alex Wilber", "Alice Martin", "Developer", "Lee Gu", "Megan Bowen" }, resources.Keys.OrderBy(n => n));

@@ -45,71 +45,52 @@ namespace Veltebex.AddIn.Tests
             return timer;
         }
 
-        internal static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 300 && !condition(); i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
-        }
-
         // Whether the stand-in's working copy holds a row of the table with that value
         private static bool HasRow(string table, string attribute, string value) =>
-            new DataverseStore(seedPath: System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json")).GetEnvironment("https://contoso-projects.crm4.dynamics.com").Rows(table).Any(row => row.TryGetValue(attribute, out var v) && v?.ToString() == value);
+            new DataverseStore().GetEnvironment("https://contoso-projects.crm4.dynamics.com").Rows(table).Any(row => row.TryGetValue(attribute, out var v) && v?.ToString() == value);
 
         [Fact]
         public void RibbonConnectsThePlanReopensItLinkedAndDisconnectsIt() => Ui.Run(() =>
         {
-            var testContext = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            try
+            string path = TestPlans.CopyOfSample();
+            var host = ProjectHost.ProjectHost.Open(path);
+            var plan = host.Application.Active;
+            var controller = host.AddIn.GetProjectController(plan);
+
+            using (DriveDialogs("Contoso Projects", "Office Relocation"))
             {
-                string path = TestPlans.CopyOfSample();
-                var host = ProjectHost.ProjectHost.Open(path);
-                var plan = host.Application.Active;
-                var controller = host.AddIn.GetProjectController(plan);
-
-                using (DriveDialogs("Contoso Projects", "Office Relocation"))
-                {
-                    host.Ribbon.btnConnect.PerformClick();
-                    WaitFor(() => controller.IsConnected);
-                }
-
-                Assert.Equal("Disconnect from Veltebex", host.Ribbon.btnConnect.Label);
-                Assert.True(host.Ribbon.btnBuildTeam.Enabled && host.Ribbon.btnFinance.Enabled);
-                Assert.Equal(OfficeRelocation, Utilities.ReadDocumentProperty("ConnectedProjectId", plan));
-                Assert.Equal("Office Relocation", Utilities.ReadDocumentProperty("ConnectedProjectName", plan));
-                Assert.Equal("Contoso Projects", Utilities.ReadDocumentProperty("ConnectedEnvironmentName", plan));
-                Assert.Equal("2024.11.04.1", Utilities.ReadDocumentProperty("ConnectedEnvironmentSolutionVersion", plan));
-                Assert.Equal("GBP", plan.CurrencyCode);
-                string projectId = Utilities.ReadDocumentProperty("ProjectId", plan);
-                Assert.True(HasRow("sensei_project", "sensei_externalprojectid", projectId));
-                Assert.True(HasRow("sensei_externalproject", "sensei_externalprojectidentifier", projectId));
-                Assert.True(HasRow("sensei_projectdesktop_project", "sensei_projectdesktop_projectid_key", projectId));
-
-                // The saved plan opens linked, without any dialog
-                var reopened = ProjectHost.ProjectHost.Open(path);
-                var reopenedController = reopened.AddIn.GetProjectController(reopened.Application.Active);
-                WaitFor(() => reopenedController.IsConnected);
-                Assert.Equal("Disconnect from Veltebex", reopened.Ribbon.btnConnect.Label);
-
-                using (DriveDialogs(null, null))
-                {
-                    reopened.Ribbon.btnConnect.PerformClick();
-                    WaitFor(() => !reopenedController.IsConnected);
-                }
-
-                Assert.Equal("Connect to Veltebex", reopened.Ribbon.btnConnect.Label);
-                Assert.Null(Utilities.ReadDocumentProperty("ConnectedProjectId", reopened.Application.Active));
-                Assert.False(HasRow("sensei_externalproject", "sensei_externalprojectidentifier", projectId));
-                Assert.False(HasRow("sensei_project", "sensei_externalprojectid", projectId));
+                host.Ribbon.btnConnect.PerformClick();
+                Ui.WaitFor(() => controller.IsConnected);
             }
-            finally
+
+            Assert.Equal("Disconnect from Veltebex", host.Ribbon.btnConnect.Label);
+            Assert.True(host.Ribbon.btnBuildTeam.Enabled && host.Ribbon.btnFinance.Enabled);
+            Assert.Equal(OfficeRelocation, Utilities.ReadDocumentProperty("ConnectedProjectId", plan));
+            Assert.Equal("Office Relocation", Utilities.ReadDocumentProperty("ConnectedProjectName", plan));
+            Assert.Equal("Contoso Projects", Utilities.ReadDocumentProperty("ConnectedEnvironmentName", plan));
+            Assert.Equal("2024.11.04.1", Utilities.ReadDocumentProperty("ConnectedEnvironmentSolutionVersion", plan));
+            Assert.Equal("GBP", plan.CurrencyCode);
+            string projectId = Utilities.ReadDocumentProperty("ProjectId", plan);
+            Assert.True(HasRow("sensei_project", "sensei_externalprojectid", projectId));
+            Assert.True(HasRow("sensei_externalproject", "sensei_externalprojectidentifier", projectId));
+            Assert.True(HasRow("sensei_projectdesktop_project", "sensei_projectdesktop_projectid_key", projectId));
+
+            // The saved plan opens linked, without any dialog
+            var reopened = ProjectHost.ProjectHost.Open(path);
+            var reopenedController = reopened.AddIn.GetProjectController(reopened.Application.Active);
+            Ui.WaitFor(() => reopenedController.IsConnected);
+            Assert.Equal("Disconnect from Veltebex", reopened.Ribbon.btnConnect.Label);
+
+            using (DriveDialogs(null, null))
             {
-                SynchronizationContext.SetSynchronizationContext(testContext);
+                reopened.Ribbon.btnConnect.PerformClick();
+                Ui.WaitFor(() => !reopenedController.IsConnected);
             }
+
+            Assert.Equal("Connect to Veltebex", reopened.Ribbon.btnConnect.Label);
+            Assert.Null(Utilities.ReadDocumentProperty("ConnectedProjectId", reopened.Application.Active));
+            Assert.False(HasRow("sensei_externalproject", "sensei_externalprojectidentifier", projectId));
+            Assert.False(HasRow("sensei_project", "sensei_externalprojectid", projectId));
         });
     }
 }

@@ -30,7 +30,7 @@ namespace Veltebex.AddIn.Tests
         public LinkedPlan(string environment = Environment, string projectId = "d0000001-0000-4000-8000-000000000200", string currency = "GBP", bool mapResources = true)
         {
             var planPath = TestPlans.CopyOfSample();
-            Store = new DataverseStore(Path.Combine(Path.GetDirectoryName(planPath), "dataverse.json"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json"));
+            Store = new DataverseStore(Path.Combine(Path.GetDirectoryName(planPath), "dataverse.json"));
             Plan = Veltebex.ProjectHost.ProjectHost.Open(planPath).Application.Active;
             Plan.CurrencyCode = currency;
             ProjectId = new Guid(projectId);

@@ -24,7 +24,7 @@ namespace Veltebex.AddIn.Tests
     /// Update on a linked, published plan whose team was built (Alice = Alex Wilber, Bob = Lee Gu, Carol = Megan Bowen),
     /// with approved timesheets added to the Dataverse stand-in.
     /// </summary>
-    public class TimesheetImportTests : IDisposable
+    public class TimesheetImportTests
     {
         static readonly Guid VeltebexProject = new Guid("d0000001-0000-4000-8000-000000000201"), SeedWireframes = new Guid("d0000001-0000-4000-8000-000000000301");
         static readonly Guid Alex = new Guid("d0000001-0000-4000-8000-000000000500"), Lee = new Guid("d0000001-0000-4000-8000-000000000501"), Megan = new Guid("d0000001-0000-4000-8000-000000000502");
@@ -34,15 +34,13 @@ namespace Veltebex.AddIn.Tests
         Project plan;
         IOrganizationService dataverse;
         ProjectController controller;
-        readonly SynchronizationContext context = SynchronizationContext.Current;
         readonly Dictionary<string, Guid> periods = new Dictionary<string, Guid>();
 
         public TimesheetImportTests() => Ui.Run(() =>
         {
             host = TestPlans.OpenSample();
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             plan = host.Application.ActiveProject;
-            var store = new DataverseStore(Path.Combine(Path.GetDirectoryName(plan.FullName), "dataverse.json"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json"));
+            var store = new DataverseStore(Path.Combine(Path.GetDirectoryName(plan.FullName), "dataverse.json"));
             var client = DataverseStandIn.CreateServiceClient(store, store.Environments[0].UniqueName, new Guid("d0000001-0000-4000-8000-000000000100"));
             dataverse = client;
             controller = host.AddIn.GetProjectController(plan);
@@ -71,11 +69,6 @@ namespace Veltebex.AddIn.Tests
             }
         });
 
-        public void Dispose()
-        {
-            SynchronizationContext.SetSynchronizationContext(context);
-        }
-
         void Approve(Guid resource, object task, string period, DateTime firstDay, params decimal[] hours)
         {
             var taskId = task is Guid id ? id : new Guid(plan.Tasks[task].Text30);
@@ -93,7 +86,7 @@ namespace Veltebex.AddIn.Tests
             var mapping = new ResourceMappingService(controller.DataverseService);
             var form = new TimesheetActualsImportForm(new TimesheetService(mapping, new LocalTimesheetService(mapping), new RemoteTimesheetService(mapping)));
             form.Show();
-            Until(() => form.Button_Apply.Enabled);
+            Ui.WaitFor(() => form.Button_Apply.Enabled, 60);
             return form;
         }
 
@@ -102,18 +95,7 @@ namespace Veltebex.AddIn.Tests
         {
             var compared = form.TreeView_Periods.Nodes[0];
             form.Button_Apply.PerformClick();
-            Until(() => form.TreeView_Periods.Nodes.Count > 0 && form.TreeView_Periods.Nodes[0] != compared);
-        }
-
-        static void Until(Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(60), "timed out");
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
+            Ui.WaitFor(() => form.TreeView_Periods.Nodes.Count > 0 && form.TreeView_Periods.Nodes[0] != compared, 60);
         }
 
         // The assignment's actual work, in hours, on each of the days from the first.

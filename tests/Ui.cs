@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Xunit;
 
 namespace Veltebex.AddIn.Tests
 {
@@ -53,6 +54,18 @@ namespace Veltebex.AddIn.Tests
                 }
             }, null);
             done.Task.GetAwaiter().GetResult();
+        }
+
+        /// <summary>Lets the UI thread's messages run until the condition holds, or fails the test when it still doesn't after the time given.</summary>
+        public static void WaitFor(Func<bool> condition, double seconds = 10)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(seconds))
+            {
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+            Assert.True(condition(), "timed out");
         }
     }
 }
