@@ -107,7 +107,7 @@ namespace Veltebex.Stubs.Dataverse
             var (upn, oid) = Who(store, userPrincipalNameOrToken);
             var env = store.GetEnvironment(environment);
             var id = env.FindSystemUser(upn, oid)
-                ?? throw DataverseStore.Fault(-2147220652, "The user " + upn + " is not a member of the organization " + env.UniqueName + ".");
+                ?? throw DataverseStore.Fault(DataverseStore.NotAMember, "The user " + upn + " is not a member of the organization " + env.UniqueName + ".");
             return CreateServiceClient(store, env.UniqueName, id);
         }
     }
@@ -164,7 +164,7 @@ namespace Veltebex.Stubs.Dataverse
             }
         }
 
-        static JObject Error(string message, int code = -2147220989) =>
+        static JObject Error(string message, int code = DataverseStore.InvalidArgument) =>
             new JObject { ["error"] = new JObject { ["code"] = "0x" + code.ToString("x8"), ["message"] = message } };
 
         JObject CurrentOrganization()

@@ -291,6 +291,6 @@ namespace Veltebex.Stubs.Dataverse
             new FaultException<OrganizationServiceFault>(new OrganizationServiceFault { ErrorCode = code, Message = message }, new FaultReason(message));
 
         internal const int ObjectDoesNotExist = -2147220969, NoAttribute = -2147217149, NoEntity = -2147217150,
-            DuplicateRecord = -2147220937, InvalidArgument = -2147220989, PrivilegeDenied = -2147220960;
+            DuplicateRecord = -2147220937, InvalidArgument = -2147220989, PrivilegeDenied = -2147220960, NotAMember = -2147220652;
     }
 }

@@ -25,7 +25,7 @@ namespace Veltebex.Stubs.Dataverse
             Environment = store.GetEnvironment(environmentUniqueName);
             lock (store.Sync)
                 if (!Environment.Tables.TryGetValue("systemuser", out var users) || !users.Any(u => (Guid)u["systemuserid"] == callerId))
-                    throw DataverseStore.Fault(-2147220652, "The user with SystemUserId=" + callerId + " is not a user of " + Environment.UniqueName);
+                    throw DataverseStore.Fault(DataverseStore.NotAMember, "The user with SystemUserId=" + callerId + " is not a user of " + Environment.UniqueName);
             CallerId = callerId;
         }
 
@@ -242,7 +242,7 @@ namespace Veltebex.Stubs.Dataverse
                     {
                         var name = (string)request["PrivilegeName"];
                         var user = (Guid)request["UserId"];
-                        var privileges = Privileges(user).Where(p => p.name == name).Select(p => new RolePrivilege(PrivilegeDepth.Global, GuidFor(p.name), BusinessUnitOf(user), p.name)).Take(1).ToArray();
+                        var privileges = Privileges(user).Where(p => p.name == name).Select(p => new RolePrivilege(PrivilegeDepth.Global, Metadata.GuidOf(p.name), BusinessUnitOf(user), p.name)).Take(1).ToArray();
                         return new RetrieveUserPrivilegeByPrivilegeNameResponse { Results = { ["RolePrivileges"] = privileges } };
                     }
                 case "RetrievePrincipalAccess":
@@ -358,12 +358,6 @@ namespace Veltebex.Stubs.Dataverse
                     foreach (var name in p.Contains("*") ? all.Where(n => rx.IsMatch(n)) : new[] { p }) yield return (name, role);
                 }
             }
-        }
-
-        static Guid GuidFor(string name)
-        {
-            using (var md5 = System.Security.Cryptography.MD5.Create())
-                return new Guid(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(name)));
         }
     }
 }

@@ -236,7 +236,7 @@ namespace Veltebex.Stubs.Dataverse
         /// <summary>Joins a link-entity (and its nested links) onto every tuple; inner drops tuples without a match.</summary>
         List<Dictionary<string, Row>> Join(List<Dictionary<string, Row>> tuples, string parentAlias, Node link)
         {
-            var rows = svc.TableRows(link.Entity).Where(r => Match(link.Filter, a => r, link.Alias)).ToList();
+            var rows = svc.TableRows(link.Entity).Where(r => Match(link.Filter, a => r, link.Alias) && r.TryGetValue(link.ChildAttr, out _)).ToLookup(r => Values.Key(r[link.ChildAttr]));
             var output = new List<Dictionary<string, Row>>();
             foreach (var t in tuples)
             {
@@ -244,8 +244,7 @@ namespace Veltebex.Stubs.Dataverse
                 var joined = new List<Dictionary<string, Row>>();
                 if (parent != null && parent.TryGetValue(link.ParentAttr, out var pv))
                 {
-                    var key = Values.Key(pv);
-                    foreach (var r in rows.Where(r => r.TryGetValue(link.ChildAttr, out var cv) && Values.Key(cv) == key))
+                    foreach (var r in rows[Values.Key(pv)])
                     {
                         var sub = new List<Dictionary<string, Row>> { new Dictionary<string, Row>(t) { [link.Alias] = r } };
                         foreach (var nested in link.Links) sub = Join(sub, link.Alias, nested);
