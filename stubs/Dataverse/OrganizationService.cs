@@ -50,10 +50,16 @@ namespace Veltebex.Stubs.Dataverse
             return rows;
         }
 
-        Row Find(string table, Guid id)
+        /// <summary>The table's row with that id, or null.</summary>
+        Row RowOf(string table, Guid id)
         {
             var s = SchemaOf(table);
-            return TableRows(table).FirstOrDefault(r => r[s.PrimaryId] is Guid g && g == id)
+            return TableRows(table).FirstOrDefault(r => r[s.PrimaryId] is Guid g && g == id);
+        }
+
+        Row Find(string table, Guid id)
+        {
+            return RowOf(table, id)
                 ?? throw DataverseStore.Fault(DataverseStore.ObjectDoesNotExist, $"{table} With Id = {id} Does Not Exist");
         }
 
@@ -110,9 +116,8 @@ namespace Veltebex.Stubs.Dataverse
             lock (store.Sync)
             {
                 var s = SchemaOf(entity.LogicalName);
-                var rows = TableRows(entity.LogicalName);
                 var id = entity.Id != Guid.Empty ? entity.Id : entity.Attributes.TryGetValue(s.PrimaryId, out var pid) && pid is Guid g ? g : Guid.NewGuid();
-                if (rows.Any(r => r[s.PrimaryId] is Guid x && x == id))
+                if (RowOf(entity.LogicalName, id) != null)
                     throw DataverseStore.Fault(DataverseStore.DuplicateRecord, "Cannot insert duplicate key. A record with Id " + id + " already exists in " + s.LogicalName + ".");
                 var row = new Row(StringComparer.OrdinalIgnoreCase) { [s.PrimaryId] = id };
                 Apply(s, row, entity);
@@ -122,7 +127,7 @@ namespace Veltebex.Stubs.Dataverse
                 if (s.Attributes.ContainsKey("statecode") && !row.ContainsKey("statecode")) row["statecode"] = new OptionSetValue(0);
                 if (s.Attributes.ContainsKey("statuscode") && !row.ContainsKey("statuscode")) row["statuscode"] = new OptionSetValue(1);
                 if (s.Attributes.ContainsKey("ownerid") && !row.ContainsKey("ownerid")) row["ownerid"] = new EntityReference("systemuser", CallerId);
-                rows.Add(row);
+                TableRows(entity.LogicalName).Add(row);
                 store.Save();
                 return id;
             }
@@ -268,8 +273,7 @@ namespace Veltebex.Stubs.Dataverse
         {
             lock (store.Sync)
             {
-                var s = SchemaOf(target.LogicalName);
-                bool exists = target.Id != Guid.Empty && TableRows(target.LogicalName).Any(r => r[s.PrimaryId] is Guid g && g == target.Id);
+                bool exists = target.Id != Guid.Empty && RowOf(target.LogicalName, target.Id) != null;
                 if (exists) Update(target); else target.Id = Create(target);
                 return new UpsertResponse { Results = { ["RecordCreated"] = !exists, ["Target"] = new EntityReference(target.LogicalName, target.Id) } };
             }
