@@ -68,27 +68,21 @@ namespace Veltebex.ProjectHost
         [JsonProperty("shifts")] private List<HostShift> ShiftData
         {
             get => Shifts.Where(s => s.Start != null).ToList();
-            set { Shifts.Clear(); Shifts.AddRange(value); }
+            set { for (int i = 0; i < Shifts.Count; i++) Shifts[i] = i < value.Count ? value[i] : new HostShift(); }
         }
-        internal readonly List<HostShift> Shifts = new List<HostShift>();
+        // A weekday has five shifts, as in Microsoft Project; the plan file holds only those with hours.
+        internal readonly List<HostShift> Shifts = Enumerable.Range(0, 5).Select(i => new HostShift()).ToList();
         internal bool IsBase, Fresh;
 
-        private HostShift Shift(int n)
-        {
-            while (Shifts.Count < 5) Shifts.Add(new HostShift());
-            return Shifts[n - 1];
-        }
-
-        public Shift Shift1 => Shift(1);
-        public Shift Shift2 => Shift(2);
-        public Shift Shift3 => Shift(3);
-        public Shift Shift4 => Shift(4);
-        public Shift Shift5 => Shift(5);
+        public Shift Shift1 => Shifts[0];
+        public Shift Shift2 => Shifts[1];
+        public Shift Shift3 => Shifts[2];
+        public Shift Shift4 => Shifts[3];
+        public Shift Shift5 => Shifts[4];
 
         // A base calendar's day goes back to the standard hours; a resource calendar's day goes back to its base calendar.
         public void Default()
         {
-            Shift(1);
             Shifts.ForEach(s => s.Clear());
             if (IsBase && Name != "Sat" && Name != "Sun")
             {
