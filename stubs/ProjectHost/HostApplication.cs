@@ -119,7 +119,7 @@ namespace Veltebex.ProjectHost
             project.Project = System.IO.Path.GetFileNameWithoutExtension(path);
             project.ID = ++lastId;
             if (!project.Calendars.Any(c => c.Name == "Standard"))
-                project.Calendars.Insert(0, HostCalendar.Create("Standard", true, null));
+                project.Calendars.Insert(0, new HostCalendar { Name = "Standard" });
             project.Calendars.ForEach(c => c.Bind(true, c.Name));
             project.resources.List.ForEach(r => r.Bind(project));
             project.tasks.List.ForEach(t => t.Bind(project));
@@ -128,7 +128,6 @@ namespace Veltebex.ProjectHost
 
         public void Save() => File.WriteAllText(FullName, JsonConvert.SerializeObject(this, Json));
 
-        internal HostApplication HostApplication => application;
         internal List<HostTask> AllTasks => tasks.List;
         internal List<HostResource> AllResources => resources.List;
 

@@ -22,7 +22,7 @@ namespace Veltebex.ProjectHost
 
         public static HostCalendar Create(string name, bool isBase, HostCalendar from)
         {
-            var calendar = new HostCalendar { Name = name };
+            var calendar = new HostCalendar();
             calendar.Bind(isBase, name);
             if (from != null)
                 for (int d = 0; d < 7; d++)

@@ -47,7 +47,7 @@ namespace Veltebex.ProjectHost
             this.plan = plan;
             Owner = plan.AllResources;
             Guid = Guid ?? System.Guid.NewGuid().ToString().ToUpper();
-            calendar = calendar ?? HostCalendar.Create(Name, false, null);
+            calendar = calendar ?? new HostCalendar();
             calendar.Bind(false, Name);
             for (int i = costRateTables.Count; i < 5; i++)
                 costRateTables.List.Add(new HostCostRateTable(i + 1, new List<HostPayRate>()));

@@ -12,9 +12,8 @@ namespace Microsoft.Office.Tools
 
         protected virtual object RequestComAddInAutomationService() => null;
 
-        // What the VSTO runtime does when Microsoft Project loads and unloads the add-in.
+        // What the VSTO runtime does when Microsoft Project loads the add-in.
         public void RaiseStartup() => Startup?.Invoke(this, EventArgs.Empty);
-        public void RaiseShutdown() => Shutdown?.Invoke(this, EventArgs.Empty);
         public object GetAutomationObject() => RequestComAddInAutomationService();
     }
 }
@@ -32,9 +31,10 @@ namespace Microsoft.Office.Tools.Ribbon
     public abstract class RibbonControl
     {
         private bool enabled = true;
+        private string label;
         public string Name { get; set; }
-        public string Label { get; set; }
-        public bool Enabled { get => enabled; set { enabled = value; Changed?.Invoke(this, EventArgs.Empty); } }
+        public string Label { get => label; set { label = value; OnChanged(); } }
+        public bool Enabled { get => enabled; set { enabled = value; OnChanged(); } }
         public event EventHandler Changed;
         protected void OnChanged() => Changed?.Invoke(this, EventArgs.Empty);
     }
@@ -44,7 +44,6 @@ namespace Microsoft.Office.Tools.Ribbon
         private string superTip;
         public string OfficeImageId { get; set; }
         public string SuperTip { get => superTip; set { superTip = value; OnChanged(); } }
-        public Microsoft.Office.Core.RibbonControlSize ControlSize { get; set; }
         public event RibbonControlEventHandler Click;
         public void PerformClick() => Click?.Invoke(this, new RibbonControlEventArgs(this));
     }
