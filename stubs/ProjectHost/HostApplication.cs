@@ -205,6 +205,12 @@ namespace Veltebex.ProjectHost
         public int Count => List.Count;
         public IEnumerator GetEnumerator() => new Snapshot(List.Cast<object>().ToArray());
 
+        // Microsoft Project's collections take a name or a 1-based position, and their UniqueID lookups the unique ID.
+        internal T Item(object index, Func<T, string> nameOf) =>
+            Found(index is string name ? List.FirstOrDefault(i => nameOf(i) == name) : List.ElementAtOrDefault(Convert.ToInt32(index) - 1));
+        internal T ItemByUniqueId(object index, Func<T, int> uniqueIdOf) => Found(List.FirstOrDefault(i => uniqueIdOf(i) == Convert.ToInt32(index)));
+        private static T Found(T item) => item != null ? item : throw new COMException("The argument value is not valid.");
+
         private class Snapshot : IEnumerator
         {
             private readonly object[] items;

@@ -99,16 +99,8 @@ namespace Veltebex.ProjectHost
         private readonly HostProject plan;
         public HostResources(HostProject plan) { this.plan = plan; }
 
-        public Resource this[object Index]
-        {
-            get
-            {
-                var resource = Index is string name ? List.FirstOrDefault(r => r.Name == name) : List.ElementAtOrDefault(Convert.ToInt32(Index) - 1);
-                return resource ?? throw new COMException("The argument value is not valid.");
-            }
-        }
-
-        public Resource get_UniqueID(object Index) => List.FirstOrDefault(r => r.UniqueID == Convert.ToInt32(Index)) ?? throw new COMException("The argument value is not valid.");
+        public Resource this[object Index] => Item(Index, r => r.Name);
+        public Resource get_UniqueID(object Index) => ItemByUniqueId(Index, r => r.UniqueID);
 
         public Resource Add(object Name = null, object Before = null)
         {

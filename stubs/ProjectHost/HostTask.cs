@@ -122,16 +122,8 @@ namespace Veltebex.ProjectHost
 
     public class HostTasks : HostItems<HostTask>, Tasks
     {
-        public Task this[object Index]
-        {
-            get
-            {
-                var task = Index is string name ? List.FirstOrDefault(t => t.Name == name) : List.ElementAtOrDefault(Convert.ToInt32(Index) - 1);
-                return task ?? throw new COMException("The argument value is not valid.");
-            }
-        }
-
-        public Task get_UniqueID(object Index) => List.FirstOrDefault(t => t.UniqueID == Convert.ToInt32(Index)) ?? throw new COMException("The argument value is not valid.");
+        public Task this[object Index] => Item(Index, t => t.Name);
+        public Task get_UniqueID(object Index) => ItemByUniqueId(Index, t => t.UniqueID);
     }
 
     [JsonObject(MemberSerialization.OptIn)]
