@@ -208,7 +208,7 @@ namespace Veltebex.AddIn.Presenters
                     LocalResourceGuid = res.Guid,
                     LocalResourceName = res.Name,
                     RemoteResourceEmail = res.Text30 != string.Empty && res.Text30 != null ? res.EMailAddress : null,
-                    RemoteResourceGuid = res.Text30,
+                    RemoteResourceGuid = res.Text30 != string.Empty && res.Text30 != null ? res.Text30 : null,
                     RemoteResourceName = res.Text30 != string.Empty && res.Text30 != null ? res.Name : null
                 };
                 remoteResourceMapping.Add(resMapping);

@@ -207,6 +207,7 @@ namespace Veltebex.AddIn.Services
                     else
                     {
                         mapping.Type = new Tuple<MatchType, MatchField>(MatchType.PreviousMatch, MatchField.None);
+                        mapping.RemoteResourceEntity = BookableResources.Entities.FirstOrDefault(item => item.Id.ToString().Equals(mapping.RemoteResourceGuid, StringComparison.OrdinalIgnoreCase));
                     }
                 }
             }
