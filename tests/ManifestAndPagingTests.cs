@@ -11,11 +11,30 @@ namespace Veltebex.AddIn.Tests
 
         [Theory]
         [InlineData("2024.08.06.3", true)]
+        [InlineData("2024.08.06.2", true)]
         [InlineData("2024.08.06.1", false)]
         public void ManifestChecksTheMinimumVeltebexVersion(string veltebexVersion, bool satisfied)
         {
             Assert.Equal(satisfied, new ManifestHandler(Manifest).SatisfyMinimumVeltebexVersion(veltebexVersion));
         }
+
+        [Theory]
+        [InlineData("1.3.0.0", true)]
+        [InlineData("1.1.0.0", false)]
+        public void ManifestChecksTheMinimumAddInVersion(string addInVersion, bool satisfied)
+        {
+            Assert.Equal(satisfied, new ManifestHandler(Manifest).SatisfyMinimumVersion(addInVersion));
+        }
+
+        [Fact]
+        public void CalendarExceptionsWithoutResourcesAreAllTheCalendarExceptions() => Ui.Run(async () =>
+        {
+            var linked = new LinkedPlan(mapResources: false);
+            var all = linked.Rows("sensei_calendarexception", e => true);
+            Assert.NotEmpty(all);
+
+            Assert.Equal(all.Length, (await linked.Controller.DataverseService.GetCalendarExceptions()).Entities.Count);
+        });
 
         [Fact]
         public void CreateXmlAddsPagingAttributes()

@@ -31,9 +31,9 @@ namespace Veltebex.AddIn.Manifest
         public string MiniumumVeltebexVersion { get { return rootObject.GA.MiniumumVeltebexVersion; } }
 
         public bool NewerVersionExists(string myVersion) { return CompareVersions(myVersion, LatestVersion) > 0; }
-        public bool SatisfyMinimumVersion(string myVersion) { return CompareVersions(myVersion, MinimumVersion) >= 0; }
+        public bool SatisfyMinimumVersion(string myVersion) { return CompareVersions(myVersion, MinimumVersion) <= 0; }
         public bool SatisfyMinimumVeltebexVersion(string myVersion) {
-            bool result = CompareVersions(myVersion, MiniumumVeltebexVersion) < 0;
+            bool result = CompareVersions(myVersion, MiniumumVeltebexVersion) <= 0;
             if (!result)
             {
                 Dictionary<string, string> _custom = new Dictionary<string, string>()

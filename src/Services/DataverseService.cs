@@ -338,11 +338,11 @@ namespace Veltebex.AddIn.Services
     <attribute name=""sensei_from"" />
     <attribute name=""sensei_name"" />
     <attribute name=""sensei_to"" />
-    <filter>
+    {(guids.Any() ? $@"<filter>
         <condition attribute=""sensei_bookableresource"" operator=""in"">
             <value>{string.Join("</value>\r\n        <value>", guids)}</value>
         </condition>
-    </filter>
+    </filter>" : "")}
     </entity>
 </fetch>";
 
@@ -1242,7 +1242,7 @@ namespace Veltebex.AddIn.Services
                 }
                 catch (Exception)
                 {
-                    return new EntityCollection(entities);
+                    throw;
                 }
 
             } while (true);
@@ -1480,6 +1480,7 @@ namespace Veltebex.AddIn.Services
                         catch (Exception ex)
                         {
                             ApplicationInsights.TrackException(nameof(DataverseService), $"Failed to delete entity {entity.Id} of type {entity.LogicalName}", ex);
+                            throw;
                         }
                     });
                 }
