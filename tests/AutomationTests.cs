@@ -20,6 +20,11 @@ namespace Veltebex.AddIn.Tests
         [Fact]
         public void AutomationPublishesALinkedPlanAndRefusesAnUnlinkedOne() => Ui.Run(() =>
         {
+            // With no active plan the publish fails, and the next one is not turned away as busy
+            var empty = ProjectHost.ProjectHost.Open();
+            Assert.False(PublishThroughAutomation(empty).Success);
+            Assert.NotEqual("Publish already in progress.", PublishThroughAutomation(empty).Error);
+
             string path = TestPlans.CopyOfSample();
             var host = ProjectHost.ProjectHost.Open(path);
 

@@ -5,6 +5,6 @@ namespace Veltebex.AddIn.Interfaces
     public interface IProjectUpdateService
     {
         Task UpdateLastSyncDate();
-        void UpdateProjectDetails();
+        Task UpdateProjectDetails();
     }
 }

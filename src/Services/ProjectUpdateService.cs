@@ -58,7 +58,7 @@ namespace Veltebex.AddIn.Services
         /// </summary>
         /// <param name="ActiveProject">active project details</param>
         /// <param name="UpdateProjectDetails">process task model with update details.</param>
-        private async void UpdateExternalProjectFields(Project ActiveProject, ProcessTask UpdateProjectDetails)
+        private async System.Threading.Tasks.Task UpdateExternalProjectFields(Project ActiveProject, ProcessTask UpdateProjectDetails)
         {
             // get external project.
             var query = new QueryExpression("sensei_externalproject");
@@ -88,7 +88,7 @@ namespace Veltebex.AddIn.Services
         /// </summary>
         /// <param name="ActiveProject">active project details</param>
         /// <param name="UpdateProjectDetails">process task model with update details.</param>
-        private async void UpdateProjectFields(Project ActiveProject, ProcessTask UpdateProjectDetails)
+        private async System.Threading.Tasks.Task UpdateProjectFields(Project ActiveProject, ProcessTask UpdateProjectDetails)
         {
             // get project
             var query = new QueryExpression("sensei_project");
@@ -124,7 +124,7 @@ namespace Veltebex.AddIn.Services
         /// <summary>
         /// Used to Update External project and project fields.
         /// </summary>
-        public void UpdateProjectDetails()
+        public async System.Threading.Tasks.Task UpdateProjectDetails()
         {
             try
             {
@@ -133,10 +133,10 @@ namespace Veltebex.AddIn.Services
                 Project ActiveProject = Globals.VeltebexAddIn.Application.ActiveProject;
 
                 // populate project properties
-                UpdateProjectFields(ActiveProject, UpdateProjectDetails);
+                await UpdateProjectFields(ActiveProject, UpdateProjectDetails);
 
                 //populate external project propeties
-                UpdateExternalProjectFields(ActiveProject, UpdateProjectDetails);
+                await UpdateExternalProjectFields(ActiveProject, UpdateProjectDetails);
 
                 progressService.UpdateProgressBars(UpdateProjectDetails, UpdateProjectDetails.Name, Resources.PublishService_Status_Completed, updateOverallProgress: true);
             }

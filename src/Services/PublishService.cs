@@ -192,10 +192,10 @@ namespace Veltebex.AddIn.Services
             (createAssignmentsRuntime, assignmentTotalRuntime) = await Utilities.MeasureRuntimeAsync(() => taskDependencyService.CreateTaskDependencies(taskDependencies, entityDictionary, new Guid(connectProjectId)), assignmentTotalRuntime);
             DataCache.Instance.PublishMetrics.Add("Creating Task Dependencies (Seconds)", createAssignmentsRuntime);
 
-            (createAssignmentsRuntime, assignmentTotalRuntime)= Utilities.MeasureRuntimeAsync(projectUpdateService.UpdateProjectDetails, assignmentTotalRuntime);
+            (createAssignmentsRuntime, assignmentTotalRuntime)= await Utilities.MeasureRuntimeAsync(projectUpdateService.UpdateProjectDetails, assignmentTotalRuntime);
             DataCache.Instance.PublishMetrics.Add("Updating Project Details (Seconds)", createAssignmentsRuntime);
             (createAssignmentsRuntime, assignmentTotalRuntime) = await Utilities.MeasureRuntimeAsync(projectUpdateService.UpdateLastSyncDate, assignmentTotalRuntime);
-            DataCache.Instance.PublishMetrics.Add("Publish Run Time (Seconds)", createAssignmentsRuntime);
+            DataCache.Instance.PublishMetrics.Add("Publish Run Time (Seconds)", assignmentTotalRuntime);
 
             (createAssignmentsRuntime, assignmentTotalRuntime) = Utilities.MeasureRuntimeAsync(projectUploadService.UploadProjectFile, assignmentTotalRuntime);
             DataCache.Instance.PublishMetrics.Add("Uploading MPP to Veltebex(Seconds)", createAssignmentsRuntime);

@@ -32,6 +32,7 @@ namespace Veltebex.AddIn.Services
 
         public void LogProcessTask(ProcessTask task, List<string> logs, ref string resourceConfig)
         {
+            lock (logs)
             if (task.Id == 1016)
             {
                 resourceConfig = task.Name; 
@@ -46,7 +47,7 @@ namespace Veltebex.AddIn.Services
         {
             var progressBarUpdate = new Progress<LoadingInput>(msg =>
             {
-                logs.Add(msg.Message);
+                lock (logs) logs.Add(msg.Message);
             });
 
 
@@ -117,7 +118,7 @@ namespace Veltebex.AddIn.Services
             var logs = new List<string>();
             string resourceConfig = string.Empty;
             var project = _app.ActiveProject;
-            var projectPath = project.FullName;
+            var projectPath = project?.FullName;
 
             try
             {
@@ -155,7 +156,7 @@ namespace Veltebex.AddIn.Services
                     errors = Utilities.Serialize(result?.Errors);
                 }
 
-                return new AutomationPublishResult
+                lock (logs) return new AutomationPublishResult
                 {
                     Success = true,
                     ProjectPath = projectPath,
@@ -166,8 +167,8 @@ namespace Veltebex.AddIn.Services
             }
             catch (Exception ex)
             {
-                logs.Add("Error: " + ex.Message);
-                return new AutomationPublishResult
+                lock (logs) logs.Add("Error: " + ex.Message);
+                lock (logs) return new AutomationPublishResult
                 {
                     Success = false,
                     ProjectPath = projectPath,
