@@ -11,6 +11,6 @@ namespace Veltebex.AddIn.Interfaces
         Task<string> AcquireDataverseToken(string webAppUrl, string tenantId, string username);
         Task<AuthenticationResult> AcquireGraphToken(System.Guid tenantId, string username = null);
         Task<AuthenticationResult> AcquireTokenWithScopes(ClientApplicationType appType, IPublicClientApplication app, string[] scopes, string tenantId = null, string username = null);
-        void CacheHelper(IPublicClientApplication app);
+        Task CacheHelper(IPublicClientApplication app);
     }
 }

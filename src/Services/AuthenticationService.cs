@@ -32,7 +32,7 @@ namespace Veltebex.AddIn.Services
                 .WithDefaultRedirectUri()
                 .Build();
 
-            CacheHelper(projectClientApp);
+            await CacheHelper(projectClientApp);
 
 
             var discoveryResource = new[] { $"https://globaldisco.crm.dynamics.com/.default" };
@@ -54,7 +54,7 @@ namespace Veltebex.AddIn.Services
                 .WithDefaultRedirectUri()
                 .Build();
 
-            CacheHelper(projectClientApp);
+            await CacheHelper(projectClientApp);
 
 
             var correctWebAppUrl = webAppUrl.EndsWith("/") ? webAppUrl : webAppUrl + "/";
@@ -75,7 +75,7 @@ namespace Veltebex.AddIn.Services
                 .WithDefaultRedirectUri()
                 .Build();
 
-            CacheHelper(projectClientApp);
+            await CacheHelper(projectClientApp);
 
             var graphResource = new[] { "User.Read", "Files.ReadWrite.All" };
 
@@ -96,7 +96,7 @@ namespace Veltebex.AddIn.Services
 
             var accounts = await app.GetAccountsAsync();
             if (accounts.Count() > 0)
-                existingAccount = accounts.Where(x => x.Username == username).FirstOrDefault();
+                existingAccount = accounts.Where(x => username is null || x.Username == username).FirstOrDefault();
 
             try
             {
@@ -133,6 +133,7 @@ namespace Veltebex.AddIn.Services
             catch(Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
 
             if (appType == ClientApplicationType.Dataverse)
@@ -174,7 +175,7 @@ namespace Veltebex.AddIn.Services
             return null;
         }
 
-        public async void CacheHelper(IPublicClientApplication app)
+        public async Task CacheHelper(IPublicClientApplication app)
         {
             string loginCacheFolderLocation = System.IO.Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Veltebex");
 

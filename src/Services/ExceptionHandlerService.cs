@@ -3,6 +3,7 @@ using Veltebex.AddIn.Utils;
 using Microsoft.Crm.Sdk.Messages;
 using Microsoft.Xrm.Sdk;
 using System;
+using System.Collections.Generic;
 using System.ServiceModel;
 using System.Windows.Forms;
 
@@ -102,6 +103,9 @@ namespace Veltebex.AddIn.Services
 
         public static DialogResult HandleException(string message, string title, MessageBoxButtons buttonType = MessageBoxButtons.OK, MessageBoxIcon iconType = MessageBoxIcon.Warning, bool logAppInsights = false)
         {
+            if (logAppInsights)
+                ApplicationInsights.TrackEvent(title, new Dictionary<string, string> { { "message", message } });
+
             return MessageBox.Show(message, title, buttonType, iconType);
         }
 

@@ -213,7 +213,7 @@ namespace Veltebex.AddIn.Services
                 var response = await SendGraphRequest<DriveItemCollectionResponse>(graphClient, query);
 
                 fileId = response.Value.Count == 0
-                    ? await FindFileIdWithinDirectory(graphClient, folderPath, fileName)
+                    ? await FindFileIdWithinDirectory(graphClient, $"https://graph.microsoft.com/v1.0/sites/{uri.Host}/drive/root:/{encodedSegments}", fileName)
                     : response.Value.FirstOrDefault().Id;
 
                 downloadUrl = $"https://graph.microsoft.com/v1.0/sites/{siteDomain}/drive/items/{fileId}/content";
@@ -257,10 +257,10 @@ namespace Veltebex.AddIn.Services
                     throw new Exception("Drive ID not found.");
                 }
 
-                int startIndex = filePath.IndexOf("Shared Documents/");
+                int startIndex = filePath.IndexOf('/');
                 int lastSlashIndex = filePath.LastIndexOf('/');
 
-                var pathGTU = filePath.Substring(startIndex, lastSlashIndex - startIndex + 1).Replace("Shared Documents", "root/children");
+                var pathGTU = "root/children" + filePath.Substring(startIndex, lastSlashIndex - startIndex + 1);
                 var parts = pathGTU.Split('/').ToList();
 
                 for (int i = 1; i < parts.Count; i++){
@@ -279,10 +279,10 @@ namespace Veltebex.AddIn.Services
 
                 fileId = fileResponse.Value.FirstOrDefault().Id;
 
-                downloadUrl = $"https://graph.microsoft.com/v1.0/sites/{siteId}/drive/items/{fileId}/content";
+                downloadUrl = $"https://graph.microsoft.com/v1.0/drives/{driveId}/items/{fileId}/content";
             }
 
-            var fileStream = await SendGraphRequest<Stream>(graphClient, downloadUrl);
+            using var fileStream = await SendGraphRequest<Stream>(graphClient, downloadUrl);
             using (var memoryStream = new MemoryStream())
             {
                 await fileStream.CopyToAsync(memoryStream);

@@ -145,7 +145,7 @@ namespace Veltebex.AddIn.Utils
             {
                 // Ensure the directory exists
                 string directoryPath = Path.GetDirectoryName(filePath);
-                if (!Directory.Exists(directoryPath))
+                if (!string.IsNullOrEmpty(directoryPath) && !Directory.Exists(directoryPath))
                 {
                     Directory.CreateDirectory(directoryPath);
                 }
@@ -346,7 +346,7 @@ namespace Veltebex.AddIn.Utils
         /// </summary>
         public static void WriteEnvironmentId(string EnvironmentId)
         {
-            var key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Veltebex");
+            using var key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Veltebex");
             key.SetValue("EnvironmentId", EnvironmentId);
         }
 
@@ -356,7 +356,7 @@ namespace Veltebex.AddIn.Utils
         /// </summary>
         public static string ReadEnvironmentId()
         {
-            var key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Veltebex");
+            using var key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Veltebex");
             if (key == null || key.GetValue("EnvironmentId") == null)
                 return string.Empty;
 
@@ -498,7 +498,7 @@ namespace Veltebex.AddIn.Utils
             if (new Uri(baseUrl).IsFile)
                 return File.ReadAllText(Path.Combine(new Uri(baseUrl).LocalPath, manifestFileName));
 
-            var client = new HttpClient
+            using var client = new HttpClient
             {
                 BaseAddress = new Uri(baseUrl),
                 DefaultRequestHeaders = { { "Cache-Control", "no-cache" } }

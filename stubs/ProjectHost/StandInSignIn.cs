@@ -31,6 +31,6 @@ namespace Veltebex.ProjectHost
 
         public Task<AuthenticationResult> AcquireTokenWithScopes(ClientApplicationType appType, IPublicClientApplication app, string[] scopes, string tenantId = null, string username = null) => throw new NotSupportedException("MSAL has no stand-in");
 
-        public void CacheHelper(IPublicClientApplication app) { }
+        public Task CacheHelper(IPublicClientApplication app) => Task.CompletedTask;
     }
 }
