@@ -30,5 +30,14 @@ namespace Veltebex.AddIn.Tests
             Assert.Equal("Disconnect from Veltebex", ribbon.btnConnect.Label);
             Assert.True(ribbon.btnFinance.Enabled);
         });
+
+        [Fact]
+        public void RibbonButtonsDoNothingWhileNoPlanIsOpen() => Ui.Run(() =>
+        {
+            var ribbon = ProjectHost.ProjectHost.Open().Ribbon;
+
+            foreach (var button in new[] { ribbon.btnConnect, ribbon.btnPublish, ribbon.btnUpdate, ribbon.btnBuildTeam, ribbon.btnOpenLinkedInformation, ribbon.btnOpenInVeltebex, ribbon.btnResourceRequests, ribbon.btnFinance })
+                button.PerformClick();
+        });
     }
 }
