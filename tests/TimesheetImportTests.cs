@@ -164,6 +164,40 @@ namespace Veltebex.AddIn.Tests
         });
 
         [Fact]
+        public void ApplyAddsUpTheRowsOfOneDayInAPlanWithUnpublishedTasks() => Ui.Run(() =>
+        {
+            plan.Tasks["Design"].Text30 = plan.Tasks["Go-live"].Text30 = "";   // two tasks without assignments, not published yet
+            Approve(Megan, "Build", "2026-W45", Nov2, 4, 4);
+            Approve(Megan, "Build", "2026-W45", Nov2, 2);                        // a second row for the first day
+
+            TimesheetActualsImportForm form;
+            using (ConnectionTests.DriveDialogs(null, null))
+                Apply(form = OpenUpdate());
+
+            Assert.Equal(new double[] { 6, 4, 0 }, ActualHours("Build", "Carol Diaz", Nov2, 3));
+            Assert.Empty(form.TreeView_Periods.Nodes[0].Nodes);
+        });
+
+        // Reports on the reporting thread, as it happens
+        sealed class Reports : IProgress<LoadingInput>
+        {
+            readonly Action<LoadingInput> report;
+            public Reports(Action<LoadingInput> report) => this.report = report;
+            public void Report(LoadingInput value) => report(value);
+        }
+
+        [Fact]
+        public void ClosingWhileTheTimesheetsAreProcessedCancelsTheirRetrieval() => Ui.Run(async () =>
+        {
+            Approve(Megan, "Build", "2026-W45", Nov2, 4, 4);
+            var closing = new CancellationTokenSource();
+            var progress = new Reports(report => { if (report.Message.Contains(" - 1/")) closing.Cancel(); });
+
+            var service = new RemoteTimesheetService(new ResourceMappingService(controller.DataverseService));
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => service.GetRemoteTimesheetDataAsync(controller, progress, closing.Token));
+        });
+
+        [Fact]
         public void TreeCheckStatesPassDownToChildrenAndUpToParents() => Ui.Run(() =>
         {
             var tree = new TriStateTreeView();

@@ -86,7 +86,7 @@ namespace Veltebex.AddIn.Services
                 TaskId = key,
                 TaskName = task.Name,
             };
-            timesheetDictionary.Add(key, timesheetLocal);
+            timesheetDictionary[key] = timesheetLocal;
         }
         private void AddTimesheetNoBookableResourceToDictionary(Task task, Assignment assignment, Dictionary<string, TimesheetLocal> timesheetDictionary)
         {

@@ -241,6 +241,10 @@ namespace Veltebex.AddIn.Services
                 {
                     throw new VeltebexCustomException("RemoteTimesheetService_Import_Error");
                 }
+                if (t.IsCanceled)
+                {
+                    throw new OperationCanceledException(cancellationToken);
+                }
             });
 
             return timesheetDict;

@@ -110,8 +110,9 @@ namespace Veltebex.AddIn.Services
         public bool CompareTimesheetData(TimesheetLocal Local, TimesheetRemote Remote)
         {
             var LocalTimesheetDataList = new List<TimesheetData>();
+            var RemoteTimesheetDataList = Remote.TimesheetData.GroupBy(data => data.Date).Select(day => new TimesheetData { Date = day.Key, Hours = day.Sum(data => data.Hours) }).ToList();
 
-            foreach (var timesheet in Remote.TimesheetData)
+            foreach (var timesheet in RemoteTimesheetDataList)
             {
                 TimesheetData localTimesheetData = new TimesheetData { Date = timesheet.Date };
 
@@ -126,7 +127,7 @@ namespace Veltebex.AddIn.Services
             }
 
 
-            return Remote.TimesheetData.SequenceEqual(LocalTimesheetDataList);
+            return RemoteTimesheetDataList.SequenceEqual(LocalTimesheetDataList);
         }
 
         /// <summary>
@@ -389,79 +390,85 @@ namespace Veltebex.AddIn.Services
             Application MSProject = Globals.VeltebexAddIn.Application;
             MSProject.Calculation = PjCalculation.pjManual;
 
-            // Create a separate task for the blocking update
-            await Task.Run(() =>
+            try
             {
-                var projectTimesheets = this.ProcessSelectedTimesheetItems(listItems, result, progressBarUpdate);
-
-                int progress = 0;
-                int totalItems = projectTimesheets.Count;
-                foreach (var timesheet in projectTimesheets)
+                // Create a separate task for the blocking update
+                await Task.Run(() =>
                 {
-                    DateTime finalEpoch;
+                    var projectTimesheets = this.ProcessSelectedTimesheetItems(listItems, result, progressBarUpdate);
 
-                    progress++;
-                    progressBarUpdate?.Report(new LoadingInput(true, $"Importing actuals - {progress}/{totalItems}"));
-
-                    result.Local.TryGetValue(timesheet.Key, out var localItem);
-                    if (localItem?.Task == null) continue;
-
-                    var task = localItem.Task;
-                    var remoteTimesheets = timesheet.Value;
-                    if (!remoteTimesheets.Any()) continue;
-
-                    DateTime earliestRemoteDay = remoteTimesheets.Min(d => d.Date.Date);
-                    DateTime? protectedStart = null;
-                    try
+                    int progress = 0;
+                    int totalItems = projectTimesheets.Count;
+                    foreach (var timesheet in projectTimesheets)
                     {
-                        var raw = task.Date10;
-                        if (raw is DateTime d && d.Year > 1900)
-                            protectedStart = d.Date;
-                        else if (raw is string s && DateTime.TryParse(s, out var parsed) && parsed.Year > 1900)
-                            protectedStart = parsed.Date;
+                        DateTime finalEpoch;
+
+                        progress++;
+                        progressBarUpdate?.Report(new LoadingInput(true, $"Importing actuals - {progress}/{totalItems}"));
+
+                        result.Local.TryGetValue(timesheet.Key, out var localItem);
+                        if (localItem?.Task == null) continue;
+
+                        var task = localItem.Task;
+                        var remoteTimesheets = timesheet.Value;
+                        if (!remoteTimesheets.Any()) continue;
+
+                        DateTime earliestRemoteDay = remoteTimesheets.Min(d => d.Date.Date);
+                        DateTime? protectedStart = null;
+                        try
+                        {
+                            var raw = task.Date10;
+                            if (raw is DateTime d && d.Year > 1900)
+                                protectedStart = d.Date;
+                            else if (raw is string s && DateTime.TryParse(s, out var parsed) && parsed.Year > 1900)
+                                protectedStart = parsed.Date;
+                        }
+                        catch { }
+
+                        finalEpoch = protectedStart.HasValue
+                            ? (earliestRemoteDay > protectedStart.Value ? earliestRemoteDay : protectedStart.Value)
+                            : earliestRemoteDay;
+
+                        try { task.Date10 = finalEpoch; } catch { }
+
+                        var allowedRemoteDays = remoteTimesheets
+                            .Where(d => d.Date.Date >= finalEpoch)
+                            .GroupBy(d => d.Date.Date)
+                            .ToDictionary(g => g.Key, g => (int)(g.Sum(d => d.Hours) * 60));
+
+                        _control.Invoke((MethodInvoker)(() =>
+                        {
+                            var localScale = localItem.TimeScaleDictionary;
+                            var localValues = localItem.TimeScaleValues;
+
+                            foreach (TimeScaleValue tsv in localScale.Values.ToList())
+                            {
+                                DateTime tsvDate = ((DateTime)tsv.StartDate).Date;
+                                if (tsvDate < finalEpoch) continue;
+                                if (!allowedRemoteDays.ContainsKey(tsvDate)) tsv.Delete();
+                            }
+
+                            foreach (var kv in allowedRemoteDays)
+                            {
+                                DateTime day = kv.Key;
+                                int minutes = kv.Value;
+                                if (localScale.TryGetValue(day, out var existing))
+                                {
+                                    if (existing.Value as int? != minutes) existing.Value = minutes;
+                                }
+                                else
+                                {
+                                    localValues.Add(day, Type.Missing).Value = minutes;
+                                }
+                            }
+                        }));
                     }
-                    catch { }
-
-                    finalEpoch = protectedStart.HasValue
-                        ? (earliestRemoteDay > protectedStart.Value ? earliestRemoteDay : protectedStart.Value)
-                        : earliestRemoteDay;
-
-                    try { task.Date10 = finalEpoch; } catch { }
-
-                    var allowedRemoteDays = remoteTimesheets
-                        .Where(d => d.Date.Date >= finalEpoch)
-                        .ToDictionary(d => d.Date.Date, d => (int)(d.Hours * 60));
-
-                    _control.Invoke((MethodInvoker)(() =>
-                    {
-                        var localScale = localItem.TimeScaleDictionary;
-                        var localValues = localItem.TimeScaleValues;
-
-                        foreach (TimeScaleValue tsv in localScale.Values.ToList())
-                        {
-                            DateTime tsvDate = ((DateTime)tsv.StartDate).Date;
-                            if (tsvDate < finalEpoch) continue;
-                            if (!allowedRemoteDays.ContainsKey(tsvDate)) tsv.Delete();
-                        }
-
-                        foreach (var kv in allowedRemoteDays)
-                        {
-                            DateTime day = kv.Key;
-                            int minutes = kv.Value;
-                            if (localScale.TryGetValue(day, out var existing))
-                            {
-                                if (existing.Value as int? != minutes) existing.Value = minutes;
-                            }
-                            else
-                            {
-                                localValues.Add(day, Type.Missing).Value = minutes;
-                            }
-                        }
-                    }));
-                }
-            });
-
-            MSProject.Calculation = PjCalculation.pjAutomatic;
+                });
+            }
+            finally
+            {
+                MSProject.Calculation = PjCalculation.pjAutomatic;
+            }
         }
     }
 }
