@@ -172,7 +172,7 @@ namespace Veltebex.AddIn.Presenters
             {
                 position++;
                 _progressBarUpdate.Report(new LoadingInput(true, $"{Veltebex.Properties.Resources.BuildTeamPresenter_SynchonizeResources} - {position}/{_deltaDict.Values.Count}"));
-                _entityDict.TryGetValue(resource.RemoteId, out var entity);
+                _entityDict.TryGetValue(resource.RemoteId.ToLower(), out var entity);
                 entity = BookableResource.ApplyBookableResourceNameLimit(entity);
                 switch (resource.Action)
                 {
@@ -475,13 +475,18 @@ namespace Veltebex.AddIn.Presenters
                     var application = Globals.VeltebexAddIn.Application;
                     application.Calculation = PjCalculation.pjManual;
 
-                    await CalendarService.ProcessBookableResourceBaseCalendars(activeProject, projController, bookableResources2, this._progressBarUpdate);
-                    CalendarService.ProcessBookableResourceResourceCalendars(activeProject, resourcesList, bookableResources2, this._progressBarUpdate);
-                    CalendarService.UpdateStartFinishOnResources(bookableResources2, activeProject.Resources);
-                    await CalendarService.ProcessBookableResourceBaseCalendarExceptions(activeProject, projController, bookableResources2);
-                    await CalendarService.ProcessBookableResourceResourceCalendarExceptions(projController, resourcesList, bookableResources2);
-
-                    application.Calculation = PjCalculation.pjAutomatic;
+                    try
+                    {
+                        await CalendarService.ProcessBookableResourceBaseCalendars(activeProject, projController, bookableResources2, this._progressBarUpdate);
+                        CalendarService.ProcessBookableResourceResourceCalendars(activeProject, resourcesList, bookableResources2, this._progressBarUpdate);
+                        CalendarService.UpdateStartFinishOnResources(bookableResources2, activeProject.Resources);
+                        await CalendarService.ProcessBookableResourceBaseCalendarExceptions(activeProject, projController, bookableResources2);
+                        await CalendarService.ProcessBookableResourceResourceCalendarExceptions(projController, resourcesList, bookableResources2);
+                    }
+                    finally
+                    {
+                        application.Calculation = PjCalculation.pjAutomatic;
+                    }
 
                     var loadResult = await this._service.LoadRemoteResourceMappings(false);
                     var resourceMappingsLocal = this.CreateResourceMappings(resourcesList);
@@ -517,9 +522,9 @@ namespace Veltebex.AddIn.Presenters
             var resources = new HashSet<Entity>();
             foreach (var locallyStoredResource in _initialStateDict.Values)
             {
-                if (locallyStoredResource != null)
+                if (locallyStoredResource != null && !_deltaDict.ContainsKey(locallyStoredResource.UniqueId))
                 {
-                    // Only want resources that were loaded locally and exist in the _entityDict
+                    // Only want resources that were loaded locally, not replaced or removed since, and exist in the _entityDict
                     this._entityDict.TryGetValue(locallyStoredResource.RemoteId.ToLower(), out var resource);
                     if (resource != null)
                     {
