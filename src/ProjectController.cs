@@ -198,8 +198,14 @@ namespace Veltebex.AddIn
         {
             if (!IsConnected || _isBusy) return;
             _isBusy = true;
-            LaunchProcessingForm();
-            _isBusy = false;
+            try
+            {
+                LaunchProcessingForm();
+            }
+            finally
+            {
+                _isBusy = false;
+            }
         }
 
         public void LaunchProcessingForm()
@@ -228,23 +234,37 @@ namespace Veltebex.AddIn
         {
             if (!IsConnected || _isBusy) return;
             _isBusy = true;
-            ResourceMappingService resourceMappingService = new ResourceMappingService(DataverseService);
-            ILocalTimesheetService localTimesheetService = new LocalTimesheetService(resourceMappingService);
-            IRemoteTimesheetService remoteTimesheetService = new RemoteTimesheetService(resourceMappingService);
-            TimesheetActualsImportForm displayForm = new TimesheetActualsImportForm(new TimesheetService(resourceMappingService, localTimesheetService, remoteTimesheetService));
-            displayForm.ShowDialog();
-            _isBusy = false;
+            try
+            {
+                ResourceMappingService resourceMappingService = new ResourceMappingService(DataverseService);
+                ILocalTimesheetService localTimesheetService = new LocalTimesheetService(resourceMappingService);
+                IRemoteTimesheetService remoteTimesheetService = new RemoteTimesheetService(resourceMappingService);
+                using (TimesheetActualsImportForm displayForm = new TimesheetActualsImportForm(new TimesheetService(resourceMappingService, localTimesheetService, remoteTimesheetService)))
+                {
+                    displayForm.ShowDialog();
+                }
+            }
+            finally
+            {
+                _isBusy = false;
+            }
         }
 
         internal void BtnBuildTeam_Click()
         {
             if (!IsConnected || _isBusy) return;
             _isBusy = true;
-            using (BuildTeamForm displayForm = new BuildTeamForm(new ResourceMappingService(DataverseService)))
+            try
             {
-                displayForm.ShowDialog();
+                using (BuildTeamForm displayForm = new BuildTeamForm(new ResourceMappingService(DataverseService)))
+                {
+                    displayForm.ShowDialog();
+                }
             }
-            _isBusy = false;
+            finally
+            {
+                _isBusy = false;
+            }
         }
 
         internal void BtnOpenLinkedInformation_Click()
