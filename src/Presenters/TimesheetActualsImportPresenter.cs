@@ -110,6 +110,7 @@ namespace Veltebex.AddIn.Presenters
             list.BeginUpdate();
             list.Items.Clear();
             list.Groups.Clear();
+            list.SmallImageList?.Dispose();
             list.SmallImageList = new ImageList();
             list.SmallImageList.Images.Add(nameof(Veltebex.Properties.Resources.Error), Veltebex.Properties.Resources.Error);
             var changes = list.Groups.Add("Changes", "Changes");

@@ -298,7 +298,7 @@ namespace Veltebex.AddIn.Services
                         {
                             return list.SmallImageList.Images.IndexOfKey(Generic);
                         }
-                        else return list.SmallImageList.Images.IndexOfKey(Inactive);
+                        else return list.SmallImageList.Images.IndexOfKey(GenericInactive);
 
                     }
                     else
@@ -429,6 +429,9 @@ namespace Veltebex.AddIn.Services
                 list.SmallImageList.Images.Add(GenericInactive, this.BuildImage(generic, inactive));
                 list.SmallImageList.Images.Add(Inactive, this.BuildImage(inactive, white));
                 list.SmallImageList.Images.Add(InactiveActuals, this.BuildImage(inactive, actuals));
+
+                foreach (System.Drawing.Bitmap source in new[] { white, local, generic, inactive, actuals })
+                    source.Dispose();
             }
             catch (Exception exception)
             {
