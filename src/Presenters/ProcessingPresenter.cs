@@ -9,7 +9,6 @@ using Microsoft.Xrm.Sdk;
 using System;
 using System.IO;
 using System.Net;
-using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
@@ -161,15 +160,15 @@ namespace Veltebex.AddIn.Presenters
                 {
                     if (exce is TimeoutException || (exce.InnerException != null && exce.InnerException is TimeoutException))
                     {
-                        ExceptionHandlerService.HandleException(new VeltebexCustomException("ProcessingPresenter_ConnectionTimeout"),GetType().Name,MethodBase.GetCurrentMethod().Name);
+                        ExceptionHandlerService.HandleException(new VeltebexCustomException("ProcessingPresenter_ConnectionTimeout"),GetType().Name,nameof(OnStartProcessing));
                     }
                     else if (exce is FaultException<OrganizationServiceFault> || (exce.InnerException != null && exce.InnerException is FaultException<OrganizationServiceFault>))
                     {
-                        ExceptionHandlerService.HandleException(exce,GetType().Name,MethodBase.GetCurrentMethod().Name);
+                        ExceptionHandlerService.HandleException(exce,GetType().Name,nameof(OnStartProcessing));
                     }
                     else if (exce is CommunicationException || (exce.InnerException != null && exce.InnerException is CommunicationException))
                     {
-                        ExceptionHandlerService.HandleException(new VeltebexCustomException("ProcessingPresenter_ConnectionInterrupted"),GetType().Name,MethodBase.GetCurrentMethod().Name);
+                        ExceptionHandlerService.HandleException(new VeltebexCustomException("ProcessingPresenter_ConnectionInterrupted"),GetType().Name,nameof(OnStartProcessing));
                     }
                     else
                     {
@@ -202,7 +201,7 @@ namespace Veltebex.AddIn.Presenters
                             // If an IOException occurs, include HResult.
                             message += $"IOException HResult: {ioEx.HResult}\n";
                         }
-                        ExceptionHandlerService.HandleException(new VeltebexCustomException("ProcessingPresenter_UnexpectedError"), GetType().Name, MethodBase.GetCurrentMethod().Name, true, true, message);
+                        ExceptionHandlerService.HandleException(new VeltebexCustomException("ProcessingPresenter_UnexpectedError"), GetType().Name, nameof(OnStartProcessing), true, true, message);
                     }
                 }
 
