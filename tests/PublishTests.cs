@@ -40,6 +40,7 @@ namespace Veltebex.AddIn.Tests
             Assert.Single(linked.Rows("sensei_document", d => d.GetAttributeValue<EntityReference>("sensei_project")?.Id == linked.ProjectId));
 
             var edited = planTasks[5];
+            var publishedHash = edited.Text29;
             edited.Name += " (revised)";
             var modified = rows.ToDictionary(r => r.Id, r => r.GetAttributeValue<DateTime>("modifiedon"));
             System.Threading.Thread.Sleep(20);
@@ -47,6 +48,7 @@ namespace Veltebex.AddIn.Tests
 
             var after = linked.Tasks();
             Assert.Equal(edited.Name, after.Single(r => r.Id.ToString() == edited.Text30).GetAttributeValue<string>("sensei_name"));
+            Assert.NotEqual(publishedHash, edited.Text29);
             var changed = after.Where(r => r.GetAttributeValue<DateTime>("modifiedon") != modified[r.Id]).Select(r => r.Id.ToString());
             Assert.Equal(hashDelta ? new[] { edited.Text30 } : after.Select(r => r.Id.ToString()), changed);
             Assert.Equal(assignments.Length, linked.Rows("sensei_resourceassignment", e => after.Any(r => r.Id == e.GetAttributeValue<EntityReference>("sensei_task")?.Id)).Length);

@@ -193,16 +193,14 @@ namespace Veltebex.AddIn.Services
                                 parentGuid = taskAssociation[task.OutlineParent.UniqueID];
                             }
 
+                            bool parentUnchanged = false;
                             if (task.OutlineParent != null &&
                                 task.OutlineLevel > 1)
                             {
                                 if (t.RemoteEntity != null)
                                 {
                                     t.RemoteEntity.TryGetAttributeValue<EntityReference>("sensei_parenttask", out var parentTask);
-                                    if (t.Entity != null && parentTask != null && parentTask.Id == parentGuid)
-                                    {
-                                        continue;
-                                    }
+                                    parentUnchanged = t.Entity != null && parentTask != null && parentTask.Id == parentGuid;
                                 }
                                 var taskUpdate = new Entity(entity.Value.LogicalName);
                                 taskUpdate.Id = entity.Value.Id;
@@ -210,7 +208,8 @@ namespace Veltebex.AddIn.Services
                                 {
                                     LogicalName = "sensei_task", Id = taskAssociation[task.OutlineParent.UniqueID]
                                 };
-                                result.Add(taskUpdate);
+                                if (!parentUnchanged)
+                                    result.Add(taskUpdate);
                             }
                             else if (task.OutlineParent == null ||
                                      task.OutlineLevel <= 1)
@@ -218,15 +217,13 @@ namespace Veltebex.AddIn.Services
                                 if (t.RemoteEntity != null)
                                 {
                                     t.RemoteEntity.TryGetAttributeValue<EntityReference>("sensei_parenttask", out var parentTask);
-                                    if (parentTask == null)
-                                    {
-                                        continue;
-                                    }
+                                    parentUnchanged = parentTask == null;
                                 }
                                 var taskUpdate = new Entity(entity.Value.LogicalName);
                                 taskUpdate.Id = entity.Value.Id;
                                 taskUpdate["sensei_parenttask"] = null;
-                                result.Add(taskUpdate);
+                                if (!parentUnchanged)
+                                    result.Add(taskUpdate);
                             }
 
                             switch (t.RequestType)
