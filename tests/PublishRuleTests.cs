@@ -75,6 +75,22 @@ namespace Veltebex.AddIn.Tests
         });
 
         [Fact]
+        public void CustomFieldsWithoutAValueClearTheirMultiLineAndChoiceColumns() => Ui.Run(() =>
+        {
+            var linked = new LinkedPlan();
+            var custom = new CustomMappingService(CustomMappingService.GenerateEntityMetadataDict(new PublishService(linked.Controller.DataverseService, linked.Controller.ProjectId)));
+            FieldMapping Mapping(string field, string column) => new FieldMapping { ProjectDesktopField = field, Entity = "sensei_task", VeltebexField = column };
+            var config = new ProjectDesktopConfigSetting { CustomFieldMapping = new[] { Mapping("Text27", "sensei_notes"), Mapping("Text28", "sensei_priority"), Mapping("Text29", "sensei_tags") } };
+            var build = linked.Plan.Tasks["Build"];
+            build.Text27 = build.Text28 = build.Text29 = null;
+
+            var task = custom.MapCustomFields(build, new Entity("sensei_task") { ["sensei_priority"] = new OptionSetValue(3) }, linked.Plan, config);
+
+            Assert.Equal((null, null, 0), (task["sensei_notes"], task["sensei_priority"], ((OptionSetValueCollection)task["sensei_tags"]).Count));
+            Assert.Empty(custom.PublishErrors);
+        });
+
+        [Fact]
         public void TaskDeltasCreateUpdateSkipAndDeleteByRowIdHashAndParent() => Ui.Run(() =>
         {
             var linked = new LinkedPlan();

@@ -291,9 +291,9 @@ namespace Veltebex.AddIn.Services
                     }
                     break;
                 case Type metaDataType when metaDataType == typeof(MemoAttributeMetadata):
-                    string Text = value.ToString();
+                    string Text = value?.ToString();
                     int length = (((MemoAttributeMetadata)veltebexAttributeMetadata).MaxLength) ?? 0;
-                    if (length < Text.Length)
+                    if (length < Text?.Length)
                     {
                         AddPublishError(taskOrAssignmentName, customFieldMapping, ActiveProject, "Multi line text exceeded maximum allowed length(" + length + ").", "Field [" + fieldMapping.ProjectDesktopField + "] exceeds the maximum allowed length (" + length + ") for this field. It has been trimmed to fit.");
                         entity[fieldMapping.VeltebexField] = Text.Substring(0, length);
@@ -354,6 +354,7 @@ namespace Veltebex.AddIn.Services
                     if (decimalValue < min)
                     {
                         AddPublishError(taskOrAssignmentName, customFieldMapping, ActiveProject, "Field less than minimum value (" + min + ").", "The value of field [" + fieldMapping.ProjectDesktopField + "] is less than the minimum value of " + min + ".");
+                        entity[fieldMapping.VeltebexField] = null;
                         break;
                     }
                     else if (decimalValue > max)
@@ -422,7 +423,7 @@ namespace Veltebex.AddIn.Services
                         break;
                     }
                     bool noSuccessfulOptionSetValueFind = false;
-                    var OptionValueString = value.ToString().Trim();
+                    var OptionValueString = value?.ToString().Trim() ?? string.Empty;
                     foreach (OptionMetadata optionMetadata in picklistAttributeMetadata.OptionSet.Options)
                     {
                         if (optionMetadata.Label.UserLocalizedLabel.Label.Equals(OptionValueString, StringComparison.OrdinalIgnoreCase))
@@ -454,7 +455,7 @@ namespace Veltebex.AddIn.Services
                     }
                     OptionSetValueCollection OptionValues = new OptionSetValueCollection();
                     string missedOptionsString = "";
-                    string[] valueStrings = value.ToString().Split(',');
+                    string[] valueStrings = (value?.ToString() ?? string.Empty).Split(',');
                     foreach (string valueString in valueStrings)
                     {
                         bool optionSetValueFound = false;
