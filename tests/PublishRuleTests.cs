@@ -91,6 +91,20 @@ namespace Veltebex.AddIn.Tests
         });
 
         [Fact]
+        public void CustomFieldLookupAnswersForTheFieldTypeAskedFor() => Ui.Run(() =>
+        {
+            var app = TestPlans.OpenSample().Application;
+            string name = "Stage " + Guid.NewGuid().ToString("N");
+            app.CustomFieldRename(MSProject.PjCustomField.pjCustomTaskText5, name);
+
+            Assert.False(CustomFields.DoesCustomFieldExist(name, CustomFieldType.Resource, out _));
+            Assert.True(CustomFields.DoesCustomFieldExist(name, CustomFieldType.Task, out string key));
+            Assert.Equal("pjCustomTaskText5", key);
+            app.CustomFieldRename(MSProject.PjCustomField.pjCustomTaskText5, name + " renamed");
+            Assert.True(CustomFields.DoesCustomFieldExist(name + " renamed", CustomFieldType.Task, out _));
+        });
+
+        [Fact]
         public void TaskDeltasCreateUpdateSkipAndDeleteByRowIdHashAndParent() => Ui.Run(() =>
         {
             var linked = new LinkedPlan();

@@ -20,7 +20,7 @@ namespace Veltebex.AddIn.Utils
 
         /// <summary>
         /// Check if Custom Field Exists
-        /// First looks at the Map dictionary, if the entry is not found it will enumerate all Custom Fields
+        /// First looks at the Map dictionary, if the entry is not found it will enumerate all Custom Fields of the given type
         /// and perform a check, updating the map accordingly. The reverse map is also kept up to date. The mapping
         /// is only useful for boolean checks, the reverse will return the key needed to use the custom field. The CustomFieldKey out variable
         /// can also be used directly here: https://learn.microsoft.com/en-us/previous-versions/office/developer/office-project/ms199316(v=msdn.10)
@@ -51,9 +51,9 @@ namespace Veltebex.AddIn.Utils
 
                 foreach(PjCustomField pjEnum in Enum.GetValues(typeof(PjCustomField)))
                 {
-                    if (app.CustomFieldGetName(pjEnum) == CustomFieldName)
+                    if (pjEnum.ToString().StartsWith("pjCustom" + FieldType) && app.CustomFieldGetName(pjEnum) == CustomFieldName)
                     {
-                        Map.Add(pjEnum.ToString(), true);
+                        Map[pjEnum.ToString()] = true;
                         ReverseMap.Add(query, pjEnum.ToString());
 
                         CustomFieldKey = pjEnum.ToString();
