@@ -131,6 +131,7 @@ namespace Veltebex.AddIn.Tests
 
             Assert.Equal(new[] { DataverseRequestType.Delete, DataverseRequestType.NoOp, DataverseRequestType.NoOp, DataverseRequestType.Update, DataverseRequestType.Create, DataverseRequestType.Update },
                 deltas.OrderBy(d => d.MMPId).Select(d => d.RequestType).ToArray());
+            Assert.Equal(HashLib.Hash(local[1], HashLib.TASK_TYPE, new string[0]), HashLib.Hash(local[1], HashLib.TASK_TYPE));
         });
     }
 }

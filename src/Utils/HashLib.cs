@@ -102,7 +102,7 @@ namespace Veltebex.AddIn.Utils
             switch (type)
             {
                 case TASK_TYPE:
-                    return TrackedTaskAttributes.Union(allFields);
+                    return TrackedTaskAttributes.Union(allFields ?? Enumerable.Empty<string>());
                 case ASSIGNMENT_TYPE:
                     return TrackedAssignmentAttributes;
                 case DEPENDENCY_TYPE:
