@@ -23,14 +23,23 @@ namespace Veltebex.AddIn.Tests
         }
 
         [Fact]
-        public void ResourceDeltaListsNewAndChangedResourcesOnly() => Ui.Run(() =>
+        public void ResourceDeltaAndMappingListTheResourcesPastABlankRow() => Ui.Run(() =>
         {
-            var resources = TestPlans.OpenSample().Application.ActiveProject.Resources;
+            var plan = (Veltebex.ProjectHost.HostProject)TestPlans.OpenSample().Application.ActiveProject;
+            plan.AllResources.Add(null);
+            var resources = plan.Resources;
 
             Assert.Equal(3, ResourceDelta.GenerateResourceDelta(resources).Count);
             Assert.Empty(ResourceDelta.GenerateResourceDelta(resources));
             resources[2].Text1 = "Designer";
             Assert.Equal(new[] { "Bob Chen" }, ResourceDelta.GenerateResourceDelta(resources).Select(r => r.Name));
+
+            var bob = new Entity("sensei_bookableresource", Guid.NewGuid());
+            bob["sensei_bookableresourceid"] = bob.Id;
+            resources[2].Text30 = bob.Id.ToString().ToUpper();
+            var config = new Config { ResourceMappings = new List<ResourceMapping> { new ResourceMapping { LocalResourceGuid = resources[2].Guid } } };
+            new ResourceMappingService(null).FilterMatchingResources(config, new EntityCollection(new List<Entity> { bob }), resources);
+            Assert.Equal(bob.Id.ToString(), config.ResourceMappings.Single().RemoteResourceGuid);
         });
 
         [Fact]

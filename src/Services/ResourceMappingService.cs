@@ -226,7 +226,10 @@ namespace Veltebex.AddIn.Services
                 Dictionary<string, Microsoft.Office.Interop.MSProject.Resource> localResourcesById = new Dictionary<string, Microsoft.Office.Interop.MSProject.Resource>();
                 foreach (Microsoft.Office.Interop.MSProject.Resource localResource in localResources)
                 {
-                    localResourcesById[localResource.Guid] = localResource;
+                    if (localResource != null)
+                    {
+                        localResourcesById[localResource.Guid] = localResource;
+                    }
                 }
 
                 foreach (ResourceMapping mapping in Config.ResourceMappings)

@@ -12,7 +12,7 @@ namespace Veltebex.AddIn.Utils
         public static List<Resource> GenerateResourceDelta(Resources resourceList)
         {
             var resourceDelta = new List<Resource>();
-            foreach (Resource resource in resourceList)
+            foreach (Resource resource in GetLocalResources(resourceList))
             {
                 var resourceHash = GenerateHash(resource);
 
