@@ -43,6 +43,14 @@ namespace Veltebex.AddIn.Tests
         });
 
         [Fact]
+        public void BookableResourceNameLimitPassesOverARecordWithoutAName()
+        {
+            var partial = new Entity("sensei_bookableresource", Guid.NewGuid());
+            Assert.Same(partial, BookableResource.ApplyBookableResourceNameLimit(partial));
+            Assert.False(partial.Contains("sensei_name"));
+        }
+
+        [Fact]
         public void CostRatesFollowVeltebexAndResetWithoutRates() => Ui.Run(() =>
         {
             var linked = new LinkedPlan(mapResources: false);

@@ -65,9 +65,9 @@ namespace Veltebex.AddIn.Models
 
         public static Entity ApplyBookableResourceNameLimit(Entity ent)
 		{
-			if(ent == null)
+			if(ent == null || ent.GetAttributeValue<string>(Name) == null)
 			{
-				return null;
+				return ent;
 			}
 			else
 			{
