@@ -88,6 +88,19 @@ namespace Veltebex.AddIn.Tests
         });
 
         [Fact]
+        public void CalendarExceptionsOfAnEnterpriseCalendarConvertWithoutAResource()
+        {
+            var holiday = new Entity("sensei_calendarexception", Guid.NewGuid());
+            holiday["sensei_name"] = "Christmas Day";
+            holiday["sensei_enterprisecalendar"] = new EntityReference("sensei_enterprisecalendar", Guid.NewGuid());
+            holiday["sensei_from"] = new DateTime(2024, 12, 25);
+            holiday["sensei_to"] = new DateTime(2024, 12, 25, 23, 59, 0);
+
+            var converted = Models.CalendarException.ConvertEntityCollectionOfCalendarExceptionsToCalendarExceptions(new EntityCollection(new List<Entity> { holiday })).Single();
+            Assert.Equal(("Christmas Day", Guid.Empty, new DateTime(2024, 12, 25)), (converted.CalendarExceptionName, converted.CalendarExceptionBookableResource, converted.CalendarExceptionFrom));
+        }
+
+        [Fact]
         public void EnterpriseCalendarSetsWorkingDaysAndHours() => Ui.Run(() =>
         {
             var linked = new LinkedPlan(mapResources: false);

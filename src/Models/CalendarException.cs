@@ -176,7 +176,7 @@ namespace Veltebex.AddIn.Models
                     CalendarExceptionGuid = calendarExceptionId,
                     CalendarExceptionFrom = calendarExceptionFrom,
                     CalendarExceptionTo = calendarExceptionTo,
-                    CalendarExceptionBookableResource = bookableResource.Id,
+                    CalendarExceptionBookableResource = bookableResource?.Id ?? Guid.Empty,
                     CalendarExceptionEnterpriseCalendar = enterpriseCalendarId
                 });
             }
