@@ -336,7 +336,7 @@ namespace Veltebex.AddIn.Services
             DateTime start = startFinish.Item1;
             DateTime end = startFinish.Item2;
             
-            Availability? availability = (Availability)resource?.Availabilities.GetEnumerator().Current;
+            Availability? availability = resource?.Availabilities.Cast<Availability>().FirstOrDefault();
 
             if ((availability?.AvailableFrom != start || availability?.AvailableTo != end || availability?.AvailableUnit != 100) && start <= end)
             {
