@@ -168,7 +168,7 @@ namespace Veltebex.AddIn.Services
         /// <param name="rates"></param>
         private void ResetRates(PayRates rates)
         {
-            foreach (MSProject.PayRate rate in rates)
+            foreach (MSProject.PayRate rate in rates.Cast<MSProject.PayRate>().ToList())
             {
                 if (rate.Index == 1)
                 {
@@ -209,7 +209,7 @@ namespace Veltebex.AddIn.Services
                 }
                 else
                 {
-                    foreach (PayRate rate in projectResourceRates)
+                    foreach (PayRate rate in projectResourceRates.Cast<PayRate>().ToList())
                     {
                         if (rate.Index == 1) // Fill in Empty date Rate first to cover with the earliest data.
                         {
