@@ -148,8 +148,8 @@ namespace Veltebex.AddIn.Services
             // Create the progress input
             ProgressInput progress = new ProgressInput(defaultLoadingValue);
 
-            // Check and adjust defaultLoadingValue if it exceeds the current threshold
-            if (defaultLoadingValue >= defaultProgressMax * decimalPlaces)
+            // Check and adjust defaultLoadingValue if it exceeds the current threshold, while the next maximum still fits an int
+            if (defaultLoadingValue >= defaultProgressMax * decimalPlaces && (long)defaultProgressMax * decimalPlaces * 10 <= int.MaxValue)
             {
                 // Increment the loadingCounter safely
                 Interlocked.Increment(ref loadingCounter);

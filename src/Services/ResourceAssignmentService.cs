@@ -123,11 +123,12 @@ namespace Veltebex.AddIn.Services
 
             int counter = 0;
 
-            await Utilities.ForEachAsync(assignmentList.Where(d => d.RequestType != DataverseRequestType.NoOp).ToList(), service.ServiceClient.RecommendedDegreesOfParallelism, async dtask =>
+            var changedAssignments = assignmentList.Where(d => d.RequestType != DataverseRequestType.NoOp).ToList();
+            await Utilities.ForEachAsync(changedAssignments, service.ServiceClient.RecommendedDegreesOfParallelism, async dtask =>
             {
                 Interlocked.Increment(ref counter);
 
-                progressService.UpdateProgressBars(UpdateResAssignTaskAssociations, $"{Resources.PublishService_ProcessTask_PublishResourceAssignmentTaskAssociations} - {counter}/{assignmentList.Count}", UpdateResAssignTaskAssociations.Status, counter * 100 / assignmentList.Count);
+                progressService.UpdateProgressBars(UpdateResAssignTaskAssociations, $"{Resources.PublishService_ProcessTask_PublishResourceAssignmentTaskAssociations} - {counter}/{changedAssignments.Count}", UpdateResAssignTaskAssociations.Status, counter * 100 / changedAssignments.Count);
 
                 _ = entityDictionary.TryGetValue(dtask.MMPId, out Entity t);
 
