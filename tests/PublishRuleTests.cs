@@ -75,6 +75,36 @@ namespace Veltebex.AddIn.Tests
         });
 
         [Fact]
+        public void CustomFieldsWithoutAValueClearTheirMultiLineAndChoiceColumns() => Ui.Run(() =>
+        {
+            var linked = new LinkedPlan();
+            var custom = new CustomMappingService(CustomMappingService.GenerateEntityMetadataDict(new PublishService(linked.Controller.DataverseService, linked.Controller.ProjectId)));
+            FieldMapping Mapping(string field, string column) => new FieldMapping { ProjectDesktopField = field, Entity = "sensei_task", VeltebexField = column };
+            var config = new ProjectDesktopConfigSetting { CustomFieldMapping = new[] { Mapping("Text27", "sensei_notes"), Mapping("Text28", "sensei_priority"), Mapping("Text29", "sensei_tags") } };
+            var build = linked.Plan.Tasks["Build"];
+            build.Text27 = build.Text28 = build.Text29 = null;
+
+            var task = custom.MapCustomFields(build, new Entity("sensei_task") { ["sensei_priority"] = new OptionSetValue(3) }, linked.Plan, config);
+
+            Assert.Equal((null, null, 0), (task["sensei_notes"], task["sensei_priority"], ((OptionSetValueCollection)task["sensei_tags"]).Count));
+            Assert.Empty(custom.PublishErrors);
+        });
+
+        [Fact]
+        public void CustomFieldLookupAnswersForTheFieldTypeAskedFor() => Ui.Run(() =>
+        {
+            var app = TestPlans.OpenSample().Application;
+            string name = "Stage " + Guid.NewGuid().ToString("N");
+            app.CustomFieldRename(MSProject.PjCustomField.pjCustomTaskText5, name);
+
+            Assert.False(CustomFields.DoesCustomFieldExist(name, CustomFieldType.Resource, out _));
+            Assert.True(CustomFields.DoesCustomFieldExist(name, CustomFieldType.Task, out string key));
+            Assert.Equal("pjCustomTaskText5", key);
+            app.CustomFieldRename(MSProject.PjCustomField.pjCustomTaskText5, name + " renamed");
+            Assert.True(CustomFields.DoesCustomFieldExist(name + " renamed", CustomFieldType.Task, out _));
+        });
+
+        [Fact]
         public void TaskDeltasCreateUpdateSkipAndDeleteByRowIdHashAndParent() => Ui.Run(() =>
         {
             var linked = new LinkedPlan();
@@ -101,6 +131,7 @@ namespace Veltebex.AddIn.Tests
 
             Assert.Equal(new[] { DataverseRequestType.Delete, DataverseRequestType.NoOp, DataverseRequestType.NoOp, DataverseRequestType.Update, DataverseRequestType.Create, DataverseRequestType.Update },
                 deltas.OrderBy(d => d.MMPId).Select(d => d.RequestType).ToArray());
+            Assert.Equal(HashLib.Hash(local[1], HashLib.TASK_TYPE, new string[0]), HashLib.Hash(local[1], HashLib.TASK_TYPE));
         });
     }
 }

@@ -23,15 +23,32 @@ namespace Veltebex.AddIn.Tests
         }
 
         [Fact]
-        public void ResourceDeltaListsNewAndChangedResourcesOnly() => Ui.Run(() =>
+        public void ResourceDeltaAndMappingListTheResourcesPastABlankRow() => Ui.Run(() =>
         {
-            var resources = TestPlans.OpenSample().Application.ActiveProject.Resources;
+            var plan = (Veltebex.ProjectHost.HostProject)TestPlans.OpenSample().Application.ActiveProject;
+            plan.AllResources.Add(null);
+            var resources = plan.Resources;
 
             Assert.Equal(3, ResourceDelta.GenerateResourceDelta(resources).Count);
             Assert.Empty(ResourceDelta.GenerateResourceDelta(resources));
             resources[2].Text1 = "Designer";
             Assert.Equal(new[] { "Bob Chen" }, ResourceDelta.GenerateResourceDelta(resources).Select(r => r.Name));
+
+            var bob = new Entity("sensei_bookableresource", Guid.NewGuid());
+            bob["sensei_bookableresourceid"] = bob.Id;
+            resources[2].Text30 = bob.Id.ToString().ToUpper();
+            var config = new Config { ResourceMappings = new List<ResourceMapping> { new ResourceMapping { LocalResourceGuid = resources[2].Guid } } };
+            new ResourceMappingService(null).FilterMatchingResources(config, new EntityCollection(new List<Entity> { bob }), resources);
+            Assert.Equal(bob.Id.ToString(), config.ResourceMappings.Single().RemoteResourceGuid);
         });
+
+        [Fact]
+        public void BookableResourceNameLimitPassesOverARecordWithoutAName()
+        {
+            var partial = new Entity("sensei_bookableresource", Guid.NewGuid());
+            Assert.Same(partial, BookableResource.ApplyBookableResourceNameLimit(partial));
+            Assert.False(partial.Contains("sensei_name"));
+        }
 
         [Fact]
         public void CostRatesFollowVeltebexAndResetWithoutRates() => Ui.Run(() =>
@@ -69,6 +86,19 @@ namespace Veltebex.AddIn.Tests
             var reference = calendar == null ? null : new EntityReference("sensei_enterprisecalendar", Guid.NewGuid()) { Name = calendar };
             Assert.Equal(expected, CalendarService.GetBaseEnterpriseCalendarNameToMap(new OptionSetValue(type), reference));
         });
+
+        [Fact]
+        public void CalendarExceptionsOfAnEnterpriseCalendarConvertWithoutAResource()
+        {
+            var holiday = new Entity("sensei_calendarexception", Guid.NewGuid());
+            holiday["sensei_name"] = "Christmas Day";
+            holiday["sensei_enterprisecalendar"] = new EntityReference("sensei_enterprisecalendar", Guid.NewGuid());
+            holiday["sensei_from"] = new DateTime(2024, 12, 25);
+            holiday["sensei_to"] = new DateTime(2024, 12, 25, 23, 59, 0);
+
+            var converted = Models.CalendarException.ConvertEntityCollectionOfCalendarExceptionsToCalendarExceptions(new EntityCollection(new List<Entity> { holiday })).Single();
+            Assert.Equal(("Christmas Day", Guid.Empty, new DateTime(2024, 12, 25)), (converted.CalendarExceptionName, converted.CalendarExceptionBookableResource, converted.CalendarExceptionFrom));
+        }
 
         [Fact]
         public void EnterpriseCalendarSetsWorkingDaysAndHours() => Ui.Run(() =>
