@@ -1,5 +1,4 @@
 using Veltebex.AddIn.Interfaces;
-using Veltebex.AddIn.Utils;
 using Microsoft.Crm.Sdk.Messages;
 using Microsoft.Office.Tools.Ribbon;
 using Microsoft.Xrm.Sdk;
@@ -55,7 +54,7 @@ namespace Veltebex.AddIn.Utils
                     dw.Entity.Attributes.Add("sensei_hash", hash);
                     deltaList.Add(dw);
                     continue;
-                };
+                }
 
                 hash = HashLib.Hash(ent.Value, (int)LocalEntityType.Task, allFields.ToArray());
 
@@ -172,34 +171,34 @@ namespace Veltebex.AddIn.Utils
                         continue;
                     }
 
-                    var remoteAssigmnent =
+                    var remoteAssignment =
                         (from t in RemoteAssignments.Entities
                          where t.GetAttributeValue<string>("sensei_externalassignmentid").ToUpper() == rGuid.ToUpper()
                          select t).FirstOrDefault();
 
-                    if (remoteAssigmnent == null)
+                    if (remoteAssignment == null)
                     {
                         DeltaWrapper dw = new DeltaWrapper() { MMPId = taskResourceList.Key, Hash = hash, Entity = resource, RequestType = DataverseRequestType.Create };
                         dw.Entity.Attributes.Add("sensei_hash", hash);
                         deltaList.Add(dw);
                         continue;
                     }
-                    else if (remoteAssigmnent.GetAttributeValue<string>("sensei_hash") != hash)
+                    else if (remoteAssignment.GetAttributeValue<string>("sensei_hash") != hash)
                     {
                         DeltaWrapper dw = new DeltaWrapper()
                         {
-                            Id = remoteAssigmnent.Id.ToString(),
+                            Id = remoteAssignment.Id.ToString(),
                             MMPId = taskResourceList.Key,
                             Hash = hash,
                             Entity = resource,
                             RequestType = DataverseRequestType.Update
                         };
-                        dw.Entity.Id = remoteAssigmnent.Id;
+                        dw.Entity.Id = remoteAssignment.Id;
                         dw.Entity.Attributes.Add("sensei_hash", hash);
 
                         deltaList.Add(dw);
 
-                        RemoteAssignments.Entities.Remove(remoteAssigmnent);
+                        RemoteAssignments.Entities.Remove(remoteAssignment);
 
 
                         continue;
@@ -207,17 +206,17 @@ namespace Veltebex.AddIn.Utils
 
                     DeltaWrapper dwNoOp = new DeltaWrapper()
                     {
-                        Id = remoteAssigmnent.Id.ToString(),
+                        Id = remoteAssignment.Id.ToString(),
                         MMPId = taskResourceList.Key,
                         Hash = hash,
                         Entity = resource,
                         RequestType = DataverseRequestType.NoOp
                     };
-                    dwNoOp.Entity.Id = remoteAssigmnent.Id;
+                    dwNoOp.Entity.Id = remoteAssignment.Id;
                     dwNoOp.Entity.Attributes.Add("sensei_hash", hash);
                     deltaList.Add(dwNoOp);
 
-                    RemoteAssignments.Entities.Remove(remoteAssigmnent);
+                    RemoteAssignments.Entities.Remove(remoteAssignment);
                 }
             }
             foreach (var delta in RemoteAssignments.Entities)
@@ -258,7 +257,7 @@ namespace Veltebex.AddIn.Utils
                     dw.Entity.Attributes.Add("sensei_hash", hash);
                     deltaList.Add(dw);
                     continue;
-                };
+                }
 
                 var rHash = remoteDependency.GetAttributeValue<string>("sensei_hash");
 

@@ -53,7 +53,7 @@ namespace Veltebex.AddIn.Utils
 
                 if (currentHash == null || currentHash == string.Empty)
                 {
-                    currentHash = HashLib.Hash(ent.Value, 0, allFields.ToArray());
+                    currentHash = HashLib.Hash(ent.Value, HashLib.TASK_TYPE, allFields.ToArray());
                 }
 
                 if (rGuid == null || rGuid == string.Empty)
@@ -106,7 +106,7 @@ namespace Veltebex.AddIn.Utils
                                 Id = remoteTask.Id.ToString(),
                                 MMPId = ent.Key,
                                 Hash = currentHash,
-                                RemoteHash = HashLib.Hash(remoteTask, 0, allFields.ToArray()),
+                                RemoteHash = HashLib.Hash(remoteTask, HashLib.TASK_TYPE, allFields.ToArray()),
                                 Entity = ent.Value,
                                 RequestType = DataverseRequestType.Update
                             };
@@ -118,9 +118,9 @@ namespace Veltebex.AddIn.Utils
                     }
 
                     //Tasks exist, even the data this program is sending
-                    var remoteHash = HashLib.Hash(remoteTask, 0, allFields.ToArray());
+                    var remoteHash = HashLib.Hash(remoteTask, HashLib.TASK_TYPE, allFields.ToArray());
 
-                    if (!remoteHash.Equals(currentHash) || (currentHash != HashLib.Hash(ent.Value, 0, allFields.ToArray())))
+                    if (!remoteHash.Equals(currentHash) || (currentHash != HashLib.Hash(ent.Value, HashLib.TASK_TYPE, allFields.ToArray())))
                     {
                         DeltaWrapper newEntity = new DeltaWrapper
                         {
@@ -197,7 +197,7 @@ namespace Veltebex.AddIn.Utils
                 varIterationCount++;
                 progressService.UpdateProgressBars(processTask, $"{Resources.PublishService_ProcessTask_PublishResourcesDeltas} - {varIterationCount}/{varIterationTotalCount}", processTask.Status, (varIterationCount * 100 / varIterationTotalCount), false);
 
-                foreach (var resourceList in resKvpair.Value)
+                foreach (var assignment in resKvpair.Value)
                 {
                     #region Assignment Entity Creation
 
@@ -206,15 +206,15 @@ namespace Veltebex.AddIn.Utils
 
                     if (associatedTask != null)
                     {
-                        resourceList["sensei_task"] = new EntityReference("sensei_task", associatedTask.Id);
+                        assignment["sensei_task"] = new EntityReference("sensei_task", associatedTask.Id);
                     }
 
                     #endregion Assignment Entity Creation
 
 
-                    var rGuid = resourceList.GetAttributeValue<string>("sensei_externalassignmentid");
+                    var rGuid = assignment.GetAttributeValue<string>("sensei_externalassignmentid");
 
-                    var currentHash = HashLib.Hash(resourceList, 1, null);
+                    var currentHash = HashLib.Hash(assignment, HashLib.ASSIGNMENT_TYPE, null);
 
                     if (rGuid == null || rGuid == string.Empty)
                     {
@@ -223,7 +223,7 @@ namespace Veltebex.AddIn.Utils
                         {
                             Hash = currentHash,
                             MMPId = resKvpair.Key,
-                            Entity = resourceList,
+                            Entity = assignment,
                             RequestType = DataverseRequestType.Create
 
                         };
@@ -240,7 +240,7 @@ namespace Veltebex.AddIn.Utils
                         {
                             MMPId = resKvpair.Key,
                             Hash = currentHash,
-                            Entity = resourceList,
+                            Entity = assignment,
                             RequestType = DataverseRequestType.Create
 
                         };
@@ -249,7 +249,7 @@ namespace Veltebex.AddIn.Utils
                     else
                     {
                         //Tasks exist, even the data this program is sending
-                        var remoteHash = HashLib.Hash(remoteAssignment, 1, null);
+                        var remoteHash = HashLib.Hash(remoteAssignment, HashLib.ASSIGNMENT_TYPE, null);
 
                         if (!remoteHash.Equals(currentHash))
                         {
@@ -258,7 +258,7 @@ namespace Veltebex.AddIn.Utils
                                 Id = remoteAssignment.Id.ToString(),
                                 MMPId = resKvpair.Key,
                                 Hash = currentHash,
-                                Entity = resourceList,
+                                Entity = assignment,
                                 RequestType = DataverseRequestType.Update
                             };
                             newEntity.Entity.Id = remoteAssignment.Id;
@@ -327,7 +327,7 @@ namespace Veltebex.AddIn.Utils
                         Id = associatedDependency.Id.ToString(),
                         Entity = dependency,
                         RequestType = DataverseRequestType.Update
-                    }); ;
+                    });
                     //Removing it from the remote collection as it'll end being here to undergo a delete operation otherwise
                     RemoteDependencies.Entities.Remove(associatedDependency);
                 }
@@ -338,7 +338,7 @@ namespace Veltebex.AddIn.Utils
                         Id = dependency.Id.ToString(),
                         Entity = dependency,
                         RequestType = DataverseRequestType.Create
-                    }); ;
+                    });
                 }
             }
 
@@ -366,7 +366,7 @@ namespace Veltebex.AddIn.Utils
         /// <returns></returns>
         public static Entity NormalizeEntity(IOrganizationService service, Entity record)
         {
-            foreach (var key in ((DataCollection<string, object>)record.Attributes).Keys.ToArray())
+            foreach (var key in record.Attributes.Keys.ToArray())
             {
                 var attr = Cache.Instance.GetAttribute(service, record.LogicalName, key).AttributeMetadata;
 
@@ -405,7 +405,7 @@ namespace Veltebex.AddIn.Utils
         /// <returns></returns>
         public static Entity RemoveEmptyStringAttributes(IOrganizationService service, Entity source, Entity target)
         {
-            foreach (var key in ((DataCollection<string, object>)source.Attributes).Keys.ToArray())
+            foreach (var key in source.Attributes.Keys.ToArray())
             {
                 var attrType = Cache.Instance.GetAttribute(service, target.LogicalName, key).AttributeMetadata.AttributeType.ToString();
 
