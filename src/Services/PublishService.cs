@@ -175,7 +175,7 @@ namespace Veltebex.AddIn.Services
                 return null;
             }
 
-            var (processTaskRuntime, _) = Utilities.MeasureRuntimeAsync(ProcessTasks);
+            var (processTaskRuntime, _) = Utilities.MeasureRuntime(ProcessTasks);
             DataCache.Instance.PublishMetrics.Add("Processing Tasks (Seconds)", processTaskRuntime);
             DataCache.Instance.PublishMetrics.Add("Total Tasks", entityDictionary.Count);
 
@@ -197,7 +197,7 @@ namespace Veltebex.AddIn.Services
             (createAssignmentsRuntime, assignmentTotalRuntime) = await Utilities.MeasureRuntimeAsync(projectUpdateService.UpdateLastSyncDate, assignmentTotalRuntime);
             DataCache.Instance.PublishMetrics.Add("Publish Run Time (Seconds)", assignmentTotalRuntime);
 
-            (createAssignmentsRuntime, assignmentTotalRuntime) = Utilities.MeasureRuntimeAsync(projectUploadService.UploadProjectFile, assignmentTotalRuntime);
+            (createAssignmentsRuntime, assignmentTotalRuntime) = Utilities.MeasureRuntime(projectUploadService.UploadProjectFile, assignmentTotalRuntime);
             DataCache.Instance.PublishMetrics.Add("Uploading MPP to Veltebex(Seconds)", createAssignmentsRuntime);
             ApplicationInsights.TrackEvent(_headless ? "Publish_Headless" : "Publish", Utilities.GetLinkedProjectDictionary(), DataCache.Instance.PublishMetrics);
             ProjectController pc = Globals.VeltebexAddIn.GetProjectController(activeProject);

@@ -25,10 +25,10 @@ namespace Veltebex.AddIn.Utils
 
         private static int CompareVersions(string myVersion, string theirVersion)
         {
-            var myChild = new Version(myVersion);
-            var theirChild = new Version(theirVersion);
+            var myParsedVersion = new Version(myVersion);
+            var theirParsedVersion = new Version(theirVersion);
 
-            return myChild.CompareTo(theirChild);
+            return myParsedVersion.CompareTo(theirParsedVersion);
         }
     }
 }

@@ -46,14 +46,14 @@ namespace Veltebex.AddIn.Utils
             for (int i = 1; i <= dist.GetUpperBound(0); i++)
                 for (int t = 1; t <= dist.GetUpperBound(1); t++)
                 {
-                    char inputSubstring = input[i - 1];
-                    char targetSubstring = comparedTo[t - 1];
+                    char inputChar = input[i - 1];
+                    char targetChar = comparedTo[t - 1];
 
-                    int cost = (inputSubstring == targetSubstring) ? 0 : 1;
-                    int prefix = dist[i - 1, t];
-                    int suffix = dist[i, t - 1];
-                    int pre_suf = dist[i - 1, t - 1];
-                    int value = FindMinimum(prefix + 1, suffix + 1, pre_suf + cost);
+                    int cost = (inputChar == targetChar) ? 0 : 1;
+                    int deletion = dist[i - 1, t];
+                    int insertion = dist[i, t - 1];
+                    int substitution = dist[i - 1, t - 1];
+                    int value = FindMinimum(deletion + 1, insertion + 1, substitution + cost);
 
                     if (i > 1 && t > 1)
                     {

@@ -251,12 +251,11 @@ namespace Veltebex.AddIn.Utils
         public static Dictionary<string, string> GetLinkedProjectDictionary()
         {
             var projectController = Globals.VeltebexAddIn.GetProjectController(Globals.VeltebexAddIn.Application.ActiveProject);
-            var obj = new Dictionary<string, string>
+            return new Dictionary<string, string>
             {
                 { "Veltebex Project Id", projectController.ConnectedProjectId },
                 { "External Project Id", projectController.ProjectId }
             };
-            return obj;
         }
 
         public static async Task<(double, double)> MeasureRuntimeAsync(Func<Task> task, double timeOffset = 0)
@@ -275,10 +274,10 @@ namespace Veltebex.AddIn.Utils
             return (totalTime, timeOffset + totalTime);
         }
 
-        public static (double, double) MeasureRuntimeAsync(Action myMethod, double timeOffset = 0)
+        public static (double, double) MeasureRuntime(Action method, double timeOffset = 0)
         {
             var stopWatch = Stopwatch.StartNew();
-            myMethod();
+            method();
             stopWatch.Stop();
             double totalTime = stopWatch.Elapsed.TotalSeconds;
             return (totalTime, timeOffset + totalTime);
@@ -335,9 +334,9 @@ namespace Veltebex.AddIn.Utils
             return sb.ToString();
         }
 
-        public static Object GetProperty(Object Object, Type PropertyType, string PropertyName)
+        public static Object GetProperty(Object Target, Type TargetType, string PropertyName)
         {
-            return PropertyType.InvokeMember(PropertyName, System.Reflection.BindingFlags.GetProperty, null, Object, null);
+            return TargetType.InvokeMember(PropertyName, System.Reflection.BindingFlags.GetProperty, null, Target, null);
         }
 
         /// <summary>
@@ -508,11 +507,7 @@ namespace Veltebex.AddIn.Utils
 
         public static string GetRing()
         {
-            string ring = string.Empty;
-
-            ring = $"DEV - " + "CANARY ";
-
-            return ring;
+            return "DEV - CANARY ";
         }
 
         public static (string Ring, string Version) GetBuildInfo()
