@@ -11,12 +11,12 @@ namespace Veltebex.AddIn.Interfaces
     {
         IDataverseService Service { get; }
         Task<Tuple<Config, Guid>> LoadRemoteResourceMappings(bool fuzzyMatch = false);
-        Task SaveRemoteResouceMappings(Config Config, Guid ConfigId);
+        Task SaveRemoteResourceMappings(Config Config, Guid ConfigId);
         Config AddResource(Config Config, ResourceMapping Resource);
         void RemoveResource(Config Config, ResourceMapping Resource);
         void UpdateResource(Config Config, ResourceMapping Resource);
         /// <summary>
-        /// Match local xxxxxccxx with remote xxxxxccxxxx in the bookable Resources.
+        /// Match local resources with remote resources in the bookable Resources.
         /// </summary>
         void MatchResources(Config Config, EntityCollection BookableResources);
 

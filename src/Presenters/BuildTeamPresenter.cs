@@ -496,7 +496,7 @@ namespace Veltebex.AddIn.Presenters
                     };
 
                     _progressBarUpdate.Report(new LoadingInput(true, Veltebex.Properties.Resources.BuildTeamPresenter_SaveResourceMapping ?? ""));
-                    await this._service.SaveRemoteResouceMappings(newConfig, loadResult.Item2);
+                    await this._service.SaveRemoteResourceMappings(newConfig, loadResult.Item2);
                 }).ConfigureAwait(true);
 
                 _view.CloseForm();

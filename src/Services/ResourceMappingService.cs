@@ -65,7 +65,7 @@ namespace Veltebex.AddIn.Services
             }
         }
 
-        public async Task SaveRemoteResouceMappings(Config Config, Guid ConfigId)
+        public async Task SaveRemoteResourceMappings(Config Config, Guid ConfigId)
         {
             try
             {

@@ -70,7 +70,7 @@ namespace Veltebex.AddIn.Services
                 var costRates = await projController.DataverseService.GetCostRatesByResourceIds(ids);
                 resourceService.SynchroniseCostRates(resourcesList, costRates, activeProject.DefaultStartTime, progressBarUpdate);
             }
-            await publishService.ResourceMappingService.SaveRemoteResouceMappings(publishService.Mapping, Guid.Empty);
+            await publishService.ResourceMappingService.SaveRemoteResourceMappings(publishService.Mapping, Guid.Empty);
         }
 
         private void UpdateResources(
