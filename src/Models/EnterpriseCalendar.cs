@@ -85,7 +85,7 @@ namespace Veltebex.AddIn.Models
         /// </summary>
         public string EnterpriseCalendarName { get; set; }
 
-        public string GetEquivelentProjectDesktopEnterpriseCalendarName
+        public string GetEquivalentProjectDesktopEnterpriseCalendarName
         {
             get {
                 return ConvertToProjectDesktopEnterpriseCalendarName(EnterpriseCalendarName);
@@ -214,10 +214,10 @@ namespace Veltebex.AddIn.Models
                     if (entity.Contains($"{alias}.sensei_name")) // Only matters if we linked to calendar exceptions table and there is more than one record.
                     {
                         CalendarException exception = new CalendarException();
-                        exception.CalendarExceptionName = TryGetAttributeValue<string>(entity, EnterpriseCalendar.Name, alias);
+                        exception.CalendarExceptionName = TryGetAttributeValue<string>(entity, CalendarException.Name, alias);
                         exception.CalendarExceptionGuid = TryGetAttributeValue<Guid>(entity, CalendarException.Id, alias);
                         exception.CalendarExceptionBookableResource = TryGetAttributeValue<Guid>(entity, CalendarException.BookableResource, alias);
-                        exception.CalendarExceptionEnterpriseCalendar = TryGetAttributeValue<Guid>(entity, EnterpriseCalendar.Id, alias);
+                        exception.CalendarExceptionEnterpriseCalendar = TryGetAttributeValue<Guid>(entity, CalendarException.EnterpriseCalendarId, alias);
                         exception.CalendarExceptionFrom = TryGetAttributeValue<DateTime>(entity, CalendarException.From, alias);
                         exception.CalendarExceptionTo = TryGetAttributeValue<DateTime>(entity, CalendarException.To, alias);
                         currentExceptionList.Add(exception);
@@ -273,15 +273,13 @@ namespace Veltebex.AddIn.Models
         public static async Task<List<EnterpriseCalendar>> GetEnterpriseCalendar(ProjectController ProjectController, List<string> EnterpriseCalendarNames)
         {
             EntityCollection dvResponse = await ProjectController.DataverseService.GetEnterpriseCalendars(EnterpriseCalendarNames);
-            List<EnterpriseCalendar> formattedCollection = ConvertEntityCollectionWithExceptionsToEnterpriseCalendars(dvResponse);
-            return formattedCollection;
+            return ConvertEntityCollectionWithExceptionsToEnterpriseCalendars(dvResponse);
         }
 
         public static async Task<List<CalendarException>> GetCalendarExceptions(ProjectController projController, List<string> bookableResourceGuids)
         {
             EntityCollection response = await projController.DataverseService.GetCalendarExceptions(string.Join(",", bookableResourceGuids));
-            List<CalendarException> exceptions = CalendarException.ConvertEntityCollectionOfCalendarExceptionsToCalendarExceptions(response);
-            return exceptions;
+            return CalendarException.ConvertEntityCollectionOfCalendarExceptionsToCalendarExceptions(response);
         }
 
         public override string ToString()
