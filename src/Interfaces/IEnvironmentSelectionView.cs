@@ -17,7 +17,7 @@ namespace Veltebex.AddIn.Interfaces
 
         void CloseForm(CloseAction CloseAction);
         void DisplayEnvironmentItem(EnvironmentListItem ListItem);
-        void SetEnvironmentListViewLabelState(bool envState, string text);
+        void SetEnvironmentListViewLabelState(bool visible, string text);
         void AutoResize_ListView_Environments(ColumnHeaderAutoResizeStyle AutoResizeStyle);
         void DefaultSelection_ListView_Environments();
         void SetCursor(Cursor Cursor);

@@ -11,6 +11,6 @@ namespace Veltebex.AddIn.Interfaces
 
         Entity SetupTask(Task Task, Guid ConnectedProjectId, Project ActiveProject);
 
-        Entity SetupTaskDependency(Task Task, int ParentUniqueId, Task ParentTask, string CurrentProject);
+        Entity SetupTaskDependency(Task Task, int SuccessorUniqueId, Task SuccessorTask, string CurrentProject);
     }
 }

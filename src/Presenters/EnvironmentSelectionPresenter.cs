@@ -232,12 +232,12 @@ namespace Veltebex.AddIn.Presenters
 
                 if (environmentlist.Count > 0)
                 {
-                    _view.SetEnvironmentListViewLabelState(envState: false, text: "Loading Environments...");
+                    _view.SetEnvironmentListViewLabelState(visible: false, text: "Loading Environments...");
                     _view.DefaultSelection_ListView_Environments();
                 }
                 else
                 {
-                    _view.SetEnvironmentListViewLabelState(envState: true, text: "No Environments to show. Please contact your administrator for access");
+                    _view.SetEnvironmentListViewLabelState(visible: true, text: "No Environments to show. Please contact your administrator for access");
                 }
             }
             catch (Exception)

@@ -221,7 +221,7 @@ namespace Veltebex.AddIn.Services
             }
         }
 
-        public DataverseEntity SetupTaskDependency(MSProject.Task Task, int ParentUniqueId, MSProject.Task ParentTask, string CurrentProject)
+        public DataverseEntity SetupTaskDependency(MSProject.Task Task, int SuccessorUniqueId, MSProject.Task SuccessorTask, string CurrentProject)
         {
             try
             {
@@ -231,7 +231,7 @@ namespace Veltebex.AddIn.Services
                     return null;
 
                 int taskDependencyTypeValue = int.MinValue;
-                foreach (MSProject.TaskDependency taskDependency in ParentTask.TaskDependencies)
+                foreach (MSProject.TaskDependency taskDependency in SuccessorTask.TaskDependencies)
                 {
                     if (Task.UniqueID == taskDependency.From.UniqueID)
                     {
@@ -245,7 +245,7 @@ namespace Veltebex.AddIn.Services
 
                     return new DataverseEntity("sensei_taskdependency")
                     {
-                        ["sensei_task"] = ParentUniqueId,
+                        ["sensei_task"] = SuccessorUniqueId,
                         ["sensei_taskdependency"] = Task.UniqueID,
                         ["sensei_type"] = new DataverseOptionSetValue(value)
                     };

@@ -56,9 +56,9 @@ namespace Veltebex.AddIn.Components.Forms
             ListViewEnvironments.Items.Add(new ListViewItem(new[] { listItem.Name, listItem.Url }) { Tag = listItem });
         }
 
-        public void SetEnvironmentListViewLabelState(bool envState, string text)
+        public void SetEnvironmentListViewLabelState(bool visible, string text)
         {
-            LabelEnvironmentState.Visible = envState;
+            LabelEnvironmentState.Visible = visible;
             LabelEnvironmentState.Text = text;
         }
 
