@@ -1,3 +1,4 @@
+using Microsoft.Office.Interop.MSProject;
 using Microsoft.Xrm.Sdk;
 using System;
 using System.Collections.Generic;
@@ -88,10 +89,10 @@ namespace Veltebex.AddIn.Utils
 
         public static Dictionary<int, int> DependencyType = new Dictionary<int, int>
         {
-            { 0, 955000003 },
-            { 1, 955000002 },
-            { 2, 955000001 },
-            { 3, 955000000 },
+            { (int)PjTaskLinkType.pjFinishToFinish, 955000003 },
+            { (int)PjTaskLinkType.pjFinishToStart, 955000002 },
+            { (int)PjTaskLinkType.pjStartToFinish, 955000001 },
+            { (int)PjTaskLinkType.pjStartToStart, 955000000 },
         };
 
         public static Dictionary<string, OptionSetValue> DocumentSectionType = new Dictionary<string, OptionSetValue>

@@ -11,7 +11,7 @@ namespace Veltebex.AddIn.Utils
 {
     /// <summary>
     /// Utility methods for checking if custom fields exist in MS Project
-    /// Relies on the custom fields mapping here: https://documentation.msproject.com/pjcustomfield-enumeration
+    /// Relies on the custom fields mapping here: https://learn.microsoft.com/office/vba/api/project.pjcustomfield
     /// </summary>
     public static class CustomFields
     {
