@@ -99,8 +99,7 @@ namespace Veltebex.AddIn.Services
                 curLink.EntityAlias = "Currency";
                 curLink.Columns.AddColumns("currencyname", "currencyprecision", "currencysymbol", "isocurrencycode");
 
-                var res = await ServiceClient.RetrieveMultipleAsync(projQuery);
-                return res;
+                return await ServiceClient.RetrieveMultipleAsync(projQuery);
             }
             catch (Exception ex)
             {
@@ -122,8 +121,7 @@ namespace Veltebex.AddIn.Services
                 curLink.EntityAlias = "Currency";
                 curLink.Columns.AddColumns("currencyname", "currencyprecision", "currencysymbol", "isocurrencycode");
 
-                var res = await ServiceClient.RetrieveMultipleAsync(orgQuery);
-                return res;
+                return await ServiceClient.RetrieveMultipleAsync(orgQuery);
             }
             catch (Exception ex)
             {
@@ -162,9 +160,7 @@ namespace Veltebex.AddIn.Services
                   </entity>
                 </fetch>";
 
-                var res = await GetAllRecordsWithFetchXML(fetchXML, cancellationToken);
-
-                return res;
+                return await GetAllRecordsWithFetchXML(fetchXML, cancellationToken);
             }
             catch (Exception ex)
             {
@@ -256,7 +252,7 @@ namespace Veltebex.AddIn.Services
                 {
                     ColumnSet = new ColumnSet("sensei_bookableresourceid", "sensei_name", "sensei_resourcetype", "sensei_enterprisecalendar", "sensei_startdate", "sensei_enddate", "sensei_primaryrole", "sensei_cost", "sensei_sellrate", "statecode")
                 };
-                query.Criteria.AddCondition("sensei_resourcetype", ConditionOperator.NotEqual, 955000002);
+                query.Criteria.AddCondition("sensei_resourcetype", ConditionOperator.NotEqual, (int)BookableResource.BookableResourceTypes.External);
                 LinkEntity userLink = query.AddLink("systemuser", "sensei_user", "systemuserid", JoinOperator.LeftOuter);
                 userLink.EntityAlias = "User";
                 userLink.Columns.AddColumns("azureactivedirectoryobjectid", "domainname", "fullname", "internalemailaddress");
@@ -469,7 +465,7 @@ namespace Veltebex.AddIn.Services
         {
             try
             {
-                var columns = Utils.FeatureFlag.TestFeature("2024.08.06.2")
+                var columns = Utils.FeatureFlag.TestFeature(Utils.FeatureFlag.DELTA_HASH_FEATURE)
                     ? new List<string> { "sensei_taskid", "sensei_name", "sensei_hash", "sensei_parenttask" }
                     : new List<string> { "sensei_taskid", "sensei_name", "sensei_parenttask" };
 
@@ -500,7 +496,7 @@ namespace Veltebex.AddIn.Services
         {
             try
             {
-                var columns = Utils.FeatureFlag.TestFeature("2024.08.06.2")
+                var columns = Utils.FeatureFlag.TestFeature(Utils.FeatureFlag.DELTA_HASH_FEATURE)
                     ?
                     new List<string> { "sensei_resourceassignmentid", "sensei_name", "sensei_hash", "sensei_externalassignmentid", "sensei_task", "sensei_resource" }
                     :
@@ -554,7 +550,7 @@ namespace Veltebex.AddIn.Services
             }
             else
             {
-                await ServiceClient.CreateAsync((T)entity);
+                await ServiceClient.CreateAsync(entity);
             }
         }
 
@@ -568,7 +564,7 @@ namespace Veltebex.AddIn.Services
             var attributes = new Dictionary<string, object>
             {
                 { "sensei_project", new EntityReference("sensei_project", veltebexProjectId) },
-                { "sensei_externalsystem", new EntityReference("sensei_externalsystem", new Guid("4213f44c-0830-ee11-bdf4-000d3ae1af9d")) },
+                { "sensei_externalsystem", new EntityReference("sensei_externalsystem", new Guid(Constants.ProjectDesktopGuid)) },
                 {
                     "sensei_externalprojectidentifier",
                     projectDesktopProjects.Entities.Count > 0
@@ -582,7 +578,7 @@ namespace Veltebex.AddIn.Services
             await SyncEntityAsync<Entity>("sensei_externalproject", attributes, externalProjectId);
         }
 
-        private async Task SyncProjectDeskopProjectAsync(
+        private async Task SyncProjectDesktopProjectAsync(
             string projectName,
             string mppId,
             Guid? projectDesktopGuid)
@@ -636,7 +632,7 @@ namespace Veltebex.AddIn.Services
 
                 await Task.WhenAll(
                     ServiceClient.UpdateAsync(veltebexProject),
-                    SyncProjectDeskopProjectAsync(
+                    SyncProjectDesktopProjectAsync(
                         projectName,
                         ExternalProjectId,
                         projectDesktopProjects.Entities.FirstOrDefault()?.Id),
@@ -672,12 +668,10 @@ namespace Veltebex.AddIn.Services
 
             projectDesktopQuery.Criteria.AddCondition("sensei_projectdesktop_projectid_key", ConditionOperator.Equal, ExternalProjectId);
 
-            var projectDesktopProjects = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return OrgService.RetrieveMultiple(projectDesktopQuery);
             });
-
-            return projectDesktopProjects;
         }
 
         /// <summary>
@@ -697,12 +691,10 @@ namespace Veltebex.AddIn.Services
                 extQuery.Criteria.AddCondition("sensei_project", ConditionOperator.Equal, VeltebexProjectId);
             }
 
-            var externalTasks = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return OrgService.RetrieveMultiple(extQuery);
             });
-
-            return externalTasks;
         }
 
         /// <summary>
@@ -714,7 +706,7 @@ namespace Veltebex.AddIn.Services
         {
             var externalProject = await GetExternalProjectsById(VeltebexProjectId);
 
-            return externalProject.Entities.Count > 0 ? true : false;
+            return externalProject.Entities.Count > 0;
         }
 
         /// <summary>
@@ -733,11 +725,9 @@ namespace Veltebex.AddIn.Services
             {
                 extQuery.Criteria.AddCondition("sensei_project", ConditionOperator.Equal, VeltebexProjectId);
             }
-            extQuery.Criteria.AddCondition("sensei_externalsystem", ConditionOperator.Equal, new Guid("4213f44c-0830-ee11-bdf4-000d3ae1af9d"));
+            extQuery.Criteria.AddCondition("sensei_externalsystem", ConditionOperator.Equal, new Guid(Constants.ProjectDesktopGuid));
 
-            var externalProject = await ServiceClient.RetrieveMultipleAsync(extQuery);
-
-            return externalProject;
+            return await ServiceClient.RetrieveMultipleAsync(extQuery);
         }
 
         /// <summary>
@@ -752,19 +742,19 @@ namespace Veltebex.AddIn.Services
                 ColumnSet = new ColumnSet("sensei_externalprojectid", "sensei_name", "sensei_lastsyncdate", "sensei_project")
             };
 
-            extQuery.Criteria.AddCondition("sensei_externalsystem", ConditionOperator.Equal, new Guid("4213f44c-0830-ee11-bdf4-000d3ae1af9d"));
+            extQuery.Criteria.AddCondition("sensei_externalsystem", ConditionOperator.Equal, new Guid(Constants.ProjectDesktopGuid));
             extQuery.Criteria.AddCondition("sensei_externalprojectidentifier", ConditionOperator.Equal, ExternalProjectIdentifier);
 
-            LinkEntity userLink = extQuery.AddLink("sensei_project", "sensei_project", "sensei_projectid", JoinOperator.Inner);
-            userLink.EntityAlias = "Project";
-            userLink.Columns.AddColumn("sensei_description");
-            userLink.Columns.AddColumn("sensei_lastsyncdate");
+            LinkEntity projectLink = extQuery.AddLink("sensei_project", "sensei_project", "sensei_projectid", JoinOperator.Inner);
+            projectLink.EntityAlias = "Project";
+            projectLink.Columns.AddColumn("sensei_description");
+            projectLink.Columns.AddColumn("sensei_lastsyncdate");
 
-            var project = OrgService.RetrieveMultiple(extQuery);
+            var externalProjects = OrgService.RetrieveMultiple(extQuery);
 
-            if (project.Entities.Count > 0)
+            if (externalProjects.Entities.Count > 0)
             {
-                return project.Entities.First();
+                return externalProjects.Entities.First();
             }
             else
             {
@@ -1102,9 +1092,7 @@ namespace Veltebex.AddIn.Services
 
             var result = serviceClient.ExecuteWebRequest(HttpMethod.Get, "sensei_projects?$expand=owningteam($select=azureactivedirectoryobjectid),sensei_externalproject_project_sensei_pro($select=sensei_name,sensei_url,_sensei_externalsystem_value,sensei_externalprojectidentifier;$filter=sensei_isprimary eq true)&$select=sensei_name,sensei_description,sensei_projectid", null, null).Content.ReadAsStringAsync().Result;
 
-            var test = JObject.Parse(result);
-
-            return test;
+            return JObject.Parse(result);
         }
 
         /// <summary>
@@ -1192,12 +1180,12 @@ namespace Veltebex.AddIn.Services
         public EntityCollection GetExternalSystems(string environmentId)
         {
             ServiceClient serviceClient = GetEnvironmentServiceClient(environmentId);
-            var querySystemUsers = new QueryExpression("sensei_externalsystem")
+            var queryExternalSystems = new QueryExpression("sensei_externalsystem")
             {
                 ColumnSet = new ColumnSet("sensei_externalsystemid", "sensei_name", "sensei_iconurl")
             };
 
-            return serviceClient.RetrieveMultiple(querySystemUsers);
+            return serviceClient.RetrieveMultiple(queryExternalSystems);
         }
 
         /// <summary>
@@ -1413,7 +1401,7 @@ namespace Veltebex.AddIn.Services
         {
             try
             {
-                var columns = Utils.FeatureFlag.TestFeature("2024.08.06.2")
+                var columns = Utils.FeatureFlag.TestFeature(Utils.FeatureFlag.DELTA_HASH_FEATURE)
                     ? new List<string> { "sensei_taskdependencyid", "sensei_task", "sensei_taskdependency", "sensei_hash", "sensei_name", "sensei_offset" }
                     : new List<string> { "sensei_taskdependencyid", "sensei_task", "sensei_taskdependency", "sensei_name", "sensei_offset" };
 
@@ -1439,14 +1427,14 @@ namespace Veltebex.AddIn.Services
         {
             try
             {
-                var tasksWithDependantAndParents = (await GetExternalTasksById(veltebexProjectId)).Entities.Where(t => t.Contains("sensei_parenttask")).ToList();
+                var tasksWithParents = (await GetExternalTasksById(veltebexProjectId)).Entities.Where(t => t.Contains("sensei_parenttask")).ToList();
 
-                foreach (var task in tasksWithDependantAndParents)
+                foreach (var task in tasksWithParents)
                 {
                     task["sensei_parenttask"] = null;
                 }
 
-                await UpdateEntitiesAsync(tasksWithDependantAndParents, formUpdater, Resources.DataverseService_RemoveTaskHierarchy);
+                await UpdateEntitiesAsync(tasksWithParents, formUpdater, Resources.DataverseService_RemoveTaskHierarchy);
 
                 await DeleteEntitiesAsync(async () => await GetTaskDependenciesByProject(veltebexProjectId), formUpdater, Resources.DataverseService_DeleteTaskAsyncDependency);
                 await DeleteEntitiesAsync(async () => await GetExternalTasksById(veltebexProjectId), formUpdater, Resources.DataverseService_DeleteTaskAsyncTask);
