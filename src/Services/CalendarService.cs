@@ -38,7 +38,7 @@ namespace Veltebex.AddIn.Services
             var projectDesktopBaseCalendarNames = projectDesktopBaseCalendars.Select(c => c.Name).ToList();
 
             // get a list of missing calendars in desktop base calendars
-            CompareBaseCalendersToSyncVeltebexProjectDesktop(enterpriseCalendarNamesToSync.Select(calendarName => EnterpriseCalendar.ConvertToProjectDesktopEnterpriseCalendarName(calendarName)).ToList(), projectDesktopBaseCalendarNames)
+            CompareBaseCalendarsToSyncVeltebexProjectDesktop(enterpriseCalendarNamesToSync.Select(calendarName => EnterpriseCalendar.ConvertToProjectDesktopEnterpriseCalendarName(calendarName)).ToList(), projectDesktopBaseCalendarNames)
                 .ForEach(baseCalendarName =>
                 {
                     ActiveProject.BaseCalendars.Application.BaseCalendarCreate(baseCalendarName);
@@ -89,7 +89,7 @@ namespace Veltebex.AddIn.Services
                     progressBarUpdate.Report(new LoadingInput(true, string.Format("{0} - {1}/{2}",Veltebex.Properties.Resources.CalendarService_SynchoniseResourceCalendars, i, total)));
                 }
 
-                ClearResourceCustomisations((Entity)bookableResource, projectDesktopResources);
+                ClearResourceCustomisations(bookableResource, projectDesktopResources);
             }
         }
 
@@ -261,17 +261,17 @@ namespace Veltebex.AddIn.Services
         /// <returns></returns>
         private static List<Calendar> GetBaseCalendarsProjectDesktop(Calendars baseCalendars)
         {
-            var baseCalendarArray = new List<Calendar>();
+            var baseCalendarList = new List<Calendar>();
 
             /* Note: base calendars can't be cast into an array directly,
              * so we loop through them instead.
             */
             foreach (Calendar cal in baseCalendars)
             {
-                baseCalendarArray.Add(cal);
+                baseCalendarList.Add(cal);
             }
             
-            return baseCalendarArray;
+            return baseCalendarList;
         }
 
         #endregion
@@ -440,7 +440,7 @@ namespace Veltebex.AddIn.Services
         /// <param name="veltebexCalendarNames">current veltebex calendars being synced (taked from resources)</param>
         /// <param name="projectDesktopBaseCalendarNames">base calendar names in the project desktop</param>
         /// <returns>list of missing calendars not present in the project desktop.</returns>
-        public static List<string> CompareBaseCalendersToSyncVeltebexProjectDesktop(List<string> veltebexCalendarNames, List<string> projectDesktopBaseCalendarNames)
+        public static List<string> CompareBaseCalendarsToSyncVeltebexProjectDesktop(List<string> veltebexCalendarNames, List<string> projectDesktopBaseCalendarNames)
         {
             List<string> missingCalendarNames = new List<string>();
             foreach (string enterpriseCalendarName in veltebexCalendarNames)
@@ -476,7 +476,7 @@ namespace Veltebex.AddIn.Services
         /// <returns>list of EC labels.</returns>
         public static List<string> GetVeltebexCalendarNamesFromBookableResources(EntityCollection bookableResources)
         {
-            var calendarIdToNameMap = new Dictionary<string, Guid>();
+            var calendarNameToIdMap = new Dictionary<string, Guid>();
 
             var calendarNameMap = new Dictionary<string, string>();
 
@@ -492,16 +492,16 @@ namespace Veltebex.AddIn.Services
 
                         // found collision: same label for a different calendar
                         
-                        if (calendarIdToNameMap.ContainsKey(convertedEnterpriseCalendarLabel))
+                        if (calendarNameToIdMap.ContainsKey(convertedEnterpriseCalendarLabel))
                         {
 
-                            if (!calendarIdToNameMap[convertedEnterpriseCalendarLabel].Equals(enterpriseCalendar.Id))
+                            if (!calendarNameToIdMap[convertedEnterpriseCalendarLabel].Equals(enterpriseCalendar.Id))
                             {
                                 throw new System.Exception("Collision between duplicate Enterprise Calendar name label: '" + convertedEnterpriseCalendarLabel + "' and '" + enterpriseCalendar.Name +"' from Veltebex. If name is greater than 45 characters it is trimmed potentially causing collision.");
                             }
                         }
 
-                        calendarIdToNameMap[convertedEnterpriseCalendarLabel] = (Guid)enterpriseCalendar.Id;
+                        calendarNameToIdMap[convertedEnterpriseCalendarLabel] = enterpriseCalendar.Id;
                         calendarNameMap[convertedEnterpriseCalendarLabel] = enterpriseCalendar.Name;
                     }
                 }
@@ -545,7 +545,7 @@ namespace Veltebex.AddIn.Services
             foreach(var ec in enterpriseCalendars)
             {   
                 // get calendar exceptions for ec
-                List<CalendarException> calendarExceptions = ec.First().EnterpriseCalendarExceptions.Select(ex => ex).ToList();
+                List<CalendarException> calendarExceptions = ec.First().EnterpriseCalendarExceptions.ToList();
 
                 // get project calendar for ec
                 string calendarName = ec.First().EnterpriseCalendarName;              
@@ -687,7 +687,7 @@ namespace Veltebex.AddIn.Services
             }
 
             // store pops that are 0 days - normal exceptions.
-            List<CalendarException> calendarsWithZeroDaysToRemove = new List<CalendarException>();
+            List<CalendarException> zeroDayExceptionsToRemove = new List<CalendarException>();
             foreach (CalendarException conflict in conflicts)
             {
                 conflict.CalendarExceptionFrom = destackedCalendarExceptions.Last().CalendarExceptionTo.AddDays(1);
@@ -695,12 +695,12 @@ namespace Veltebex.AddIn.Services
                 // log default exception ones to remove
                 if (conflict.CalendarExceptionDuration == TimeSpan.FromDays(-1))
                 {
-                    calendarsWithZeroDaysToRemove.Add(conflict);
+                    zeroDayExceptionsToRemove.Add(conflict);
                 }
             }
 
             // remove default exceptions
-            foreach (CalendarException conflictToRemove in calendarsWithZeroDaysToRemove)
+            foreach (CalendarException conflictToRemove in zeroDayExceptionsToRemove)
             {
                 conflicts.Remove(conflictToRemove);
             }
@@ -722,7 +722,7 @@ namespace Veltebex.AddIn.Services
         private static CalendarException? GetNextBubble(List<CalendarException> exceptionGroup)
         {
             exceptionGroup.Sort((ex1, ex2) => ex2.CalendarExceptionDuration.CompareTo(ex1.CalendarExceptionDuration));
-            return exceptionGroup.First(ex => true);
+            return exceptionGroup.First();
         }
 
         public static (List<CalendarException> currentExceptionsToDelete, List<CalendarException> newExceptionsToCreate) CompareExceptions(List<CalendarException> currentCalendarExceptions, List<CalendarException> newCalendarExceptions)
