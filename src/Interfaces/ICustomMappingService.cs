@@ -10,8 +10,8 @@ namespace Veltebex.AddIn.Interfaces
     {
         ReadOnlyCollection<PublishError> PublishErrors { get; }
         string ConvertCustomFieldStringToMSProjectName(FieldMapping fieldMapping, Project ActiveProject);
-        IReadOnlyDictionary<string, CustomFieldMapping> GetCylevioResourceAssignmentVeltebexEntityMetadataMappingDict();
-        IReadOnlyDictionary<string, CustomFieldMapping> GetCylevioTaskVeltebexEntityMetadataMappingDict();
+        IReadOnlyDictionary<string, CustomFieldMapping> GetResourceAssignmentVeltebexEntityMetadataMappingDict();
+        IReadOnlyDictionary<string, CustomFieldMapping> GetTaskVeltebexEntityMetadataMappingDict();
         Entity MapCustomFields(object taskOrAssignment, Entity veltebexEntity, Project ActiveProject, ProjectDesktopConfigSetting projectDesktopConfigSetting);
         void ValidateCustomMappings(Project ActiveProject, ProjectDesktopConfigSetting projectDesktopConfigSetting);
     }

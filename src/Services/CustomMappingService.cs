@@ -33,8 +33,8 @@ namespace Veltebex.AddIn.Services
         };
         private readonly Dictionary<string, EntityMetadata> _entityMetadataDict;
         private readonly Error<PublishError> _publishErrors;
-        private Dictionary<string, CustomFieldMapping> _cylevioTaskVeltebexEntityMetadataMappingDict;
-        private Dictionary<string, CustomFieldMapping> _cylevioResourceAssignmentVeltebexEntityMetadataMappingDict;
+        private Dictionary<string, CustomFieldMapping> _taskVeltebexEntityMetadataMappingDict;
+        private Dictionary<string, CustomFieldMapping> _resourceAssignmentVeltebexEntityMetadataMappingDict;
 
         public Error<PublishError> GetPublishErrors()
         {
@@ -43,14 +43,14 @@ namespace Veltebex.AddIn.Services
 
         public ReadOnlyCollection<PublishError> PublishErrors => _publishErrors.Errors.AsReadOnly();
 
-        public IReadOnlyDictionary<string, CustomFieldMapping> GetCylevioTaskVeltebexEntityMetadataMappingDict()
+        public IReadOnlyDictionary<string, CustomFieldMapping> GetTaskVeltebexEntityMetadataMappingDict()
         {
-            return _cylevioTaskVeltebexEntityMetadataMappingDict;
+            return _taskVeltebexEntityMetadataMappingDict;
         }
 
-        public IReadOnlyDictionary<string, CustomFieldMapping> GetCylevioResourceAssignmentVeltebexEntityMetadataMappingDict()
+        public IReadOnlyDictionary<string, CustomFieldMapping> GetResourceAssignmentVeltebexEntityMetadataMappingDict()
         {
-            return _cylevioResourceAssignmentVeltebexEntityMetadataMappingDict;
+            return _resourceAssignmentVeltebexEntityMetadataMappingDict;
         }
 
         public CustomMappingService(Dictionary<string, EntityMetadata> entityMetadataDict)
@@ -63,15 +63,14 @@ namespace Veltebex.AddIn.Services
         public static Dictionary<string, EntityMetadata> GenerateEntityMetadataDict(PublishService publishService)
         {
             IOrganizationService orgService = publishService.DataverseService.OrgService;
-            string cylevioTaskLogicalName = new Entity("sensei_task").LogicalName;
-            string cylevioResourceAssignLogicalName = new Entity("sensei_resourceassignment").LogicalName;
+            string taskLogicalName = new Entity("sensei_task").LogicalName;
+            string resourceAssignmentLogicalName = new Entity("sensei_resourceassignment").LogicalName;
 
-            Dictionary<string, EntityMetadata> dict = new Dictionary<string, EntityMetadata>
+            return new Dictionary<string, EntityMetadata>
             {
-                { cylevioTaskLogicalName, orgService.GetEntityMetadata(cylevioTaskLogicalName) },
-                { cylevioResourceAssignLogicalName, orgService.GetEntityMetadata(cylevioResourceAssignLogicalName) }
+                { taskLogicalName, orgService.GetEntityMetadata(taskLogicalName) },
+                { resourceAssignmentLogicalName, orgService.GetEntityMetadata(resourceAssignmentLogicalName) }
             };
-            return dict;
         }
 
         public void ValidateCustomMappings(Project ActiveProject, ProjectDesktopConfigSetting projectDesktopConfigSetting)
@@ -80,7 +79,7 @@ namespace Veltebex.AddIn.Services
             {
                 if (initialTask != null)
                 {
-                    _cylevioTaskVeltebexEntityMetadataMappingDict = ValidateCustomMappings(initialTask, ActiveProject, projectDesktopConfigSetting);
+                    _taskVeltebexEntityMetadataMappingDict = ValidateCustomMappings(initialTask, ActiveProject, projectDesktopConfigSetting);
                     break;
                 }
             }
@@ -95,7 +94,7 @@ namespace Veltebex.AddIn.Services
 
                         if (initialAssignment != null)
                         {
-                            _cylevioResourceAssignmentVeltebexEntityMetadataMappingDict = ValidateCustomMappings(initialAssignment, ActiveProject, projectDesktopConfigSetting);
+                            _resourceAssignmentVeltebexEntityMetadataMappingDict = ValidateCustomMappings(initialAssignment, ActiveProject, projectDesktopConfigSetting);
                             foundAssignment = true;
                             break;
                         }
@@ -122,21 +121,21 @@ namespace Veltebex.AddIn.Services
             {
                 entityName = "sensei_task";
                 itemName = ((Microsoft.Office.Interop.MSProject.Task)taskOrAssignment).Name;
-                if (_cylevioTaskVeltebexEntityMetadataMappingDict == null)
+                if (_taskVeltebexEntityMetadataMappingDict == null)
                 {
-                    _cylevioTaskVeltebexEntityMetadataMappingDict = ValidateCustomMappings(taskOrAssignment, ActiveProject, projectDesktopConfigSetting);
+                    _taskVeltebexEntityMetadataMappingDict = ValidateCustomMappings(taskOrAssignment, ActiveProject, projectDesktopConfigSetting);
                 }
-                veltebexEntityMetadataMappingDict = _cylevioTaskVeltebexEntityMetadataMappingDict;
+                veltebexEntityMetadataMappingDict = _taskVeltebexEntityMetadataMappingDict;
             }
             else if (taskOrAssignment is Microsoft.Office.Interop.MSProject.Assignment)
             {
                 entityName = "sensei_resourceassignment";
                 itemName = ((Microsoft.Office.Interop.MSProject.Assignment)taskOrAssignment).ResourceName;
-                if (_cylevioResourceAssignmentVeltebexEntityMetadataMappingDict == null)
+                if (_resourceAssignmentVeltebexEntityMetadataMappingDict == null)
                 {
-                    _cylevioResourceAssignmentVeltebexEntityMetadataMappingDict = ValidateCustomMappings(taskOrAssignment, ActiveProject, projectDesktopConfigSetting);
+                    _resourceAssignmentVeltebexEntityMetadataMappingDict = ValidateCustomMappings(taskOrAssignment, ActiveProject, projectDesktopConfigSetting);
                 }
-                veltebexEntityMetadataMappingDict = _cylevioResourceAssignmentVeltebexEntityMetadataMappingDict;
+                veltebexEntityMetadataMappingDict = _resourceAssignmentVeltebexEntityMetadataMappingDict;
             }
             else
             {
@@ -169,49 +168,40 @@ namespace Veltebex.AddIn.Services
             {
                 return veltebexEntityMetadataMappingDict;
             }
-            IEnumerator<FieldMapping> enumerator = (from customField in projectDesktopConfigSetting.CustomFieldMapping
-                                                    where customField.Entity.Trim().Equals(internalName)
-                                                    select customField).GetEnumerator();
-            try
+            foreach (FieldMapping customField in from customField in projectDesktopConfigSetting.CustomFieldMapping
+                                                 where customField.Entity.Trim().Equals(internalName)
+                                                 select customField)
             {
-                while (enumerator.MoveNext())
+                if (ValidateMSProjectField(taskOrAssignment, customField, ActiveProject))
                 {
-                    FieldMapping customField = enumerator.Current;
-                    if (ValidateMSProjectField(taskOrAssignment, customField, ActiveProject))
+                    AttributeMetadata attributeMetadata = (from entityData in entityMetadata.Attributes
+                                                           where entityData.LogicalName.Equals(customField.VeltebexField)
+                                                           select entityData).FirstOrDefault();
+                    if (attributeMetadata == null)
                     {
-                        AttributeMetadata attributeMetadata2 = (from entityData in entityMetadata.Attributes
-                                                                where entityData.LogicalName.Equals(customField.VeltebexField)
-                                                                select entityData).FirstOrDefault();
-                        if (attributeMetadata2 == null)
+                        AddPublishError(taskOrAssignmentName, new CustomFieldMapping
                         {
-                            AddPublishError(taskOrAssignmentName, new CustomFieldMapping
-                            {
-                                FieldMapping = customField,
-                                AttributeMetadata = null
-                            }, ActiveProject, "Failed as no field exists on Veltebex entity.", "Field [" + customField.VeltebexField + "] cannot be mapped as it does not exist in Veltebex (" + customField.Entity + "). Please create the field and try again.");
-                        }
-                        else if (!_supportedTypes.ContainsKey(attributeMetadata2.GetType().ToString()))
+                            FieldMapping = customField,
+                            AttributeMetadata = null
+                        }, ActiveProject, "Failed as no field exists on Veltebex entity.", "Field [" + customField.VeltebexField + "] cannot be mapped as it does not exist in Veltebex (" + customField.Entity + "). Please create the field and try again.");
+                    }
+                    else if (!_supportedTypes.ContainsKey(attributeMetadata.GetType().ToString()))
+                    {
+                        AddPublishError(taskOrAssignmentName, new CustomFieldMapping
                         {
-                            AddPublishError(taskOrAssignmentName, new CustomFieldMapping
-                            {
-                                FieldMapping = customField,
-                                AttributeMetadata = attributeMetadata2
-                            }, ActiveProject, "Mapping has been made to unsupported dynamics type.", "Field [" + customField.ProjectDesktopField + "] has been mapped to an unsupported dynamics type.");
-                        }
-                        else
+                            FieldMapping = customField,
+                            AttributeMetadata = attributeMetadata
+                        }, ActiveProject, "Mapping has been made to unsupported dynamics type.", "Field [" + customField.ProjectDesktopField + "] has been mapped to an unsupported dynamics type.");
+                    }
+                    else
+                    {
+                        veltebexEntityMetadataMappingDict[customField.VeltebexField] = new CustomFieldMapping
                         {
-                            veltebexEntityMetadataMappingDict[customField.VeltebexField] = new CustomFieldMapping
-                            {
-                                FieldMapping = customField,
-                                AttributeMetadata = attributeMetadata2,
-                            };
-                        }
+                            FieldMapping = customField,
+                            AttributeMetadata = attributeMetadata,
+                        };
                     }
                 }
-            }
-            finally
-            {
-                enumerator?.Dispose();
             }
             return veltebexEntityMetadataMappingDict;
         }
@@ -278,16 +268,16 @@ namespace Veltebex.AddIn.Services
             switch (veltebexAttributeMetadata.GetType())
             {
                 case Type metaDataType when metaDataType == typeof(StringAttributeMetadata):
-                    var casteValue = CastValueToType<string>(value, taskOrAssignmentName, customFieldMapping, ActiveProject);
+                    var castValue = CastValueToType<string>(value, taskOrAssignmentName, customFieldMapping, ActiveProject);
                     int MaxLength = ((StringAttributeMetadata)veltebexAttributeMetadata).MaxLength ?? 0;
-                    if (MaxLength < casteValue?.Length)
+                    if (MaxLength < castValue?.Length)
                     {
                         AddPublishError(taskOrAssignmentName, customFieldMapping, ActiveProject, "String exceeded maximum allowed length(" + MaxLength + ").", "Field [" + fieldMapping.ProjectDesktopField + "] exceeds the maximum allowed length (" + MaxLength + ") for this field. It has been trimmed to fit.");
-                        entity[fieldMapping.VeltebexField] = casteValue.Substring(0, MaxLength);
+                        entity[fieldMapping.VeltebexField] = castValue.Substring(0, MaxLength);
                     }
                     else
                     {
-                        entity[fieldMapping.VeltebexField] = casteValue;
+                        entity[fieldMapping.VeltebexField] = castValue;
                     }
                     break;
                 case Type metaDataType when metaDataType == typeof(MemoAttributeMetadata):
@@ -370,8 +360,8 @@ namespace Veltebex.AddIn.Services
                     double doubleValue = CastValueToType<double>(value, taskOrAssignmentName, customFieldMapping, ActiveProject);
                     if (veltebexAttributeMetadata is DoubleAttributeMetadata doubleAttributeMetadata)
                     {
-                        double min = (double)(doubleAttributeMetadata.MinValue ?? 0);
-                        double max = (double)(doubleAttributeMetadata.MaxValue ?? 0);
+                        double min = doubleAttributeMetadata.MinValue ?? 0;
+                        double max = doubleAttributeMetadata.MaxValue ?? 0;
 
                         if (doubleValue < min)
                         {
@@ -422,7 +412,7 @@ namespace Veltebex.AddIn.Services
                         entity[fieldMapping.VeltebexField] = new OptionSetValue();
                         break;
                     }
-                    bool noSuccessfulOptionSetValueFind = false;
+                    bool optionSetValueMatched = false;
                     var OptionValueString = value?.ToString().Trim() ?? string.Empty;
                     foreach (OptionMetadata optionMetadata in picklistAttributeMetadata.OptionSet.Options)
                     {
@@ -432,13 +422,13 @@ namespace Veltebex.AddIn.Services
                             {
                                 entity[fieldMapping.VeltebexField]
                                 = new OptionSetValue((int)optionMetadata.Value);
-                                noSuccessfulOptionSetValueFind = true;
+                                optionSetValueMatched = true;
                                 break;
                             }
                         }
                     }
 
-                    if (!noSuccessfulOptionSetValueFind)
+                    if (!optionSetValueMatched)
                     {
                         if (OptionValueString.Length > 0)
                         {
@@ -519,7 +509,7 @@ namespace Veltebex.AddIn.Services
                 }
 
                 var valueAsType = (T)Convert.ChangeType(value, typeof(T));
-                if (valueAsType != null && valueAsType != null)
+                if (valueAsType != null)
                 {
                     return valueAsType;
                 }
@@ -565,7 +555,7 @@ namespace Veltebex.AddIn.Services
             };
         }
 
-        private string ConvertInternalToVeltebexDisplayNameAsync(CustomFieldMapping customFieldMapping)
+        private string ConvertInternalToVeltebexDisplayName(CustomFieldMapping customFieldMapping)
         {
             if (customFieldMapping.AttributeMetadata == null)
             {
@@ -577,7 +567,7 @@ namespace Veltebex.AddIn.Services
 
         private void AddPublishError(string taskAssignmentName, CustomFieldMapping customFieldMapping, Project ActiveProject, string errorDescription, string errorDetails)
         {
-            _publishErrors.Errors.Add(new PublishError(taskAssignmentName, ConvertCustomFieldStringToMSProjectName(customFieldMapping.FieldMapping, ActiveProject), ConvertInternalToVeltebexDisplayNameAsync(customFieldMapping), errorDescription, errorDetails));
+            _publishErrors.Errors.Add(new PublishError(taskAssignmentName, ConvertCustomFieldStringToMSProjectName(customFieldMapping.FieldMapping, ActiveProject), ConvertInternalToVeltebexDisplayName(customFieldMapping), errorDescription, errorDetails));
         }
 
     }
