@@ -260,8 +260,8 @@ namespace Veltebex.AddIn.Services
                 int startIndex = filePath.IndexOf('/');
                 int lastSlashIndex = filePath.LastIndexOf('/');
 
-                var pathGTU = "root/children" + filePath.Substring(startIndex, lastSlashIndex - startIndex + 1);
-                var parts = pathGTU.Split('/').ToList();
+                var childrenPath = "root/children" + filePath.Substring(startIndex, lastSlashIndex - startIndex + 1);
+                var parts = childrenPath.Split('/').ToList();
 
                 for (int i = 1; i < parts.Count; i++){
                     if (!parts[i].EndsWith("children", StringComparison.OrdinalIgnoreCase) && parts[i] != string.Empty)
@@ -297,7 +297,7 @@ namespace Veltebex.AddIn.Services
             return response.Value.FirstOrDefault(item => item.Name == fileName)?.Id ?? string.Empty;
         }
 
-        private async Task<T> SendGraphRequest<T>(GraphServiceClient graphClient, string filePath)
+        private async Task<T> SendGraphRequest<T>(GraphServiceClient graphClient, string requestUrl)
         {
             var errorMapping = new Dictionary<string, ParsableFactory<IParsable>>
                 {
@@ -308,7 +308,7 @@ namespace Veltebex.AddIn.Services
             var requestInformation = new RequestInformation
             {
                 HttpMethod = Method.GET,
-                UrlTemplate = filePath,
+                UrlTemplate = requestUrl,
             };
 
             try

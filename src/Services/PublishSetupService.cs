@@ -51,7 +51,7 @@ namespace Veltebex.AddIn.Services
             {
                 var entity = new DataverseEntity("sensei_task");
 
-                var task = Task.GetType();
+                var taskType = Task.GetType();
 
                 entity = customMappingService.MapCustomFields(Task, entity, ActiveProject, projectDesktopConfigSetting);
 
@@ -69,32 +69,32 @@ namespace Veltebex.AddIn.Services
                     switch (mappingItem.ProjectDesktopField)
                     {
                         case "Notes":
-                            var notes = Utilities.GetProperty(Task, task, data.Item2) as string;
+                            var notes = Utilities.GetProperty(Task, taskType, data.Item2) as string;
                             if (notes != null)
                             {
-                                entity[mappingItem.VeltebexField] = notes.Length < 2000 ? notes : notes.Substring(0, 2000);
+                                entity[mappingItem.VeltebexField] = notes.Length < Constants.StandardFieldMapping_ResourceNotesMax ? notes : notes.Substring(0, Constants.StandardFieldMapping_ResourceNotesMax);
                             }
                             break;
                         case "Duration":
-                            var duration = Utilities.GetProperty(Task, task, data.Item2);
+                            var duration = Utilities.GetProperty(Task, taskType, data.Item2);
                             if (duration != null && duration is int)
                             {
                                 entity[mappingItem.VeltebexField] = (Convert.ToDecimal(duration) / 60) / 8; // Minutes to Days, 8 hours in a Day
                             }
                             break;
                         case "Deadline":
-                            var deadline = Utilities.GetProperty(Task, task, data.Item2);
+                            var deadline = Utilities.GetProperty(Task, taskType, data.Item2);
                             if (deadline != null && deadline is DateTime)
                             {
                                 entity[mappingItem.VeltebexField] = deadline;
                             }
                             break;
                         case "Task Type":
-                            Constants.TaskType.TryGetValue((int)Utilities.GetProperty(Task, task, data.Item2), out int taskTypeId);
+                            Constants.TaskType.TryGetValue((int)Utilities.GetProperty(Task, taskType, data.Item2), out int taskTypeId);
                             entity[mappingItem.VeltebexField] = new DataverseOptionSetValue(taskTypeId);
                             break;
                         case "Schedule Mode":
-                            Constants.ScheduleMode.TryGetValue((bool)Utilities.GetProperty(Task, task, data.Item2), out int scheduleModeId);
+                            Constants.ScheduleMode.TryGetValue((bool)Utilities.GetProperty(Task, taskType, data.Item2), out int scheduleModeId);
                             entity[mappingItem.VeltebexField] = new DataverseOptionSetValue(scheduleModeId);
                             break;
                         case "Resource Name":
@@ -104,7 +104,7 @@ namespace Veltebex.AddIn.Services
                             // This latest design is to handle resources.
                             break;
                         default:
-                            var prop = Utilities.GetProperty(Task, task, data.Item2);
+                            var prop = Utilities.GetProperty(Task, taskType, data.Item2);
                             if (prop != null)
                             {
                                 switch (prop)
@@ -173,7 +173,7 @@ namespace Veltebex.AddIn.Services
             {
                 var entity = new DataverseEntity("sensei_resourceassignment");
 
-                var assignment = Assignment.GetType();
+                var assignmentType = Assignment.GetType();
 
                 var resourceMappings = ResourceMappings.Where(mapping => mapping.LocalResourceGuid == Assignment.ResourceGuid);
 
@@ -194,7 +194,7 @@ namespace Veltebex.AddIn.Services
                                 break;
                             case "Resource Units":
 
-                                var units = Utilities.GetProperty(Assignment, assignment, data.Item2);
+                                var units = Utilities.GetProperty(Assignment, assignmentType, data.Item2);
                                 if (units != null && units is double)
                                 {
                                     entity[mappingItem.VeltebexField] = Convert.ToDecimal((double)units) * 100; // Decimal to Percentage
@@ -275,9 +275,7 @@ namespace Veltebex.AddIn.Services
 
                 foreach (var key in customFields)
                 {
-                    var value = new List<string> { key};
-
-                    fieldLocks["value"].AddRange(value);
+                    fieldLocks["value"].Add(key);
                 }
 
                 localDefaultLock = JsonSerializer.Serialize(fieldLocks, WriteOptions);

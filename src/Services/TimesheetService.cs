@@ -21,11 +21,11 @@ namespace Veltebex.AddIn.Services
         private readonly IRemoteTimesheetService _remoteTimesheetService;
         public Control _control;
 
-        public TimesheetService(IResourceMappingService DataverseService,
+        public TimesheetService(IResourceMappingService resourceMappingService,
             ILocalTimesheetService LocalTimesheetService,
             IRemoteTimesheetService RemoteTimesheetService)
         {
-            ResourceMappingService = DataverseService;
+            ResourceMappingService = resourceMappingService;
             _localTimesheetService = LocalTimesheetService;
             _remoteTimesheetService = RemoteTimesheetService;
             EnsureProtectedActualsFieldIsNamed();
@@ -52,7 +52,7 @@ namespace Veltebex.AddIn.Services
 
                 if (string.IsNullOrWhiteSpace(existingName) || existingName.Contains("Date10"))
                 {
-                    ((_MSProject)app).CustomFieldRename(PjCustomField.pjCustomTaskDate10, "Protected Actuals Before");
+                    app.CustomFieldRename(PjCustomField.pjCustomTaskDate10, "Protected Actuals Before");
                 }
             }
             catch (Exception ex)
@@ -74,11 +74,11 @@ namespace Veltebex.AddIn.Services
             TimesheetRemote RemoteTimesheet,
             List<TimesheetError> ErrorList)
         {
-            var timesheetFindResource = LocalTimesheetData.Values
+            var localTimesheetsForTask = LocalTimesheetData.Values
                 .Where(timesheet => timesheet.TaskId == RemoteTimesheet.TaskId)
                 .ToList();
 
-            if (timesheetFindResource.Count > 0)
+            if (localTimesheetsForTask.Count > 0)
             {
                 var error = new TimesheetError(
                     RemoteTimesheet,
@@ -86,7 +86,7 @@ namespace Veltebex.AddIn.Services
                     "Resource " + RemoteTimesheet.BookableResourceName + "-" + RemoteTimesheet.BookableResourceId + " is missing from the MPP"
                 );
 
-                if (timesheetFindResource.Any(timesheet => timesheet.BookableResourceId != null))
+                if (localTimesheetsForTask.Any(timesheet => timesheet.BookableResourceId != null))
                 {
                     error.ErrorText = "Resource " + RemoteTimesheet.BookableResourceName + "-" + RemoteTimesheet.BookableResourceId + " does not match resources found on the MPP";
                 }
@@ -120,7 +120,7 @@ namespace Veltebex.AddIn.Services
 
                 if (value != null && value.Value is double)
                 {
-                    localTimesheetData.Hours = (decimal)Convert.ToDecimal(value.Value) / 60;
+                    localTimesheetData.Hours = Convert.ToDecimal(value.Value) / 60;
                 }
 
                 LocalTimesheetDataList.Add(localTimesheetData);
@@ -387,8 +387,8 @@ namespace Veltebex.AddIn.Services
             IProgress<LoadingInput> progressBarUpdate)
         {
             // -- set changes not to refresh until the import is finished in MS project .
-            Application MSProject = Globals.VeltebexAddIn.Application;
-            MSProject.Calculation = PjCalculation.pjManual;
+            Application application = Globals.VeltebexAddIn.Application;
+            application.Calculation = PjCalculation.pjManual;
 
             try
             {
@@ -467,7 +467,7 @@ namespace Veltebex.AddIn.Services
             }
             finally
             {
-                MSProject.Calculation = PjCalculation.pjAutomatic;
+                application.Calculation = PjCalculation.pjAutomatic;
             }
         }
     }

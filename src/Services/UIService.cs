@@ -174,9 +174,7 @@ namespace Veltebex.AddIn.Services
         /// <param name="ResourceType">The resource type filter selection (All, Named only, Generic only)</param>
         public void ListViewFilterHandler(ListView List, List<ListViewItem> SearchCache, string SearchText, string ResourceType)
         {
-            var preselected = new List<ListViewItem>();
-
-            preselected = (SearchText.Length > 0) ? SearchCache.Where(resourceItem => resourceItem.Text.ToLower().Contains(SearchText.ToLower()) || resourceItem.SubItems[1].Text.ToLower().Contains(SearchText.ToLower())).ToList() : SearchCache;
+            var preselected = (SearchText.Length > 0) ? SearchCache.Where(resourceItem => resourceItem.Text.ToLower().Contains(SearchText.ToLower()) || resourceItem.SubItems[1].Text.ToLower().Contains(SearchText.ToLower())).ToList() : SearchCache;
 
             switch (ResourceType)
             {
@@ -234,7 +232,7 @@ namespace Veltebex.AddIn.Services
                     case BookableResourceTypes.Generic:
                         return list.SmallImageList.Images.IndexOfKey(Generic);
                     default:
-                        return -1;
+                        return ListViewIconDefault;
                 }
             }
             else
