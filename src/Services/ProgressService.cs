@@ -13,7 +13,7 @@ namespace Veltebex.AddIn.Services
     public class ProgressService : IProgressService
     {
         private readonly IProgress<ProgressInput> taskProgress;
-        private readonly IProgress<ProcessTask> task;
+        private readonly IProgress<ProcessTask> processTaskProgress;
         private readonly IProgress<int> overallProgress;
         private const int defaultProgressMax = 100;
         private int loadingCounter;
@@ -30,7 +30,7 @@ namespace Veltebex.AddIn.Services
         public ProgressService(IProgress<ProgressInput> taskProgress, IProgress<ProcessTask> task, IProgress<int> overallProgress)
         {
             this.taskProgress = taskProgress ?? throw new ArgumentNullException(nameof(taskProgress));
-            this.task = task ?? throw new ArgumentNullException(nameof(task));
+            processTaskProgress = task ?? throw new ArgumentNullException(nameof(task));
             this.overallProgress = overallProgress ?? throw new ArgumentNullException(nameof(overallProgress));
         }
 
@@ -51,7 +51,7 @@ namespace Veltebex.AddIn.Services
             // Add the processes to the dialog
             foreach (KeyValuePair<int, ProcessTask> reportingId in taskDictionary)
             {
-                this.task.Report(reportingId.Value);
+                processTaskProgress.Report(reportingId.Value);
             }
 
             ReportProgress(0, 0);
@@ -92,7 +92,7 @@ namespace Veltebex.AddIn.Services
             updateTask.Name = name;
             updateTask.Status = status;
 
-            task.Report(updateTask);
+            processTaskProgress.Report(updateTask);
 
             if (updateTaskProgress != int.MinValue)
             {
@@ -119,7 +119,7 @@ namespace Veltebex.AddIn.Services
         /// <param name="taskProgressValue">Task progress value</param>
         private void ReportTask(ProcessTask task, int taskProgressValue)
         {
-            this.task.Report(task);
+            processTaskProgress.Report(task);
             taskProgress.Report(new ProgressInput(taskProgressValue));
         }
 

@@ -128,7 +128,7 @@ namespace Veltebex.AddIn.Services
         {
             try
             {
-                ProcessTask UpdateProjectDetails = progressService.InitialiseProcessTask(1006, Resources.PublishService_Status_Processing);
+                ProcessTask UpdateProjectDetails = progressService.InitialiseProcessTask(Constants.PublishService_UpdateProjectDetailsProcessId, Resources.PublishService_Status_Processing);
 
                 Project ActiveProject = Globals.VeltebexAddIn.Application.ActiveProject;
 
@@ -153,7 +153,7 @@ namespace Veltebex.AddIn.Services
         public async System.Threading.Tasks.Task UpdateLastSyncDate()
         {
             //Show initial progress bar to the user
-            ProcessTask PublishTask = progressService.InitialiseProcessTask(1007, Resources.PublishService_Status_Processing);
+            ProcessTask PublishTask = progressService.InitialiseProcessTask(Constants.PublishService_UpdateLastSyncDate, Resources.PublishService_Status_Processing);
 
             var query = new QueryExpression("sensei_externalproject");
             query.ColumnSet = new ColumnSet(new string[] { "sensei_lastsyncdate", "sensei_project" });

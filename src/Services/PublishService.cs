@@ -53,18 +53,18 @@ namespace Veltebex.AddIn.Services
             taskAssociation = new ConcurrentDictionary<int, Guid>(dataverseService.ServiceClient.RecommendedDegreesOfParallelism, 300);
             taskDictionary = new Dictionary<int, ProcessTask>
             {
-                {1002, new ProcessTask {Id=1002, Name=Properties.Resources.PublishService_ProcessTask_ProcessTasks, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
-                {1011, new ProcessTask {Id=1011, Name=Properties.Resources.PublishService_ProcessTask_PublishTasksDeltas, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
-                {1003, new ProcessTask {Id=1003, Name=Properties.Resources.PublishService_ProcessTask_PublishTasks, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
-                {1009, new ProcessTask {Id=1009, Name=Properties.Resources.PublishService_ProcessTask_PublishTaskAssociations, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
-                {1012, new ProcessTask {Id=1012, Name=Properties.Resources.PublishService_ProcessTask_PublishResourcesDeltas, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
-                {1004, new ProcessTask {Id=1004, Name=Properties.Resources.PublishService_ProcessTask_PublishResources, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
-                {1010, new ProcessTask {Id=1010, Name=Properties.Resources.PublishService_ProcessTask_PublishResourceAssignmentTaskAssociations, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
-                {1013, new ProcessTask {Id=1013, Name=Properties.Resources.PublishService_ProcessTask_PublishTasksDependenciesDeltas, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
-                {1005, new ProcessTask {Id=1005, Name=Properties.Resources.PublishService_ProcessTask_PublishTaskDependencies, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
-                {1006, new ProcessTask {Id=1006, Name=Properties.Resources.PublishService_ProcessTask_UpdateProjectDetails, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
-                {1007, new ProcessTask {Id=1007, Name=Properties.Resources.PublishService_ProcessTask_PublishLastSync, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
-                {1008, new ProcessTask {Id=1008, Name=Properties.Resources.PublishService_ProcessTask_PublishMPP, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
+                {Constants.PublishService_MPPProcessId, new ProcessTask {Id=Constants.PublishService_MPPProcessId, Name=Properties.Resources.PublishService_ProcessTask_ProcessTasks, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
+                {Constants.PublishService_TaskDeltaProcessId, new ProcessTask {Id=Constants.PublishService_TaskDeltaProcessId, Name=Properties.Resources.PublishService_ProcessTask_PublishTasksDeltas, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
+                {Constants.PublishService_TaskProcessId, new ProcessTask {Id=Constants.PublishService_TaskProcessId, Name=Properties.Resources.PublishService_ProcessTask_PublishTasks, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
+                {Constants.PublishService_TaskAssociationsId, new ProcessTask {Id=Constants.PublishService_TaskAssociationsId, Name=Properties.Resources.PublishService_ProcessTask_PublishTaskAssociations, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
+                {Constants.PublishService_AssignmentDeltaProcessId, new ProcessTask {Id=Constants.PublishService_AssignmentDeltaProcessId, Name=Properties.Resources.PublishService_ProcessTask_PublishResourcesDeltas, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
+                {Constants.PublishService_ResourceProcessId, new ProcessTask {Id=Constants.PublishService_ResourceProcessId, Name=Properties.Resources.PublishService_ProcessTask_PublishResources, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
+                {Constants.PublishService_ResourceAssignmentTaskAssociationsId, new ProcessTask {Id=Constants.PublishService_ResourceAssignmentTaskAssociationsId, Name=Properties.Resources.PublishService_ProcessTask_PublishResourceAssignmentTaskAssociations, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
+                {Constants.PublishService_DependencyDeltaProcessId, new ProcessTask {Id=Constants.PublishService_DependencyDeltaProcessId, Name=Properties.Resources.PublishService_ProcessTask_PublishTasksDependenciesDeltas, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
+                {Constants.PublishService_DependencyProcessId, new ProcessTask {Id=Constants.PublishService_DependencyProcessId, Name=Properties.Resources.PublishService_ProcessTask_PublishTaskDependencies, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
+                {Constants.PublishService_UpdateProjectDetailsProcessId, new ProcessTask {Id=Constants.PublishService_UpdateProjectDetailsProcessId, Name=Properties.Resources.PublishService_ProcessTask_UpdateProjectDetails, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
+                {Constants.PublishService_UpdateLastSyncDate, new ProcessTask {Id=Constants.PublishService_UpdateLastSyncDate, Name=Properties.Resources.PublishService_ProcessTask_PublishLastSync, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
+                {Constants.PublishService_UploadFile, new ProcessTask {Id=Constants.PublishService_UploadFile, Name=Properties.Resources.PublishService_ProcessTask_PublishMPP, Operation=ProcessTaskOperation.Add, Status=Properties.Resources.PublishService_Status_Awaiting}},
             };
         }
 
@@ -74,7 +74,7 @@ namespace Veltebex.AddIn.Services
             PjField lockedField;
             try
             {
-                lockedField = ((Microsoft.Office.Interop.MSProject._MSProject)Globals.VeltebexAddIn.Application).FieldNameToFieldConstant("Locked", PjFieldType.pjTask);
+                lockedField = Globals.VeltebexAddIn.Application.FieldNameToFieldConstant("Locked", PjFieldType.pjTask);
             }
             catch {
                 lockedField = 0;
@@ -96,7 +96,7 @@ namespace Veltebex.AddIn.Services
                 var serialize = Utilities.Serialize(mappings.Item1);
                 var task = new ProcessTask
                 {
-                    Id=1016,
+                    Id=Constants.PublishService_HeadlessFuzzyMatchId,
                     Name=Properties.Resources.PublishService_ProcessTask_HeadlessFuzzyMatch,
                     Operation=ProcessTaskOperation.Add, 
                     Status=Properties.Resources.PublishService_Status_Processing
@@ -117,10 +117,10 @@ namespace Veltebex.AddIn.Services
             DataCache.Instance.PublishMetrics = new Dictionary<string, double>();
 
             var activeProject = Globals.VeltebexAddIn.Application.ActiveProject;
-            var connectProjectId = Utilities.ReadDocumentProperty("ConnectedProjectId", activeProject);
+            var connectedProjectId = Utilities.ReadDocumentProperty("ConnectedProjectId", activeProject);
 
             //Check the currency of remote server vs MS Project instance
-            var (isAligned, currency) = await currencyService.IsCurrencyAligned(connectProjectId, activeProject);
+            var (isAligned, currency) = await currencyService.IsCurrencyAligned(connectedProjectId, activeProject);
             if (!isAligned)
             {
                 if (_headless)
@@ -128,7 +128,7 @@ namespace Veltebex.AddIn.Services
                     currencyService.AlignLocalCurrency(currency, activeProject);
                     var task = new ProcessTask
                     {
-                        Id=1014, 
+                        Id=Constants.PublishService_CurrencyAlignmentId, 
                         Name=Properties.Resources.PublishService_ProcessTask_AlignCurrency, 
                         Operation=ProcessTaskOperation.Add, 
                         Status=Properties.Resources.PublishService_Status_Processing
@@ -148,7 +148,7 @@ namespace Veltebex.AddIn.Services
                 }
             }
 
-            if (!await DataverseService.IsProjectLinked(new Guid(connectProjectId)))
+            if (!await DataverseService.IsProjectLinked(new Guid(connectedProjectId)))
             {
                 if (!_headless)
                 {
@@ -163,7 +163,7 @@ namespace Veltebex.AddIn.Services
                     ApplicationInsights.TrackEvent("HeadlessPublish_ProjectUnlinked", Utilities.GetLinkedProjectDictionary());
                     var task = new ProcessTask
                     {
-                        Id=1015,
+                        Id=Constants.PublishService_HeadlessProjectUnlinkId,
                         Name=Properties.Resources.PublishService_ProcessTask_HeadlessProjectUnlinked, 
                         Operation=ProcessTaskOperation.Add, 
                         Status=Properties.Resources.PublishService_Status_Processing
@@ -189,7 +189,7 @@ namespace Veltebex.AddIn.Services
             (createAssignmentsRuntime, assignmentTotalRuntime)= await Utilities.MeasureRuntimeAsync(() => resourceAssignmentService.UpdateResourceTaskAssociations(createdAssignments, entityDictionary, taskAssociation, activeProject), assignmentTotalRuntime);
             DataCache.Instance.PublishMetrics.Add("Updating Resource Assignment Task Associations (Seconds)", createAssignmentsRuntime);
 
-            (createAssignmentsRuntime, assignmentTotalRuntime) = await Utilities.MeasureRuntimeAsync(() => taskDependencyService.CreateTaskDependencies(taskDependencies, entityDictionary, new Guid(connectProjectId)), assignmentTotalRuntime);
+            (createAssignmentsRuntime, assignmentTotalRuntime) = await Utilities.MeasureRuntimeAsync(() => taskDependencyService.CreateTaskDependencies(taskDependencies, entityDictionary, new Guid(connectedProjectId)), assignmentTotalRuntime);
             DataCache.Instance.PublishMetrics.Add("Creating Task Dependencies (Seconds)", createAssignmentsRuntime);
 
             (createAssignmentsRuntime, assignmentTotalRuntime)= await Utilities.MeasureRuntimeAsync(projectUpdateService.UpdateProjectDetails, assignmentTotalRuntime);
@@ -221,7 +221,7 @@ namespace Veltebex.AddIn.Services
         public void ProcessTasks() 
         {
             
-            var task = _progressService.InitialiseProcessTask(1002, Properties.Resources.PublishService_Status_Processing);
+            var task = _progressService.InitialiseProcessTask(Constants.PublishService_MPPProcessId, Properties.Resources.PublishService_Status_Processing);
             var activeProject = Globals.VeltebexAddIn.Application.ActiveProject;
             string currentProject = activeProject.Project;
             var connectedProjectId = new Guid(Utilities.ReadDocumentProperty("ConnectedProjectId", activeProject));

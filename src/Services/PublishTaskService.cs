@@ -38,7 +38,7 @@ namespace Veltebex.AddIn.Services
 
             var counter = 0;
 
-            var guid = new Guid(Utilities.ReadDocumentProperty("ConnectedProjectId", activeProject));
+            var connectedProjectId = new Guid(Utilities.ReadDocumentProperty("ConnectedProjectId", activeProject));
 
             try
             {
@@ -47,10 +47,10 @@ namespace Veltebex.AddIn.Services
                 var taskEntityAttributeValidationTask = ValidateTaskEntityAttributes();
 
                 // Resolve local and remote buckets
-                var bucketResolutionTask = ResolveLocalRemoteBuckets(guid, bucketDictionary);
+                var bucketResolutionTask = ResolveLocalRemoteBuckets(connectedProjectId, bucketDictionary);
 
                 // Resolve local and remote sprints
-                var sprintResolutionTask = ResolveLocalRemoteSprints(guid, sprintDictionary);
+                var sprintResolutionTask = ResolveLocalRemoteSprints(connectedProjectId, sprintDictionary);
 
                 // wait for all tasks to complete
                 Task.WhenAll(taskEntityAttributeValidationTask, bucketResolutionTask, sprintResolutionTask).Wait();
@@ -68,7 +68,7 @@ namespace Veltebex.AddIn.Services
                 var allAttributes = standardAttributes.Union(customAttributes).ToList();
 
                 // Query all the tasks that may need updating
-                var projectTasks = await service.GetProjectTasks(guid);
+                var projectTasks = await service.GetProjectTasks(connectedProjectId);
 
                 // If the "sensei_segments" attribute doesn't exist, remove it from the entities to be updated
                 if (taskEntityAttributeValidationTask.Result == false)
@@ -82,7 +82,7 @@ namespace Veltebex.AddIn.Services
                 var taskList = new List<DeltaWrapper>();
 
                 // Generate the list of tasks to be created, updated, and deleted
-                taskList = FeatureFlag.TestFeature("2024.08.06.2") ? EntityDelta.GenerateTasks(
+                taskList = FeatureFlag.TestFeature(FeatureFlag.DELTA_HASH_FEATURE) ? EntityDelta.GenerateTasks(
                     service.OrgService,
                     progressService,
                     entityDictionary,
@@ -98,7 +98,7 @@ namespace Veltebex.AddIn.Services
 
                 // initialise progress bars
                 var createTask =
-                    progressService.InitialiseProcessTask(1003, Properties.Resources.PublishService_Status_Processing);
+                    progressService.InitialiseProcessTask(Constants.PublishService_TaskProcessId, Properties.Resources.PublishService_Status_Processing);
 
                 // Process the list of tasks
                 if (taskList.Count > 0)
@@ -118,20 +118,20 @@ namespace Veltebex.AddIn.Services
                             cancellationToken.ThrowIfCancellationRequested();
                         }
 
-                        if (int.TryParse(task.Entity.GetAttributeValue<string>("sensei_bucket"), out var intId))
+                        if (int.TryParse(task.Entity.GetAttributeValue<string>("sensei_bucket"), out var bucketKey))
                         {
-                            bucketDictionary.TryGetValue(intId, out var bucketId);
-                            if (bucketId != null)
+                            bucketDictionary.TryGetValue(bucketKey, out var bucket);
+                            if (bucket != null)
                             {
-                                task.Entity["sensei_bucket"] = bucketId.ToEntityReference();
+                                task.Entity["sensei_bucket"] = bucket.ToEntityReference();
                             }
                         }
 
-                        var strId = task.Entity.GetAttributeValue<string>("sensei_sprint");
-                        if (strId != null)
+                        var sprintName = task.Entity.GetAttributeValue<string>("sensei_sprint");
+                        if (sprintName != null)
                         {
-                            sprintDictionary.TryGetValue(strId, out var sprintId);
-                            task.Entity["sensei_sprint"] = sprintId.ToEntityReference();
+                            sprintDictionary.TryGetValue(sprintName, out var sprint);
+                            task.Entity["sensei_sprint"] = sprint.ToEntityReference();
                         }
                     }
 
@@ -232,10 +232,10 @@ namespace Veltebex.AddIn.Services
                                     continue;
                                 case DataverseRequestType.Create:
                                     task.Text30 = entity.Value.Id.ToString();
-                                    task.Text29 = HashLib.Hash(t.Entity, 0, allAttributes.ToArray());
+                                    task.Text29 = HashLib.Hash(t.Entity, HashLib.TASK_TYPE, allAttributes.ToArray());
                                     break;
                                 case DataverseRequestType.Update:
-                                    task.Text29 = HashLib.Hash(t.Entity, 0, allAttributes.ToArray());
+                                    task.Text29 = HashLib.Hash(t.Entity, HashLib.TASK_TYPE, allAttributes.ToArray());
                                     break;
                             }
                         }
@@ -258,7 +258,7 @@ namespace Veltebex.AddIn.Services
         public async Task UpdateTaskAssociations(List<Entity> tasksToUpdate)
         {
             var updateTaskAssociations =
-                progressService.InitialiseProcessTask(1009, Properties.Resources.PublishService_Status_Processing);
+                progressService.InitialiseProcessTask(Constants.PublishService_TaskAssociationsId, Properties.Resources.PublishService_Status_Processing);
 
             // Process the list of tasks
             if (tasksToUpdate.Count > 0)

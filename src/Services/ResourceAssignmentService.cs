@@ -44,15 +44,15 @@ namespace Veltebex.AddIn.Services
         {
             try
             {
-                Guid fpProjectId = new Guid(Utilities.ReadDocumentProperty("ConnectedProjectId", activeProject));
+                Guid connectedProjectId = new Guid(Utilities.ReadDocumentProperty("ConnectedProjectId", activeProject));
 
                 int counter = 0;
 
-                EntityCollection resourceAssignmentEntities = await service.GetResourceAssignments(fpProjectId);
+                EntityCollection resourceAssignmentEntities = await service.GetResourceAssignments(connectedProjectId);
 
                 List<DeltaWrapper> assignmentList = new List<DeltaWrapper>();
 
-                if (FeatureFlag.TestFeature("2024.08.06.2"))
+                if (FeatureFlag.TestFeature(FeatureFlag.DELTA_HASH_FEATURE))
                 {
                     assignmentList = EntityDelta.GenerateAssignments(progressService, resourceDictionary, resourceAssignmentEntities, entityDictionary);
                 }
@@ -61,7 +61,7 @@ namespace Veltebex.AddIn.Services
                     assignmentList = EntityDeltaCompat.GenerateAssignments(progressService, resourceDictionary, resourceAssignmentEntities, entityDictionary);
                 }
 
-                ProcessTask resourceTask = progressService.InitialiseProcessTask(1004, Resources.PublishService_Status_Processing);
+                ProcessTask resourceTask = progressService.InitialiseProcessTask(Constants.PublishService_ResourceProcessId, Resources.PublishService_Status_Processing);
 
                 // Edge case, apply extra metrics to resource assignments to ensure numbers are correct when processing across numerous add-in versions.
                 DataCache.Instance.PublishMetrics.Add("Created Assignments", assignmentList.Where(o => o.RequestType == DataverseRequestType.Create).ToList().Count());
@@ -119,35 +119,35 @@ namespace Veltebex.AddIn.Services
         /// <returns>Void Task</returns>
         public async Task UpdateResourceTaskAssociations(List<DeltaWrapper> assignmentList, Dictionary<int, Entity> entityDictionary, ConcurrentDictionary<int, Guid> taskAssociation, Project activeProject)
         {
-            ProcessTask UpdateResAssignTaskAssociations = progressService.InitialiseProcessTask(1010, Resources.PublishService_Status_Processing);
+            ProcessTask UpdateResAssignTaskAssociations = progressService.InitialiseProcessTask(Constants.PublishService_ResourceAssignmentTaskAssociationsId, Resources.PublishService_Status_Processing);
 
             int counter = 0;
 
             var changedAssignments = assignmentList.Where(d => d.RequestType != DataverseRequestType.NoOp).ToList();
-            await Utilities.ForEachAsync(changedAssignments, service.ServiceClient.RecommendedDegreesOfParallelism, async dtask =>
+            await Utilities.ForEachAsync(changedAssignments, service.ServiceClient.RecommendedDegreesOfParallelism, async assignmentDelta =>
             {
                 Interlocked.Increment(ref counter);
 
                 progressService.UpdateProgressBars(UpdateResAssignTaskAssociations, $"{Resources.PublishService_ProcessTask_PublishResourceAssignmentTaskAssociations} - {counter}/{changedAssignments.Count}", UpdateResAssignTaskAssociations.Status, counter * 100 / changedAssignments.Count);
 
-                _ = entityDictionary.TryGetValue(dtask.MMPId, out Entity t);
+                _ = entityDictionary.TryGetValue(assignmentDelta.MMPId, out Entity taskEntity);
 
-                if (t != null && dtask.RequestType != DataverseRequestType.Delete)
+                if (taskEntity != null && assignmentDelta.RequestType != DataverseRequestType.Delete)
                 {
-                    Microsoft.Office.Interop.MSProject.Task task = activeProject.Tasks.get_UniqueID(dtask.MMPId);
+                    Microsoft.Office.Interop.MSProject.Task task = activeProject.Tasks.get_UniqueID(assignmentDelta.MMPId);
 
-                    switch (dtask.RequestType)
+                    switch (assignmentDelta.RequestType)
                     {
                         case (DataverseRequestType.Create):
 
-                            task.Text28 = taskAssociation[dtask.MMPId].ToString();
-                            task.Text27 = HashLib.Hash(dtask.Entity, MMPPublish.RESOURCE_ASSIGNMENT);
+                            task.Text28 = taskAssociation[assignmentDelta.MMPId].ToString();
+                            task.Text27 = HashLib.Hash(assignmentDelta.Entity, MMPPublish.RESOURCE_ASSIGNMENT);
 
                             break;
                         case (DataverseRequestType.Update):
 
-                            task.Text28 = taskAssociation[dtask.MMPId].ToString();
-                            task.Text27 = HashLib.Hash(dtask.Entity, MMPPublish.RESOURCE_ASSIGNMENT);
+                            task.Text28 = taskAssociation[assignmentDelta.MMPId].ToString();
+                            task.Text27 = HashLib.Hash(assignmentDelta.Entity, MMPPublish.RESOURCE_ASSIGNMENT);
 
                             break;
                         default:

@@ -26,14 +26,14 @@ namespace Veltebex.AddIn.Services {
             try {
                 // Updated Dependency logical Ids with in-memory Task
                 foreach (Entity dependency in taskDependencies) {
-                    int bpfId = dependency.GetAttributeValue<int>("sensei_taskdependency");
+                    int predecessorId = dependency.GetAttributeValue<int>("sensei_taskdependency");
                     int taskId = dependency.GetAttributeValue<int>("sensei_task");
 
-                    entityDictionary.TryGetValue(bpfId, out Entity bpfTask);
+                    entityDictionary.TryGetValue(predecessorId, out Entity predecessorTask);
                     entityDictionary.TryGetValue(taskId, out Entity task);
 
-                    if (bpfTask != null && task != null) {
-                        dependency["sensei_taskdependency"] = bpfTask.ToEntityReference();
+                    if (predecessorTask != null && task != null) {
+                        dependency["sensei_taskdependency"] = predecessorTask.ToEntityReference();
                         dependency["sensei_task"] = task.ToEntityReference();
                     }
                 }
@@ -43,7 +43,7 @@ namespace Veltebex.AddIn.Services {
 
                 List<DeltaWrapper> dependencyList = new List<DeltaWrapper>();
 
-                if (FeatureFlag.TestFeature("2024.08.06.2")) {
+                if (FeatureFlag.TestFeature(FeatureFlag.DELTA_HASH_FEATURE)) {
                     dependencyList =
                         EntityDelta.GenerateDependencies(progressService, taskDependencies, dependenciesByProject);
                 }
@@ -52,7 +52,7 @@ namespace Veltebex.AddIn.Services {
                         dependenciesByProject);
                 }
 
-                ProcessTask dependencyTask = progressService.InitialiseProcessTask(1005,
+                ProcessTask dependencyTask = progressService.InitialiseProcessTask(Constants.PublishService_DependencyProcessId,
                     Properties.Resources.PublishService_Status_Processing);
                 int counter = 0;
                 DataCache.Instance.PublishMetrics.Add("Created Dependencies",

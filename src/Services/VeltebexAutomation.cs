@@ -1,5 +1,4 @@
 using Veltebex.AddIn.Models;
-using Veltebex.AddIn.Services;
 using Veltebex.AddIn.Utils;
 using Microsoft.Office.Interop.MSProject;
 using Exception = System.Exception;
@@ -33,7 +32,7 @@ namespace Veltebex.AddIn.Services
         public void LogProcessTask(ProcessTask task, List<string> logs, ref string resourceConfig)
         {
             lock (logs)
-            if (task.Id == 1016)
+            if (task.Id == Constants.PublishService_HeadlessFuzzyMatchId)
             {
                 resourceConfig = task.Name; 
             }
@@ -129,9 +128,9 @@ namespace Veltebex.AddIn.Services
 
                 var progress = new Progress<ProgressInput>();
                 var percent = new Progress<int>();
-                var horusOutput = new Progress<ProcessTask>(t => LogProcessTask(t, logs, ref resourceConfig));
+                var processTaskProgress = new Progress<ProcessTask>(t => LogProcessTask(t, logs, ref resourceConfig));
 
-                var progressService = new ProgressService(progress, horusOutput, percent);
+                var progressService = new ProgressService(progress, processTaskProgress, percent);
                 var connectionService = new ConnectionService(new EnvironmentService(), progressService, true);
 
                 // Link project
