@@ -46,7 +46,7 @@ namespace Veltebex.AddIn.Services
         private BookableResourceLocal CreateLocalResource(Resource resource)
         {
             // Create BookableResourceLocal directly from the Resource object
-            var local = new BookableResourceLocal(
+            return new BookableResourceLocal(
                 resource.UniqueID.ToString(),
                 resource.Name,
                 resource.EnterpriseGeneric ? BookableResource.BookableResourceTypes.Generic : BookableResource.BookableResourceTypes.Named,
@@ -55,8 +55,6 @@ namespace Veltebex.AddIn.Services
                 resource.Text30,
                 resource.Text29
             );
-
-            return local;
         }
 
         /// <summary>

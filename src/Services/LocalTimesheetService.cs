@@ -13,9 +13,9 @@ namespace Veltebex.AddIn.Services
     {
         public IResourceMappingService resourceMappingService;
 
-        public LocalTimesheetService(IResourceMappingService dataverseService)
+        public LocalTimesheetService(IResourceMappingService resourceMappingService)
         {
-            resourceMappingService = dataverseService;
+            this.resourceMappingService = resourceMappingService;
         }
 
 
@@ -30,7 +30,7 @@ namespace Veltebex.AddIn.Services
                 var key= taskId + "-" + assignmentId + "-" + bookableResource.RemoteResourceGuid;
                 key = key.ToUpper();
 
-                var remote = remoteTimesheets.TryGetValue(key,out var timesheet);
+                remoteTimesheets.TryGetValue(key,out var timesheet);
 
                 var timesheetStart = timesheet?.Start ?? task.Start;
                 if (task.Start < timesheet?.Start)

@@ -14,9 +14,9 @@ namespace Veltebex.AddIn.Services
     {
         private readonly IResourceMappingService _resourceMappingService;
 
-        public RemoteTimesheetService(IResourceMappingService dataverseService)
+        public RemoteTimesheetService(IResourceMappingService resourceMappingService)
         {
-            _resourceMappingService = dataverseService;
+            _resourceMappingService = resourceMappingService;
         }
 
         /// <summary>
@@ -271,12 +271,10 @@ namespace Veltebex.AddIn.Services
 
                 await Task.WhenAll(timesheetsTask, resourceAssignmentsTask);
 
-                EntityCollection timesheetEntites = timesheetsTask.Result;
+                EntityCollection timesheetEntities = timesheetsTask.Result;
                 EntityCollection resourceAssignmentEntities = resourceAssignmentsTask.Result;
 
-                Dictionary<string, TimesheetSummaryRemote> timesheetData = await ProcessRemoteTimesheets(timesheetEntites, resourceAssignmentEntities, projectName, progressBarUpdate, cancellationToken);
-
-                return timesheetData;
+                return await ProcessRemoteTimesheets(timesheetEntities, resourceAssignmentEntities, projectName, progressBarUpdate, cancellationToken);
             }
             catch (Exception ex)
             {

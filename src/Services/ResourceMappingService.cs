@@ -176,13 +176,13 @@ namespace Veltebex.AddIn.Services
                 {
                     if (mapping.RemoteResourceGuid == null)
                     {
-                        Entity BookableResource = BookableResources.Entities.FirstOrDefault(item => (string)((AliasedValue)item.GetAttributeValue<AliasedValue>("User.internalemailaddress"))?.Value == mapping?.LocalResourceEmail);
+                        Entity BookableResource = BookableResources.Entities.FirstOrDefault(item => (string)item.GetAttributeValue<AliasedValue>("User.internalemailaddress")?.Value == mapping?.LocalResourceEmail);
 
                         if (BookableResource != null)
                         {
                             mapping.RemoteResourceGuid = BookableResource.Id.ToString();
                             mapping.RemoteResourceName = BookableResource.GetAttributeValue<string>("sensei_name");
-                            mapping.RemoteResourceEmail = (string)((AliasedValue)BookableResource.GetAttributeValue<AliasedValue>("User.internalemailaddress"))?.Value;
+                            mapping.RemoteResourceEmail = (string)BookableResource.GetAttributeValue<AliasedValue>("User.internalemailaddress")?.Value;
                             mapping.Type = new Tuple<Utils.MatchType, Utils.MatchField>(MatchType.Match, MatchField.None);
                             mapping.RemoteResourceEntity = BookableResource;
                         }
@@ -193,9 +193,9 @@ namespace Veltebex.AddIn.Services
 
                             if (ownerId != null && ownerId.Item1 != string.Empty)
                             {
-                                mapping.RemoteResourceGuid = ownerId.Item1.ToString();
+                                mapping.RemoteResourceGuid = ownerId.Item1;
                                 mapping.RemoteResourceName = ownerId.Item2.GetAttributeValue<string>("sensei_name");
-                                mapping.RemoteResourceEmail = (string)((AliasedValue)ownerId.Item2.GetAttributeValue<AliasedValue>("User.internalemailaddress"))?.Value;
+                                mapping.RemoteResourceEmail = (string)ownerId.Item2.GetAttributeValue<AliasedValue>("User.internalemailaddress")?.Value;
                                 mapping.RemoteResourceEntity = ownerId.Item2;
                             }
                             else
@@ -243,7 +243,7 @@ namespace Veltebex.AddIn.Services
                             {
                                 mapping.RemoteResourceGuid = BookableResource.Id.ToString();
                                 mapping.RemoteResourceName = BookableResource.GetAttributeValue<string>("sensei_name");
-                                mapping.RemoteResourceEmail = (string)((AliasedValue)BookableResource.GetAttributeValue<AliasedValue>("User.internalemailaddress"))?.Value;
+                                mapping.RemoteResourceEmail = (string)BookableResource.GetAttributeValue<AliasedValue>("User.internalemailaddress")?.Value;
                                 mapping.RemoteResourceEntity = BookableResource;
                                 mapping.Type = new Tuple<Utils.MatchType, Utils.MatchField>(MatchType.Match, MatchField.None);
                             }

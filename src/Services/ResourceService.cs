@@ -52,10 +52,10 @@ namespace Veltebex.AddIn.Services
         {
             resourceEntity = BookableResource.ApplyBookableResourceNameLimit(resourceEntity);
 
-            MSProject.Resource project = Globals.VeltebexAddIn.Application.ActiveProject.Resources.Add(resourceEntity["sensei_name"].ToString());
-            UpdateResourceValues(resourceEntity, project);
+            MSProject.Resource resource = Globals.VeltebexAddIn.Application.ActiveProject.Resources.Add(resourceEntity["sensei_name"].ToString());
+            UpdateResourceValues(resourceEntity, resource);
 
-            return project;
+            return resource;
         }
 
         /// <summary>
@@ -281,13 +281,13 @@ namespace Veltebex.AddIn.Services
         {
             switch (v)
             {
-                case 955000001:
+                case (int)BookableResource.BookableResourceTypes.Named:
                     return "Named";
 
-                case 955000000:
+                case (int)BookableResource.BookableResourceTypes.Generic:
                     return "Generic";
 
-                case 955000002:
+                case (int)BookableResource.BookableResourceTypes.External:
                     return "External";
 
                 default:
