@@ -28,18 +28,18 @@ namespace Veltebex.AddIn.Manifest
         public string LatestVersion { get { return rootObject.GA.LatestRelease; } }
 
         public string MinimumVersion { get { return rootObject.GA.MinimumVersion; } }
-        public string MiniumumVeltebexVersion { get { return rootObject.GA.MiniumumVeltebexVersion; } }
+        public string MinimumVeltebexVersion { get { return rootObject.GA.MiniumumVeltebexVersion; } }
 
         public bool NewerVersionExists(string myVersion) { return CompareVersions(myVersion, LatestVersion) > 0; }
         public bool SatisfyMinimumVersion(string myVersion) { return CompareVersions(myVersion, MinimumVersion) <= 0; }
         public bool SatisfyMinimumVeltebexVersion(string myVersion) {
-            bool result = CompareVersions(myVersion, MiniumumVeltebexVersion) <= 0;
+            bool result = CompareVersions(myVersion, MinimumVeltebexVersion) <= 0;
             if (!result)
             {
                 Dictionary<string, string> _custom = new Dictionary<string, string>()
                         {
                             {"myVersion", myVersion},
-                            {"MinimumVeltebexVersion", MiniumumVeltebexVersion},
+                            {"MinimumVeltebexVersion", MinimumVeltebexVersion},
                             {"result", result.ToString() }
                         };
                 ApplicationInsights.TrackEvent("SatisfyMinimumVeltebexVersion Failed", _custom);

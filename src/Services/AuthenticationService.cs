@@ -35,7 +35,7 @@ namespace Veltebex.AddIn.Services
             await CacheHelper(projectClientApp);
 
 
-            var discoveryResource = new[] { $"https://globaldisco.crm.dynamics.com/.default" };
+            var discoveryResource = new[] { "https://globaldisco.crm.dynamics.com/.default" };
 
             // Try silent token acquisition first
             var authenticationResult = await AcquireTokenWithScopes(ClientApplicationType.Discovery, projectClientApp, discoveryResource);
@@ -103,7 +103,7 @@ namespace Veltebex.AddIn.Services
                 // Silent token acquisition
                 if (existingAccount is not null)
                 {
-                    var tid = !string.IsNullOrEmpty(tenantId) ? tenantId.ToString() : existingAccount.HomeAccountId.TenantId;
+                    var tid = !string.IsNullOrEmpty(tenantId) ? tenantId : existingAccount.HomeAccountId.TenantId;
                     var builder = app.AcquireTokenSilent(scopes, existingAccount);
 
                     if (tid is not null && Guid.TryParse(tid, out Guid parsedTenantId))

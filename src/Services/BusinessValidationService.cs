@@ -74,7 +74,7 @@ namespace Veltebex.AddIn.Services
 				if (remoteEntity.Attributes.Contains("ext_system_id"))
 				{
 					Guid value = (Guid)remoteEntity.GetAttributeValue<AliasedValue>("ext_system_id").Value;
-					if (value.ToString() != "4213f44c-0830-ee11-bdf4-000d3ae1af9d")
+					if (value.ToString() != Constants.ProjectDesktopGuid)
 					{
 						newEntity.Attributes.Add("Enabled", false);
 					}

@@ -60,7 +60,7 @@ namespace Veltebex.AddIn.Services
                     using (var environmentForm = new EnvironmentSelectionForm(this, environments))
                     {
                         environmentForm.ShowDialog();
-                        if (((IEnvironmentSelectionView)environmentForm).CloseAction != CloseAction.Save)
+                        if (environmentForm.CloseAction != CloseAction.Save)
                             return;
                     }
                     using (var projectForm = new ProjectSelectionForm(this, ActiveController.ServiceClient))

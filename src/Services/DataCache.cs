@@ -4,7 +4,6 @@ using Microsoft.Office.Interop.MSProject;
 using Veltebex.AddIn.Interfaces;
 using Veltebex.AddIn.Utils;
 using Microsoft.Xrm.Sdk;
-using Veltebex.AddIn.Services;
 
 namespace Veltebex.AddIn.Services
 {
@@ -39,20 +38,20 @@ namespace Veltebex.AddIn.Services
             {
                 lock (padlock)
                 {
-                    if (!instanceCache.ContainsKey(Active()))
+                    if (!instanceCache.ContainsKey(ActiveProjectId()))
                     {       
-                        instanceCache.Add(Active(), new DataCache());
+                        instanceCache.Add(ActiveProjectId(), new DataCache());
                     }
 
                     
-                    return instanceCache[Active()];
+                    return instanceCache[ActiveProjectId()];
                     
 
                 }
             }
         }
 
-        public static int Active()
+        public static int ActiveProjectId()
         {
             return Globals.VeltebexAddIn.Application.ActiveProject.ID;
         }

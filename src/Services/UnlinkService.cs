@@ -67,8 +67,6 @@ namespace Veltebex.AddIn.Services
                 {
                     // Delete all tasks if delete flag is true
                     await dataverseService.DeleteTasksAsync(veltebexProjectId, progressUpdater);
-                    var parameterCollection = new ParameterCollection();
-                    parameterCollection.Add("Target", new EntityReference("sensei_project", veltebexProjectId));
                 }
                 else
                 {
