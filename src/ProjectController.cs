@@ -219,7 +219,7 @@ namespace Veltebex.AddIn
         public static int GenerateProjectId(Microsoft.Office.Interop.MSProject.Project project)
         {
             String strProjectHash = String.Empty;
-            strProjectHash += (string)project.Project;
+            strProjectHash += project.Project;
             strProjectHash += (string)project.Title;
             strProjectHash += project.Name;
             strProjectHash += project.FullName;
@@ -315,16 +315,16 @@ namespace Veltebex.AddIn
         public void UpdateProjectInfoDocuProps(ProjectController projectController)
         {
             if (projectController.ProjectId == null) return;
-            Entity sensei_project = projectController.DataverseService.GetProjectInfo(projectController.ProjectId);
-            Entity solution = projectController.DataverseService.GetOrganizationInfo();
-            if (sensei_project != null && solution != null)
+            Entity externalProject = projectController.DataverseService.GetProjectInfo(projectController.ProjectId);
+            Entity organizationInfo = projectController.DataverseService.GetOrganizationInfo();
+            if (externalProject != null && organizationInfo != null)
             {
-                projectController.ConnectedProjectName = sensei_project.GetAttributeValue<AliasedValue>("Project.sensei_name") != null ? (string)sensei_project.GetAttributeValue<AliasedValue>("Project.sensei_name").Value : projectController.ConnectedProjectName;
-                projectController.ConnectedProjectDescription = sensei_project.GetAttributeValue<AliasedValue>("Project.sensei_description") != null ? (string)sensei_project.GetAttributeValue<AliasedValue>("Project.sensei_description").Value : String.Empty;
-                DateTime lastSyncDate = sensei_project.GetAttributeValue<AliasedValue>("Project.sensei_lastsyncdate")?.Value != null ? (DateTime)sensei_project.GetAttributeValue<AliasedValue>("Project.sensei_lastsyncdate").Value : DateTime.MinValue;
+                projectController.ConnectedProjectName = externalProject.GetAttributeValue<AliasedValue>("Project.sensei_name") != null ? (string)externalProject.GetAttributeValue<AliasedValue>("Project.sensei_name").Value : projectController.ConnectedProjectName;
+                projectController.ConnectedProjectDescription = externalProject.GetAttributeValue<AliasedValue>("Project.sensei_description") != null ? (string)externalProject.GetAttributeValue<AliasedValue>("Project.sensei_description").Value : String.Empty;
+                DateTime lastSyncDate = externalProject.GetAttributeValue<AliasedValue>("Project.sensei_lastsyncdate")?.Value != null ? (DateTime)externalProject.GetAttributeValue<AliasedValue>("Project.sensei_lastsyncdate").Value : DateTime.MinValue;
                 projectController.ConnectedProjectLastSyncDate = lastSyncDate.Equals(DateTime.MinValue) ? "Never" : TimeZoneInfo.ConvertTimeFromUtc(lastSyncDate, TimeZoneInfo.Local).ToString("dd/MM/yyyy h:mm tt");
-                projectController.ConnectedEnvironmentSolutionVersion = solution.GetAttributeValue<AliasedValue>("Solution.version") != null ? (string)solution.GetAttributeValue<AliasedValue>("Solution.version").Value : String.Empty;
-                projectController.ConnectedEnvironmentName = solution.GetAttributeValue<string>("name") ?? String.Empty;
+                projectController.ConnectedEnvironmentSolutionVersion = organizationInfo.GetAttributeValue<AliasedValue>("Solution.version") != null ? (string)organizationInfo.GetAttributeValue<AliasedValue>("Solution.version").Value : String.Empty;
+                projectController.ConnectedEnvironmentName = organizationInfo.GetAttributeValue<string>("name") ?? String.Empty;
             }
 
             EntityReference me = projectController.DataverseService.WhoAmI();

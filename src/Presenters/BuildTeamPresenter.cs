@@ -153,14 +153,14 @@ namespace Veltebex.AddIn.Presenters
         /// </summary>
         private void ProcessResources()
         {
-            var set = _localSearchCache.Select(item => ((BookableResourceLocal)item.Tag).RemoteId).ToHashSet();
+            var localRemoteIds = _localSearchCache.Select(item => ((BookableResourceLocal)item.Tag).RemoteId).ToHashSet();
             foreach (var item in _globalSearchCache)
             {
                 var obj = (BookableResource)item.Tag;
-                if (set.Contains(obj.UniqueId.ToUpper()))
+                if (localRemoteIds.Contains(obj.UniqueId.ToUpper()))
                 {
-                    ((BookableResource)item.Tag).Enabled = false; // Turn off the resource as we found a duplicate
-                    this._uiService.SetEnabledDisabledFormatting(item, ((BookableResource)item.Tag).Enabled);
+                    obj.Enabled = false; // Turn off the resource as we found a duplicate
+                    this._uiService.SetEnabledDisabledFormatting(item, obj.Enabled);
                 }
             }
         }
@@ -239,7 +239,7 @@ namespace Veltebex.AddIn.Presenters
                 _uiService.DisplayItems(_view.List_GlobalResources, _globalSearchCache);
                 _uiService.DisplayItems(_view.List_LocalResources, _localSearchCache);
 
-                _progressBarUpdate.Report((new LoadingInput(false, string.Empty)));
+                _progressBarUpdate.Report(new LoadingInput(false, string.Empty));
             }
             catch (Exception ex)
             {
@@ -277,23 +277,23 @@ namespace Veltebex.AddIn.Presenters
                 var lstToAdd = new List<ListViewItem>();
                 foreach (ListViewItem initialItem in _view.List_GlobalResources.SelectedItems)
                 {
-                    var obj = initialItem.Tag as BookableResource;
-                    if (obj != null && obj.Enabled)
+                    var globalResource = initialItem.Tag as BookableResource;
+                    if (globalResource != null && globalResource.Enabled)
                     {
                         var item = new ListViewItem() { Text = initialItem.Text };
-                        var roleText = obj.Type == BookableResource.BookableResourceTypes.Generic ? obj.BookableResourceName : obj.Role;
+                        var roleText = globalResource.Type == BookableResource.BookableResourceTypes.Generic ? globalResource.BookableResourceName : globalResource.Role;
                         item.SubItems.Add(roleText);
 
-                        var obj2 = new BookableResourceLocal(obj.UniqueId, obj.BookableResourceName, obj.Type, roleText, obj.State, obj.UniqueId, string.Empty, BuildTeamAction.Add) { Action = BuildTeamAction.Add };
-                        item.Tag = obj2;
-                        item.ImageIndex = _uiService.CalculateLocalIcon(_view.List_LocalResources, obj2, false);
-                        obj.Enabled = false;
+                        var localResource = new BookableResourceLocal(globalResource.UniqueId, globalResource.BookableResourceName, globalResource.Type, roleText, globalResource.State, globalResource.UniqueId, string.Empty, BuildTeamAction.Add) { Action = BuildTeamAction.Add };
+                        item.Tag = localResource;
+                        item.ImageIndex = _uiService.CalculateLocalIcon(_view.List_LocalResources, localResource, false);
+                        globalResource.Enabled = false;
                         
-                        this._uiService.SetEnabledDisabledFormatting(initialItem, obj.Enabled);                        
+                        this._uiService.SetEnabledDisabledFormatting(initialItem, globalResource.Enabled);                        
                         lstToAdd.Add(item);
                         _localSearchCache.Add(item);
 
-                        DeltaDictionaryHandler(obj2.Clone() as BookableResourceLocal);
+                        DeltaDictionaryHandler(localResource.Clone() as BookableResourceLocal);
                     }
                 }
 
@@ -410,7 +410,7 @@ namespace Veltebex.AddIn.Presenters
                         selectedLocalItem.Tag = updatedLocalItem;
                         selectedLocalItem.ImageIndex = updatedLocalItem.Type == BookableResource.BookableResourceTypes.Generic
                             ? _view.List_GlobalResources.SmallImageList.Images.IndexOfKey(BookableResource.BookableResourceTypes.Generic.ToString().ToLower())
-                            : -1;
+                            : UIService.ListViewIconDefault;
 
                         globalResource.Enabled = false;
 
@@ -469,19 +469,19 @@ namespace Veltebex.AddIn.Presenters
 
                     var localBookableResources = this.GetSelectedResources();
 
-                    var bookableResources2 = new EntityCollection(localBookableResources);
-                    bookableResources2 = BookableResource.FilterEntityCollection(bookableResources2, BookableResource.externalBookableResourceTypeFilter);
+                    var bookableResources = new EntityCollection(localBookableResources);
+                    bookableResources = BookableResource.FilterEntityCollection(bookableResources, BookableResource.externalBookableResourceTypeFilter);
 
                     var application = Globals.VeltebexAddIn.Application;
                     application.Calculation = PjCalculation.pjManual;
 
                     try
                     {
-                        await CalendarService.ProcessBookableResourceBaseCalendars(activeProject, projController, bookableResources2, this._progressBarUpdate);
-                        CalendarService.ProcessBookableResourceResourceCalendars(activeProject, resourcesList, bookableResources2, this._progressBarUpdate);
-                        CalendarService.UpdateStartFinishOnResources(bookableResources2, activeProject.Resources);
-                        await CalendarService.ProcessBookableResourceBaseCalendarExceptions(activeProject, projController, bookableResources2);
-                        await CalendarService.ProcessBookableResourceResourceCalendarExceptions(projController, resourcesList, bookableResources2);
+                        await CalendarService.ProcessBookableResourceBaseCalendars(activeProject, projController, bookableResources, this._progressBarUpdate);
+                        CalendarService.ProcessBookableResourceResourceCalendars(activeProject, resourcesList, bookableResources, this._progressBarUpdate);
+                        CalendarService.UpdateStartFinishOnResources(bookableResources, activeProject.Resources);
+                        await CalendarService.ProcessBookableResourceBaseCalendarExceptions(activeProject, projController, bookableResources);
+                        await CalendarService.ProcessBookableResourceResourceCalendarExceptions(projController, resourcesList, bookableResources);
                     }
                     finally
                     {
@@ -503,7 +503,7 @@ namespace Veltebex.AddIn.Presenters
             }
             catch (Exception ex)
             {
-                this._progressBarUpdate.Report((new LoadingInput(false, string.Empty)));
+                this._progressBarUpdate.Report(new LoadingInput(false, string.Empty));
                 this._view.ToggleFormState(true);
                 ExceptionHandlerService.HandleException(ex, this.GetType().Name, "OnClick-Ok", true, false, "");
                 throw;

@@ -42,7 +42,7 @@ namespace Veltebex.AddIn.Presenters
 
         private List<EnvironmentListItem> CreateOrganizationList(DiscoverOrganizationsResult Environments)
         {
-            var orgsToAdd = Environments.OrganizationDetailCollection.Where<OrganizationDetail>(org =>
+            var orgsToAdd = Environments.OrganizationDetailCollection.Where(org =>
                               (org.OrganizationType == Microsoft.Xrm.Sdk.Organization.OrganizationType.Secondary ||
                               org.OrganizationType == Microsoft.Xrm.Sdk.Organization.OrganizationType.CustomerTest ||
                               org.OrganizationType == Microsoft.Xrm.Sdk.Organization.OrganizationType.CustomerFreeTest ||
@@ -52,13 +52,13 @@ namespace Veltebex.AddIn.Presenters
                               org.OrganizationType == Microsoft.Xrm.Sdk.Organization.OrganizationType.Customer)
                           && org.State == OrganizationState.Enabled)
                 .ToList();
-            List<EnvironmentListItem> test = new List<EnvironmentListItem>();
+            List<EnvironmentListItem> environments = new List<EnvironmentListItem>();
             foreach (OrganizationDetail org in orgsToAdd)
             {
-                test.Add(new EnvironmentListItem { Name = org.FriendlyName, Url = org.Endpoints[Microsoft.Xrm.Sdk.Discovery.EndpointType.OrganizationDataService], EnvironmentId = org.EnvironmentId });
+                environments.Add(new EnvironmentListItem { Name = org.FriendlyName, Url = org.Endpoints[Microsoft.Xrm.Sdk.Discovery.EndpointType.OrganizationDataService], EnvironmentId = org.EnvironmentId });
             }
 
-            return test;
+            return environments;
         }
 
 

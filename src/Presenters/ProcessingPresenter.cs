@@ -128,12 +128,12 @@ namespace Veltebex.AddIn.Presenters
             try
             {
                 //Sets the progression callbacks
-                IProgress<ProgressInput> task = new Progress<ProgressInput>(item => _view.UpdateTaskProgress(item));
-                IProgress<int> task2 = new Progress<int>(item => _view.UpdateOverallProgress(item));
+                IProgress<ProgressInput> taskProgress = new Progress<ProgressInput>(item => _view.UpdateTaskProgress(item));
+                IProgress<int> overallProgress = new Progress<int>(item => _view.UpdateOverallProgress(item));
 
-                IProgress<ProcessTask> task3 = new Progress<ProcessTask>(UpdateTask);
+                IProgress<ProcessTask> processTaskProgress = new Progress<ProcessTask>(UpdateTask);
 
-                var progressService = new ProgressService(task, task3, task2);
+                var progressService = new ProgressService(taskProgress, processTaskProgress, overallProgress);
 
                 await _taskService.InitializeServices(progressService, false); //Create all dependant objects
 
@@ -142,9 +142,7 @@ namespace Veltebex.AddIn.Presenters
                 if (PublishService.GetPrimaryTaskCount(projectName) > 300)
                     _view.Display300TasksWarning(true);
 
-                Error<PublishError> ClickTask = await Task.Run(() => _taskService.ExecuteTaskAsync(_tokenSource.Token, CloseButton_OnClick)).ConfigureAwait(false);
-
-                var errors = ClickTask;
+                var errors = await Task.Run(() => _taskService.ExecuteTaskAsync(_tokenSource.Token, CloseButton_OnClick)).ConfigureAwait(false);
 
                 if (errors?.Errors?.Count > 0)
                     _owner.Invoke(new Action(() => { _owner.ShowFailedMappings(errors); }));
