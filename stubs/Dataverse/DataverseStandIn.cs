@@ -29,11 +29,11 @@ namespace Veltebex.Stubs.Dataverse
         {
             var (upn, oid) = Who(store, userPrincipalNameOrToken);
             var details = new OrganizationDetailCollection();
-            foreach (var env in store.Environments.Where(e => e.FindSystemUser(upn, oid) != null)) details.Add(OrganizationDetail(env));
+            foreach (var env in store.Environments.Where(e => e.FindSystemUser(upn, oid) != null)) details.Add(DiscoveryOrganizationDetail(env));
             return new DiscoverOrganizationsResult(details, new StandInAccount(upn, oid, store.TenantId));
         }
 
-        public static OrganizationDetail OrganizationDetail(StoreEnvironment env)
+        public static OrganizationDetail DiscoveryOrganizationDetail(StoreEnvironment env)
         {
             var d = new OrganizationDetail();
             Fill(env, d, d.Endpoints, typeof(Microsoft.Xrm.Sdk.Discovery.EndpointType));
@@ -69,7 +69,7 @@ namespace Veltebex.Stubs.Dataverse
 
         static (string upn, Guid oid) Who(DataverseStore store, string userPrincipalNameOrToken)
         {
-            if (userPrincipalNameOrToken != null && userPrincipalNameOrToken.StartsWith("standin.", StringComparison.Ordinal))
+            if (userPrincipalNameOrToken != null && userPrincipalNameOrToken.StartsWith(SignInStandIn.Prefix, StringComparison.Ordinal))
             {
                 var t = SignInStandIn.ReadToken(userPrincipalNameOrToken);
                 return (t.UserPrincipalName, t.ObjectId);
@@ -218,7 +218,7 @@ namespace Veltebex.Stubs.Dataverse
         {
             var qe = new QueryExpression(schema.LogicalName) { ColumnSet = new ColumnSet(true) };
             if (id != null) qe.Criteria.AddCondition(schema.PrimaryId, ConditionOperator.Equal, id.Value);
-            if (query.TryGetValue("$filter", out var filter)) qe.Criteria.AddFilter(ParseFilter(schema, filter));
+            if (query.TryGetValue("$filter", out var filter)) qe.Criteria.AddFilter(ParseFilter(filter));
             if (query.TryGetValue("$top", out var top)) qe.TopCount = int.Parse(top, CultureInfo.InvariantCulture);
             var select = query.TryGetValue("$select", out var s) ? s.Split(',').Select(x => x.Trim()).ToList() : null;
             var expands = query.TryGetValue("$expand", out var e) ? SplitTop(e, ',') : new List<string>();
@@ -289,7 +289,7 @@ namespace Veltebex.Stubs.Dataverse
         }
 
         /// <summary>$filter: comparisons (eq, ne, gt, ge, lt, le) joined by and/or, with parentheses.</summary>
-        static FilterExpression ParseFilter(TableSchema schema, string text)
+        static FilterExpression ParseFilter(string text)
         {
             var tokens = Regex.Matches(text, @"'(?:[^']|'')*'|\(|\)|[^\s()]+").Cast<Match>().Select(x => x.Value).ToList();
             int pos = 0;

@@ -88,7 +88,6 @@ namespace Veltebex.Stubs.Dataverse
         public string TenantId { get; private set; }
         public IReadOnlyList<StoreEnvironment> Environments => environments;
         public IReadOnlyList<StoreUser> Users => users;
-        public IReadOnlyDictionary<string, TableSchema> Tables => Schema;
 
         /// <param name="workingCopyPath">Where rows are kept between runs (default %APPDATA%/Veltebex/dataverse-working.json); created from the seed when absent.</param>
         /// <param name="seedPath">The seed (default seed.json in the program's folder). Never written.</param>

@@ -313,7 +313,7 @@ namespace Veltebex.Stubs.Dataverse
                 throw DataverseStore.Fault(DataverseStore.InvalidArgument, "sensei_createdocument needs entityName and entityId");
             lock (store.Sync)
             {
-                var regarding = Find(entityName, entityId);
+                Find(entityName, entityId);
                 var doc = new Entity("sensei_document")
                 {
                     ["sensei_name"] = (store.PrimaryNameOf(Environment, entityName, entityId) ?? entityName) + " " + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss"),

@@ -81,7 +81,7 @@ namespace Veltebex.Stubs.Dataverse
             Columns(node, l.Columns);
             node.Filter = FilterOf(l.LinkCriteria);
             foreach (var c in l.LinkEntities) node.Links.Add(LinkOf(c, ref n));
-            foreach (var o in l.Orders) throw DataverseStore.Fault(DataverseStore.InvalidArgument, "Orders on LinkEntity are not supported by the stand-in");
+            if (l.Orders.Count > 0) throw DataverseStore.Fault(DataverseStore.InvalidArgument, "Orders on LinkEntity are not supported by the stand-in");
             return node;
         }
 

@@ -20,7 +20,7 @@ namespace Veltebex.Stubs.Dataverse
 
     public sealed class SignInStandIn
     {
-        const string Prefix = "standin.";
+        internal const string Prefix = "standin.";
         readonly DataverseStore store;
 
         public SignInStandIn(DataverseStore store) { this.store = store; }
