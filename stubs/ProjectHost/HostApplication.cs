@@ -60,7 +60,7 @@ namespace Veltebex.ProjectHost
                 return field;
             foreach (var alias in Active.CustomFieldNames)
                 if (alias.Value == FieldName && alias.Key.ToString().StartsWith("pjCustom" + kind))
-                    return (PjField)(int)alias.Key;
+                    return (PjField)alias.Key;
             throw new COMException("The argument value is not valid.");
         }
 
@@ -104,7 +104,7 @@ namespace Veltebex.ProjectHost
         [JsonProperty("resources")] private List<HostResource> ResourceList { get => resources.List; set => resources.List = value; }
         [JsonProperty("tasks")] private List<HostTask> TaskList { get => tasks.List; set => tasks.List = value; }
 
-        private readonly DocProperties properties = new DocProperties();
+        private readonly HostDocumentProperties properties = new HostDocumentProperties();
         private readonly HostTasks tasks = new HostTasks();
         private HostResources resources;
         private HostApplication application;
@@ -179,19 +179,19 @@ namespace Veltebex.ProjectHost
     }
 
     // The custom document properties as Utilities reads and writes them through `dynamic`.
-    public class DocProperties : HostItems<DocProperty>
+    public class HostDocumentProperties : HostItems<HostDocumentProperty>
     {
-        public DocProperty this[object Index] => Index is string name ? List.First(p => p.Name == name) : List[Convert.ToInt32(Index) - 1];
+        public HostDocumentProperty this[object Index] => Index is string name ? List.First(p => p.Name == name) : List[Convert.ToInt32(Index) - 1];
 
-        public DocProperty Add(string Name, bool LinkToContent, object Type = null, object Value = null, object LinkSource = null)
+        public HostDocumentProperty Add(string Name, bool LinkToContent, object Type = null, object Value = null, object LinkSource = null)
         {
-            var property = new DocProperty { Name = Name, Value = Value, Owner = List };
+            var property = new HostDocumentProperty { Name = Name, Value = Value, Owner = List };
             List.Add(property);
             return property;
         }
     }
 
-    public class DocProperty : HostItem
+    public class HostDocumentProperty : HostItem
     {
         public string Name { get; set; }
         public object Value { get; set; }

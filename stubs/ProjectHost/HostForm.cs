@@ -83,7 +83,7 @@ namespace Veltebex.ProjectHost
                     string.Join(", ", a.ActualByDay.Select(d => $"{d.Key:d} {d.Value / 60}")), a.Guid }));
 
             grids["Document properties"].DataSource = Table(new[] { "Name", "Value" },
-                ((DocProperties)plan.CustomDocumentProperties).List.Select(p => new object[] { p.Name, p.Value }));
+                ((HostDocumentProperties)plan.CustomDocumentProperties).List.Select(p => new object[] { p.Name, p.Value }));
             TabControlPlan_SelectedIndexChanged(this, EventArgs.Empty);
         }
 
